@@ -1,0 +1,13 @@
+namespace Common
+{
+    /// <summary>
+    /// Plain data holder; string properties stay null until assigned.
+    /// </summary>
+    public class NetworkDataModel
+    {
+        public int StausId { get; set; }
+        public string Ssid { get; set; }
+        public string IpAddress { get; set; }
+        public string GatewayAddress { get; set; }
+    }
+}

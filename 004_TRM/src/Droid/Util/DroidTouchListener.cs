@@ -1,0 +1,26 @@
+namespace TRM.Droid.Util
+{
+    using System;
+    using Android.Runtime;
+    using Android.Views;
+
+    public class DroidTouchListener : Java.Lang.Object, View.IOnTouchListener
+    {
+        /// <summary>
+        /// While the finger is down, the parent cannot intercept, so the view keeps the gesture;
+        /// interception is re-allowed on release.
+        /// </summary>
+        public bool OnTouch(View v, MotionEvent e)
+        {
+            v.Parent?.RequestDisallowInterceptTouchEvent(true);
+
+            if (((int)e.Action & (int)MotionEventActions.Up) != 0 && ((int)e.ActionMasked & (int)MotionEventActions.Up) != 0)
+            {
+                v.Parent?.RequestDisallowInterceptTouchEvent(false);
+            }
+
+            // False lets the view's own touch handling still run.
+            return false;
+        }
+    }
+}
