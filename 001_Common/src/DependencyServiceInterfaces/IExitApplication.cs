@@ -1,0 +1,8 @@
+namespace Common.DependencyServiceInterfaces
+{
+    public interface IExitApplication
+    {
+        void ExitApplication();
+        void FinishActivity();
+    }
+}

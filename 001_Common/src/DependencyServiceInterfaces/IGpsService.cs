@@ -1,0 +1,8 @@
+namespace Common.DependencyServiceInterfaces
+{
+    public interface IGpsService
+    {
+        bool GpsStatus();
+        bool OpenSettings();
+    }
+}
