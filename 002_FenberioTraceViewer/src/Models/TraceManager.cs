@@ -1,8 +1,6 @@
-using Common.Logging;
-
 using Fenberio.TraceViewer.Events;
 using Fenberio.TraceViewer.Interfaces;
-using Fenberio.TraceViewer.Utilities.TraceUtil;
+using static Fenberio.TraceViewer.Utilities.TraceUtil;
 
 using Newtonsoft.Json;
 

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Prism.Mvvm;
 
 
 namespace Fenberio.TraceViewer.Models
@@ -6,7 +7,7 @@ namespace Fenberio.TraceViewer.Models
 	/// <summary>
 	/// Top-level file record that names the measurement and gives its device and cable.
 	/// </summary>
-	public class TraceMaster
+	public class TraceMaster : BindableBase
     {
         [JsonProperty("fileName")]
         public string FileName { set; get; }

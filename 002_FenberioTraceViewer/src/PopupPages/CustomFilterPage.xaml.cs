@@ -43,8 +43,8 @@ namespace Fenberio.TraceViewer.PopupPages
             if (BindingContext is CustomFilterPageViewModel vm)
             {
                 vm.CustomFilterInfo = info;
-                // A null eventData also makes this true, because null never equals TRACE.
-                vm.IsDimensioned = eventData?.EventType != EventType.TRACE;
+                // A null eventData also makes this true, because null never equals Undimensioned.
+                vm.IsDimensioned = eventData?.EventType != (int)Common.Localizations.StringLists.EventType.EventTypeIndex.Undimensioned;
             }
             // With no saved preference, newest-first by date is highlighted.
             var sortBy = Preferences.Get("SortBy", "sortbydatedescending");
@@ -241,7 +241,7 @@ namespace Fenberio.TraceViewer.PopupPages
         private void PopupBackgroundClicked(object sender, EventArgs e)
         {
             // Background taps report a dismissal only on Android and iOS.
-            if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == "Android" || Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
                 // A dismissal counts as "false" only while CustomFilter is enabled. Once a choice
                 // handler has disabled it, the choice result stands.

@@ -1,5 +1,4 @@
 using SkiaSharp;
-using setting = Fenberio.TraceViewer.Helpers.Settings;
 using System.Reflection;
 
 namespace Fenberio.TraceViewer.Utilities

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using Prism.Logging;
 using Fenberio.TraceViewer.DbModels;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.Interfaces;

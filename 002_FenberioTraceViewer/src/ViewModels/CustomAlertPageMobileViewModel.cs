@@ -27,6 +27,7 @@ namespace Fenberio.TraceViewer.ViewModels
                 RaisePropertyChanged(nameof(FileExtension));
                 RaisePropertyChanged(nameof(CancelText));
                 RaisePropertyChanged(nameof(ConfirmText));
+                RaisePropertyChanged(nameof(PlaceHolder));
             }
         }
 
@@ -39,6 +40,8 @@ namespace Fenberio.TraceViewer.ViewModels
         public bool IsDisplayAlert => CustomAlertData == null || CustomAlertData.IsDisplayAlert;
 
         public string Message => CustomAlertData?.Message;
+
+        public string PlaceHolder => CustomAlertData?.PlaceHolder;
 
         private string _NewEntryText;
         public string NewEntryText

@@ -8,7 +8,6 @@ using Prism.Events;
 using Fenberio.TraceViewer.Utilities;
 using Fenberio.TraceViewer.Models;
 using Prism.Navigation;
-using Prism.AppModel;
 
 namespace Fenberio.TraceViewer.ViewModels
 {
@@ -325,7 +324,7 @@ namespace Fenberio.TraceViewer.ViewModels
                     {
                         // UWP marks an invalid value by the field background, other platforms by
                         // the frame border and text colour.
-                        if (Device.RuntimePlatform != Device.UWP)
+                        if (Xamarin.Forms.Device.RuntimePlatform != Xamarin.Forms.Device.UWP)
                         {
                             AdjustFrameBorderColor = (Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"];
                             AdjustTextColor = (Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"];
@@ -337,7 +336,7 @@ namespace Fenberio.TraceViewer.ViewModels
                     }
                     else
                     {
-                        if (Device.RuntimePlatform != Device.UWP)
+                        if (Xamarin.Forms.Device.RuntimePlatform != Xamarin.Forms.Device.UWP)
                         {
                             AdjustFrameBorderColor = (Color)Xamarin.Forms.Application.Current.Resources["PrimaryBlack"];
                             AdjustTextColor = (Color)Xamarin.Forms.Application.Current.Resources["PrimaryBlack"];

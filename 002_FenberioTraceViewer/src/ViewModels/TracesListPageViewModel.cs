@@ -21,10 +21,8 @@ using Common.DependencyServiceInterfaces;
 using Rg.Plugins.Popup.Extensions;
 using Fenberio.TraceViewer.DbModels;
 using Newtonsoft.Json;
-using Common.Theme;
 using Common.Localizations;
 using Fenberio.TraceViewer.Interfaces;
-using Fenberio.TraceViewer.Pages;
 using Xamarin.Forms.PlatformConfiguration;
 
 namespace Fenberio.TraceViewer.ViewModels
@@ -608,13 +606,13 @@ namespace Fenberio.TraceViewer.ViewModels
 					break;
 
 				case "dimensioned":
-					if (eventData.EventType == TraceEvent.TraceEventType.User)
+					if (eventData.EventType == (int)StringLists.EventType.EventTypeIndex.Undimensioned)
 					{
-						eventData.EventType = TraceEvent.TraceEventType.UserDimensioned;
+						eventData.EventType = (int)StringLists.EventType.EventTypeIndex.Dimensioned;
 					}
 					else
 					{
-						eventData.EventType = TraceEvent.TraceEventType.User;
+						eventData.EventType = (int)StringLists.EventType.EventTypeIndex.Undimensioned;
 					}
 					// A Noop change only sets the re-render flag, which redraws the event with its
 					// new type.

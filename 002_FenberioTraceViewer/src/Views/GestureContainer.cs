@@ -118,7 +118,7 @@ namespace Fenberio.TraceViewer.Views
         {
             // On desktop platforms a double click resets the zoom, and markers are added with a
             // right click instead.
-            if (Device.RuntimePlatform == "UWP" || Device.RuntimePlatform == "macOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == "UWP" || Xamarin.Forms.Device.RuntimePlatform == "macOS")
             {
                 ResetScale();
                 return;
@@ -128,7 +128,7 @@ namespace Fenberio.TraceViewer.Views
             {
                 TraceEvent newEvent = new TraceEvent();
                 newEvent.Trace = TraceManager.Current.SelectedTrace;
-                newEvent.EventType = TraceEvent.Type.UnspecifiedEvent;
+                newEvent.EventType = (int)Common.Localizations.StringLists.EventType.EventTypeIndex.Undimensioned;
                 newEvent.IsUserDefined = true;
                 newEvent.IsVisible = true;
 
@@ -173,9 +173,10 @@ namespace Fenberio.TraceViewer.Views
                 // Takes the first user defined event within the tolerance at the time under the
                 // cursor; the tolerance is in pixels, so dividing by the time scale keeps it the
                 // same on screen at any zoom. An event only qualifies if its YPos is at or above
-                // the point.
+                // the point. A ref parameter cannot be read inside the lambda, so the time is copied.
+                double time = drag.Time;
                 foreach (var ev in trace.Events
-                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - drag.Time) < (EventSelectTolerance / TheScaleTime) && ev.YPos <= y))
+                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - time) < (EventSelectTolerance / TheScaleTime) && ev.YPos <= y))
                 {
                     drag.Event = ev;
                     return true;
@@ -275,7 +276,7 @@ namespace Fenberio.TraceViewer.Views
                     {
                         TraceEvent newEvent = new TraceEvent();
                         newEvent.Trace = TraceManager.Current.SelectedTrace;
-                        newEvent.EventType = TraceEvent.Type.UnspecifiedEvent;
+                        newEvent.EventType = (int)Common.Localizations.StringLists.EventType.EventTypeIndex.Undimensioned;
                         newEvent.IsUserDefined = true;
                         newEvent.IsVisible = true;
 
@@ -413,7 +414,7 @@ namespace Fenberio.TraceViewer.Views
                     if (isPinching || !isPanning)
                         return;
 
-                    if(Device.RuntimePlatform != "UWP" && Device.RuntimePlatform != "macOS")
+                    if(Xamarin.Forms.Device.RuntimePlatform != "UWP" && Xamarin.Forms.Device.RuntimePlatform != "macOS")
                     {
                         // Rebuilds the finger position from the press point plus the gesture
                         // offset, with the offset weighted by 1.5, because pan updates carry only

@@ -441,7 +441,7 @@ namespace Fenberio.TraceViewer.Views
         {
             float scaleX;
 
-            if (Device.RuntimePlatform != Device.UWP)
+            if (Xamarin.Forms.Device.RuntimePlatform != Xamarin.Forms.Device.UWP)
             {
                 scaleX = 0.9f;
             }
@@ -468,7 +468,7 @@ namespace Fenberio.TraceViewer.Views
             float scaleX = (float)width / (float)LastPaintWidth;
             // On platforms other than UWP, the height is scaled by a fixed 0.9 instead of the
             // width ratio.
-            if (Device.RuntimePlatform != Device.UWP)
+            if (Xamarin.Forms.Device.RuntimePlatform != Xamarin.Forms.Device.UWP)
             {
                 canvas.Scale(scaleX, 0.9f);
                 canvas.ClipRect(new SKRect(0, 0, LastPaintWidth, LastPaintHeight), SKClipOperation.Intersect, false);
