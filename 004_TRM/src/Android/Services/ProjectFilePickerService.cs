@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Android.Services.ProjectFilePickerService))]
 namespace TRM.Android.Services
 {
     /// <summary>

@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Android.Services.TraceFilePickerService))]
 namespace TRM.Android.Services
 {
     /// <summary>
@@ -42,6 +43,8 @@ namespace TRM.Android.Services
                 // JSON are replaced.
                 fileIntent.PutExtra("DataToWrite", Encoding.ASCII.GetBytes(traceJson)); //does not support multi file yet
                 fileIntent.SetAction(Intent.ActionCreateDocument);
+                // MainActivity writes the created document from this preference.
+                Preferences.Set("DataToWrite", traceJson);
 
                 ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(fileIntent, "Save Trace File"), 2);
                 byte[] bytes = await FilePickerCompletion.Task;

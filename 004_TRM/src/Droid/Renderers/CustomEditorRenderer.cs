@@ -24,7 +24,7 @@ namespace TRM.Droid.Renderers
             // Editor background set to normal frame style
             if (Control != null)
             {
-                Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
+                Control.SetBackgroundColor(global::Android.Graphics.Color.Transparent);
             }
             // Only on first attach; if OldElement is null, Control is expected to be set by the
             // base call above.

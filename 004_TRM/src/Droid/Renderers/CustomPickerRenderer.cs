@@ -21,7 +21,7 @@ namespace TRM.Droid.Renderers
                 // To remove the border stroke
                 GradientDrawable gd = new GradientDrawable();
                 //transparent stroke
-                gd.SetStroke(0, Android.Graphics.Color.Transparent); //0 is the width of the stroke
+                gd.SetStroke(0, global::Android.Graphics.Color.Transparent); //0 is the width of the stroke
                 // Replacing the background drops the platform underline; the drawable has no fill,
                 // so the picker shows through transparent.
                 this.Control.SetBackground(gd);

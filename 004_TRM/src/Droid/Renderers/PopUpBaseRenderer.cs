@@ -8,18 +8,18 @@ using Fenberio.TraceViewer.DbModels;
 using Fenberio.TraceViewer.Utilities;
 using Rg.Plugins.Popup.Droid.Renderers;
 using TRM.Droid.Renderers;
-using TRM.Views.Modals;
+using Fenberio.TraceViewer.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System.Collections.Generic;
 
-[assembly: ExportRenderer(typeof(PopupBase), typeof(PopUpBaseRenderer))]
+[assembly: ExportRenderer(typeof(PopUpBase), typeof(PopUpBaseRenderer))]
 namespace TRM.Droid.Renderers
 {
     [Preserve(AllMembers = true)]
     public class PopUpBaseRenderer : PopupPageRenderer
     {
-        Android.Graphics.Rect LastVisibleRect;
+        global::Android.Graphics.Rect LastVisibleRect;
         public PopUpBaseRenderer(Context context) : base(context) { }
 
         protected override void OnAttachedToWindow()
@@ -45,8 +45,8 @@ namespace TRM.Droid.Renderers
                 // Context must be an Activity here; any other context throws and is caught and
                 // logged below.
                 Activity activity = (Activity)Context;
-                Android.Views.View decorView = activity?.Window?.DecorView;
-                Android.Graphics.Rect rect = new Android.Graphics.Rect();
+                global::Android.Views.View decorView = activity?.Window?.DecorView;
+                global::Android.Graphics.Rect rect = new global::Android.Graphics.Rect();
 
                 decorView?.GetWindowVisibleDisplayFrame(rect);
                 // Compares the flattened strings because Rect instances differ; the first pass

@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using Common.DependencyServiceInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Droid.Services.ExitApplication))]
 namespace TRM.Droid.Services
 {
     public class ExitApplication : IExitApplication

@@ -11,6 +11,7 @@ using Fenberio.TraceViewer.Models;
 using TRM.Droid.Util;
 using TRM.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Droid.Services.FileService))]
 namespace TRM.Droid.Services
 {
     public class FileService : IFileService

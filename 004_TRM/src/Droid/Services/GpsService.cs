@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using Fenberio.TraceViewer.DbModels;
 using Fenberio.TraceViewer.Utilities;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Droid.Services.GpsService))]
 namespace TRM.Droid.Services
 {
     public class GpsService : IGpsService
@@ -63,7 +64,7 @@ namespace TRM.Droid.Services
         {
             try
             {
-                var myIntent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
+                var myIntent = new Intent(global::Android.Provider.Settings.ActionLocationSourceSettings);
 
                 // NewTask is required because the activity is started from the application
                 // context, not an activity.

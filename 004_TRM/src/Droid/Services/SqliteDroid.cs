@@ -7,6 +7,7 @@ using Java.IO;
 using Fenberio.TraceViewer.Interfaces;
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Droid.Services.SqliteDroid))]
 namespace TRM.Droid.Services
 {
     public class SqliteDroid : ISqlite

@@ -1,10 +1,11 @@
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.Droid.Services.StatusBarService))]
 namespace TRM.Droid.Services
 {
-    using Android.Content.Res;
-    using Android.Views;
+    using global::Android.Content.Res;
+    using global::Android.Views;
     using Common.DependencyServiceInterfaces;
     using Xamarin.Essentials;
-    using Window = Android.Views.Window;
+    using Window = global::Android.Views.Window;
 
     public class StatusBarService : IStatusBarService
     {
@@ -39,7 +40,7 @@ namespace TRM.Droid.Services
         public void SetStatusBarColor(System.Drawing.Color color)
         {
             // Status bar colouring needs API 21, so older versions are left unchanged.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 21)
+            if ((int)global::Android.OS.Build.VERSION.SdkInt < 21)
                 return;
             var colorAndroid = ColorExtensions.ToPlatformColor(color);
             var activity = Platform.CurrentActivity;

@@ -1,8 +1,8 @@
 namespace TRM.Droid.Util
 {
     using System;
-    using Android.Runtime;
-    using Android.Views;
+    using global::Android.Runtime;
+    using global::Android.Views;
 
     public class DroidTouchListener : Java.Lang.Object, View.IOnTouchListener
     {

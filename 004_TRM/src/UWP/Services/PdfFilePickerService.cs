@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using TRM.Droid.Util;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TRM.UWP.Services.PdfFilePickerService))]
 namespace TRM.UWP.Services
 {
     /// <summary>
