@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Rg.Plugins.Popup.Services;
+using TRM.Droid;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Application = Android.App.Application;
+
+namespace TRM.Tests
+{
+    /// <summary>
+    /// Starts the app as Android does (MainActivity on the device stand-in, a fresh data folder each time) and runs
+    /// code on its main thread.
+    /// </summary>
+    public static class Phone
+    {
+        public static readonly List<Exception> Crashes = new List<Exception>();
+        public static MainActivity Activity { get; private set; }
+
+        static Phone()
+        {
+            Looper.EnsureMainThread();
+            Looper.MainLooper.UnhandledException += e => { lock (Crashes) Crashes.Add(e); };
+        }
+
+        public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
+
+        /// <summary>
+        /// Launches MainActivity on a fresh device and waits for the main page. The device answers at 127.0.0.1;
+        /// onboarding and the walkthrough are off unless <paramref name="before"/> (run on the main thread before
+        /// the launch) turns them on.
+        /// </summary>
+        public static MainActivity Start(Action before = null, Intent intent = null, string root = null)
+        {
+            Application.Context = new Application(root ?? Directory.CreateTempSubdirectory("trm-phone-").FullName);
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Application.Context.FilesDir.Path, ".config")).FullName);
+            Run(() =>
+            {
+                foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
+                {
+                    PopupNavigation.Instance.RemovePageAsync(popup, false);
+                }
+                Preferences.Set("DeviceAddress", "127.0.0.1");
+                Preferences.Set("ShowOnboarding", false);
+                Preferences.Set("ToggleWalkthrough", false);
+                before?.Invoke();
+            });
+            Activity = Run(() => (MainActivity)global::Android.App.Activity.Launch(typeof(MainActivity), intent));
+            WaitFor(() => MainPage != null);
+            return Activity;
+        }
+
+        public static FlyoutPage Shell => Xamarin.Forms.Application.Current?.MainPage as FlyoutPage;
+
+        public static Pages.MainPage MainPage => (Shell?.Detail as NavigationPage)?.RootPage as Pages.MainPage;
+
+        public static ViewModels.MainPageViewModel Main => (ViewModels.MainPageViewModel)MainPage.BindingContext;
+
+        public static IReadOnlyList<Page> Popups => PopupNavigation.Instance.PopupStack;
+
+        /// <summary>Runs on the main thread and waits for the result.</summary>
+        public static T Run<T>(Func<T> func) => Run(() => Task.FromResult(func()));
+
+        public static void Run(Action action) => Run(() => { action(); return 0; });
+
+        public static void Run(Func<Task> func) => Run(async () => { await func(); return 0; });
+
+        public static T Run<T>(Func<Task<T>> func)
+        {
+            var done = new TaskCompletionSource<T>();
+            Looper.MainLooper.Post(async () =>
+            {
+                try { done.SetResult(await func()); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            if (!done.Task.Wait(TimeSpan.FromSeconds(60)))
+            {
+                throw new TimeoutException("The main thread did not answer.");
+            }
+            return done.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Waits until the condition, checked on the main thread, holds.</summary>
+        public static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Run(condition))
+            {
+                if (clock.Elapsed.TotalSeconds > seconds)
+                {
+                    throw new TimeoutException("Waited in vain" + (Crashes.Count > 0 ? ": " + Crashes.Last() : "."));
+                }
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Waits for a popup of the given type on top of the popup stack.</summary>
+        public static T Popup<T>(int seconds = 20) where T : Page
+        {
+            WaitFor(() => Popups.LastOrDefault() is T, seconds);
+            return Run(() => (T)Popups.Last());
+        }
+    }
+}
