@@ -19,17 +19,22 @@ namespace TRM
 {
     public partial class App : PrismApplication
     {
-        private ProjectFileInfo Info;
+        private static ProjectFileInfo Info;
 
         public App() : this(null) { }
 
         /// <summary>
-        /// info is optional and is stored for OnInitialized, which runs during base construction
-        /// setup.
+        /// info is optional. OnInitialized runs inside the base constructor, so info is stored
+        /// before the base call.
         /// </summary>
-        public App(IPlatformInitializer initializer, ProjectFileInfo info = null) : base(initializer)
+        public App(IPlatformInitializer initializer, ProjectFileInfo info = null) : base(Keep(info, initializer))
+        {
+        }
+
+        static IPlatformInitializer Keep(ProjectFileInfo info, IPlatformInitializer initializer)
         {
             Info = info;
+            return initializer;
         }
 
         protected override async void OnInitialized()
@@ -91,16 +96,19 @@ namespace TRM
         }
 
         /// <summary>
-        /// Does nothing unless the app's BindingContext is a MainPageViewModel. If it is, info must
-        /// not be null.
+        /// Loads the file into the main page: a .trw opens as the project, anything else is added as
+        /// a trace. Does nothing before the main page is shown; info must not be null.
         /// </summary>
         public void DisplayTrace(ProjectFileInfo info)
         {
-            var vm = this.BindingContext as MainPageViewModel;
+            var vm = ((MainPage as FlyoutPage)?.Detail as NavigationPage)?.RootPage.BindingContext as MainPageViewModel;
 
             if (vm != null)
             {
-                vm.LoadTraceCommand.Execute(new Fenberio.TraceViewer.Models.TraceFileInfo { TraceJson = info.Json });
+                if (System.IO.Path.GetExtension(info.Path) == ProjectManager.ProjectFileExtension)
+                    vm.OpenProjectCommand.Execute(info);
+                else
+                    vm.LoadTraceCommand.Execute(new Fenberio.TraceViewer.Models.TraceFileInfo { TraceJson = info.Json });
             }
         }
 

@@ -1,5 +1,4 @@
 using Prism.Events;
-using TRM.Views;
 
 namespace TRM.Events
 {

@@ -16,6 +16,7 @@ using System.IO;
 using TRM.Models;
 using Common.Localizations;
 using Xamarin.Essentials;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.Pages
 {

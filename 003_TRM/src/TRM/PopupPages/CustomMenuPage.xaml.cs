@@ -6,6 +6,7 @@ using Fenberio.TraceViewer.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.PopupPages
 {

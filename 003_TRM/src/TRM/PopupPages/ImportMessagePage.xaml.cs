@@ -17,7 +17,7 @@ namespace TRM.PopupPages
     {
         private bool _NavigateToWifi;
         public ImportMessagePage(string message, bool isSuccessful, string btnText, 
-            string dismissText, bool isBtnVisible, System.EventHandler eventHandler, 
+            string dismissText, bool isBtnVisible = false, System.EventHandler eventHandler = null, 
             bool NavigateToWifi = false)
         {
             InitializeComponent();

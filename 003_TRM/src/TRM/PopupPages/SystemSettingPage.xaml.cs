@@ -1,5 +1,6 @@
 #nullable enable
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Common.GlobalFlags;
 using Fenberio.TraceViewer.Utilities;
@@ -24,9 +25,17 @@ namespace TRM.PopupPages
         private double _Width = 0;
         private double _Height = 0;
         
+        /// <summary>
+        /// The template is built once and shared by every radio button that uses it; brushes are
+        /// looked up at that moment, so resources must already be loaded in Application.Current or
+        /// the ellipses get no colour.
+        /// </summary>
+        private static readonly ControlTemplate RadioButtonTemplate = new ControlTemplate(CreateRadioButtonTemplate);
+
         public SystemSettingPage()
         {
             InitializeComponent();
+            foreach (var radioButton in RadioButtonStk.Children.OfType<RadioButton>()) radioButton.ControlTemplate = RadioButtonTemplate;
 
             if (Device.RuntimePlatform is "iOS" or "Android")
             {
@@ -39,6 +48,116 @@ namespace TRM.PopupPages
             }
 
             CloseWhenBackgroundIsClicked = false;
+        }
+
+        private static Grid CreateRadioButtonTemplate()
+        {
+            var root = new Grid();
+            // The name scope lets the visual state setters find "CheckEllipse" and the other
+            // targets by name; without the RegisterName calls below, the Checked and Unchecked
+            // states would change nothing.
+            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(root, nameScope);
+            root.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(25) });
+            root.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+            // Checked shows the outer ring and the filled inner dot and hides the plain ring;
+            // Unchecked is the exact inverse, so the three opacities must stay in step across both
+            // states.
+            var checkedState = new VisualState { Name = "Checked" };
+            checkedState.Setters.Add(new Setter { TargetName = "CheckEllipse", Property = VisualElement.OpacityProperty, Value = 1d });
+            checkedState.Setters.Add(new Setter { TargetName = "CheckSecondaryEllipse", Property = VisualElement.OpacityProperty, Value = 1d });
+            checkedState.Setters.Add(new Setter { TargetName = "UncheckEllipse", Property = VisualElement.OpacityProperty, Value = 0d });
+
+            var uncheckedState = new VisualState { Name = "Unchecked" };
+            uncheckedState.Setters.Add(new Setter { TargetName = "CheckEllipse", Property = VisualElement.OpacityProperty, Value = 0d });
+            uncheckedState.Setters.Add(new Setter { TargetName = "CheckSecondaryEllipse", Property = VisualElement.OpacityProperty, Value = 0d });
+            uncheckedState.Setters.Add(new Setter { TargetName = "UncheckEllipse", Property = VisualElement.OpacityProperty, Value = 1d });
+
+            var checkedStates = new VisualStateGroup { Name = "CheckedStates" };
+            checkedStates.States.Add(checkedState);
+            checkedStates.States.Add(uncheckedState);
+            VisualStateManager.SetVisualStateGroups(root, new VisualStateGroupList { checkedStates });
+
+            // UWP gets a smaller circle, 20 outer and 10 inner against 24 and 12 elsewhere,
+            // keeping the inner dot at half the outer size.
+            double outerSize = Device.RuntimePlatform == Device.UWP ? 20d : 24d;
+            double innerSize = Device.RuntimePlatform == Device.UWP ? 10d : 12d;
+
+            var ellipseGrid = new Grid
+            {
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            Grid.SetColumn(ellipseGrid, 0);
+
+            var uncheckEllipse = new Xamarin.Forms.Shapes.Ellipse
+            {
+                StyleId = "UncheckEllipse",
+                AutomationId = "UncheckEllipse",
+                Fill = FindBrush("PrimaryWhite"),
+                HeightRequest = outerSize,
+                HorizontalOptions = LayoutOptions.Center,
+                Stroke = FindBrush("BluePrimaryLighterShade"),
+                StrokeThickness = 2d,
+                VerticalOptions = LayoutOptions.Center,
+                WidthRequest = outerSize
+            };
+            ellipseGrid.Children.Add(uncheckEllipse);
+
+            var checkEllipse = new Xamarin.Forms.Shapes.Ellipse
+            {
+                StyleId = "CheckEllipse",
+                AutomationId = "CheckEllipse",
+                HeightRequest = outerSize,
+                HorizontalOptions = LayoutOptions.Center,
+                Stroke = FindBrush("SecondaryTitleColor"),
+                StrokeThickness = 2d,
+                VerticalOptions = LayoutOptions.Center,
+                WidthRequest = outerSize
+            };
+            ellipseGrid.Children.Add(checkEllipse);
+
+            var checkSecondaryEllipse = new Xamarin.Forms.Shapes.Ellipse
+            {
+                StyleId = "CheckSecondaryEllipse",
+                AutomationId = "CheckSecondaryEllipse",
+                Fill = FindBrush("SecondaryTitleColor"),
+                HeightRequest = innerSize,
+                HorizontalOptions = LayoutOptions.Center,
+                Stroke = FindBrush("SecondaryTitleColor"),
+                VerticalOptions = LayoutOptions.Center,
+                WidthRequest = innerSize
+            };
+            ellipseGrid.Children.Add(checkSecondaryEllipse);
+
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("UncheckEllipse", uncheckEllipse);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("CheckEllipse", checkEllipse);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("CheckSecondaryEllipse", checkSecondaryEllipse);
+
+            // The ellipses sit in column 0, 25 units wide, and the radio button's own content is
+            // placed in the auto-sized column 1.
+            root.Children.Add(ellipseGrid);
+
+            var contentPresenter = new ContentPresenter
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            Grid.SetColumn(contentPresenter, 1);
+            root.Children.Add(contentPresenter);
+
+            return root;
+        }
+
+        /// <summary>
+        /// Returns null when there is no running application, the key is missing or the resource is
+        /// neither a Color (wrapped in a SolidColorBrush) nor a Brush.
+        /// </summary>
+        private static Brush? FindBrush(string key)
+        {
+            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out object value))
+                return value is Color color ? new SolidColorBrush(color) : value as Brush;
+            return null;
         }
 
         protected override async void OnAppearing()

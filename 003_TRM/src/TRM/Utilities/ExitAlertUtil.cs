@@ -4,6 +4,7 @@ using Fenberio.TraceViewer.Models;
 using Common.Localizations;
 using Common.DependencyServiceInterfaces;
 using Fenberio.TraceViewer.PopupPages;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.Utilities
 {

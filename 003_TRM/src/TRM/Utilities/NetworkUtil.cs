@@ -20,8 +20,9 @@ namespace TRM.Utilities
     public static class NetworkUtil
     {
         private static readonly HttpClient Client = new HttpClient();
-        private static readonly string CheckInternetUrl = Application.Current.Resources["GoogleUrl"].ToString();
+        private static string CheckInternetUrl => Application.Current.Resources["GoogleUrl"].ToString();
         public static bool CheckWifiConnection { get; set; } = false;
+        public static string DeviceAddress => Preferences.Get("DeviceAddress", "192.168.252.1");
 
         public static async Task<bool> IsInternetAvailable()
         {
@@ -57,7 +58,7 @@ namespace TRM.Utilities
             if (!string.IsNullOrWhiteSpace(GetNetworkInfo().Password))
             {
                 var networkInfo = await DependencyService.Get<INetworkService>().GetNetworkInfo();
-                if ((!string.IsNullOrWhiteSpace(GetNetworkInfo().SSID) && networkInfo?.Ssid == GetNetworkInfo().SSID) || networkInfo?.GatewayAddress == "192.168.252.1")
+                if ((!string.IsNullOrWhiteSpace(GetNetworkInfo().SSID) && networkInfo?.Ssid == GetNetworkInfo().SSID) || networkInfo?.GatewayAddress == DeviceAddress)
                 {
                     return true;
                 }
@@ -135,7 +136,7 @@ namespace TRM.Utilities
         {
             try
             {
-                using (var client = new SftpClient("192.168.252.1", 22, sftpUser, sftpPassword))
+                using (var client = new SftpClient(hostName, 22, sftpUser, sftpPassword))
                 {
                     client.ConnectionInfo.Timeout = TimeSpan.FromSeconds(10);
                     client.HostKeyReceived += delegate (object sender, HostKeyEventArgs e)
@@ -276,8 +277,8 @@ namespace TRM.Utilities
 
                 if (!traceInfo.Any())
                 {
-                    traceInfo = GetSftpFileList("192.168.252.1", "sftp", networkInfo.Password);
-                    Preferences.Set("HostAddress", "192.168.252.1");
+                    traceInfo = GetSftpFileList(DeviceAddress, "sftp", networkInfo.Password);
+                    Preferences.Set("HostAddress", DeviceAddress);
                 }
 
                 if (traceInfo.Any())

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using Common.Localizations;
-using Fenberio.Common;
-using Fenberio.Input;
 using Fenberio.TraceViewer.Constants;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.Utilities;

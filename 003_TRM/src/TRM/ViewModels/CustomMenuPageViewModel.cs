@@ -4,6 +4,7 @@ using Fenberio.TraceViewer.Models;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {

@@ -25,6 +25,7 @@ using TRM.PopupPages;
 using TRM.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {

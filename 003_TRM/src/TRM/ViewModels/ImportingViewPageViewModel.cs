@@ -12,12 +12,12 @@ using TRM.PopupPages;
 using TRM.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Common.Models;
 using Common.DependencyServiceInterfaces;
 using Common.Localizations;
 using Fenberio.TraceViewer.DbModels;
 using Fenberio.TraceViewer.PopupPages;
 using Fenberio.TraceViewer.Utilities;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {
@@ -56,7 +56,6 @@ namespace TRM.ViewModels
             get { return _TdrFilesToDownload; }
             set
             {
-                _TdrFilesToDownload = value;
                 SetProperty(ref _TdrFilesToDownload, value);
             }
         }
@@ -67,7 +66,6 @@ namespace TRM.ViewModels
             get { return _ProgressBackgroundColor; }
             set
             {
-                _ProgressBackgroundColor = value;
                 SetProperty(ref _ProgressBackgroundColor, value);
             }
         }
@@ -79,7 +77,6 @@ namespace TRM.ViewModels
             get { return _DownloadLocation; }
             set
             {
-                _DownloadLocation = value;
                 SetProperty(ref _DownloadLocation, value);
             }
         }

@@ -1,5 +1,4 @@
 using Common.Localizations;
-using Common.Models;
 using Fenberio.TraceViewer.DbModels;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.PopupPages;

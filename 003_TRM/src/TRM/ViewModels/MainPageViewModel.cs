@@ -16,7 +16,6 @@ using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.PopupPages;
 using Fenberio.TraceViewer.Utilities;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -59,6 +58,7 @@ namespace TRM.ViewModels
         public ICommand TitleViewTapCommand { get; set; }
         public ICommand SelectAllTapCommand { get; set; }
 
+        private System.Timers.Timer _PollTimer;
         private bool _ReDrawGraph = false;
         public bool ReDrawGraph
         {
@@ -232,36 +232,36 @@ namespace TRM.ViewModels
 
         public bool IsUnitsNanoseconds
         {
-            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.Ns; }
+            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.Nanoseconds; }
             set
             {
                 // Only a true assignment selects a unit; false is ignored because the three unit
                 // flags act as a radio group and unselecting one says nothing about which unit
                 // replaces it.
                 if (!value) return;
-                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Ns;
+                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Nanoseconds;
                 _EventAggregator.GetEvent<UnitsChangedEvent>().Publish(new UnitsChangedEventData());
             }
         }
 
         public bool IsUnitsMetres
         {
-            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.M; }
+            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.Metres; }
             set
             {
                 if (!value) return;
-                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.M;
+                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Metres;
                 _EventAggregator.GetEvent<UnitsChangedEvent>().Publish(new UnitsChangedEventData());
             }
         }
 
         public bool IsUnitsFeet
         {
-            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.Ft; }
+            get { return TraceManager.Units == TraceUtil.Viewport.ViewportUnits.Feet; }
             set
             {
                 if (!value) return;
-                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Ft;
+                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Feet;
                 _EventAggregator.GetEvent<UnitsChangedEvent>().Publish(new UnitsChangedEventData());
             }
         }
@@ -995,23 +995,23 @@ namespace TRM.ViewModels
         }
 
         /// <summary>
-        /// Applies a trace change from other views, then refreshes visibility and tab colours. Zoom
-        /// and Refresh need no work here beyond that.
+        /// Applies a trace change from other views, then refreshes visibility and tab colours. A Noop
+        /// (zoom or refresh) needs no work here beyond that.
         /// </summary>
         private void TraceChangedEventHandler(TraceChangedEventData data)
         {
             // trigger property changed event when trace setting changed
             switch (data?.Operation)
             {
-                case TraceChangedEventData.TraceOperation.PropertyChanged:
+                case TraceChangedEventData.TraceOperation.Update:
                     // Without data, the null-conditional switch matches no case and only
                     // UpdateView runs.
                     data.Trace.TriggerPropertyChanged("Trace");
                     break;
-                case TraceChangedEventData.TraceOperation.RemoveTrace:
+                case TraceChangedEventData.TraceOperation.Delete:
                     TraceManager.Current.RemoveTrace(data.Trace);
                     break;
-                case TraceChangedEventData.TraceOperation.Zoom:
+                case TraceChangedEventData.TraceOperation.Noop:
                     break;
             }
 
@@ -1213,7 +1213,7 @@ namespace TRM.ViewModels
         {
             var data = new TraceChangedEventData
             {
-                Operation = TraceChangedEventData.TraceOperation.Refresh
+                Operation = TraceChangedEventData.TraceOperation.Noop
             };
 
             _EventAggregator.GetEvent<TraceChangedEvent>().Publish(data);
@@ -1922,7 +1922,7 @@ namespace TRM.ViewModels
         }
 
         /// <summary>
-        /// Runs every 3000 ms from the timer started in OnNavigatedTo, on a pool thread. It blocks
+        /// Runs every 3000 ms from the timer started in OnNavigatedTo, on the main thread. It blocks
         /// on IsConnected and logs only when the state changes or a check is requested.
         /// </summary>
         private void StartTimer(System.Object source, System.Timers.ElapsedEventArgs e)
@@ -2233,15 +2233,19 @@ namespace TRM.ViewModels
             Preferences.Set("ProjectNotes", ProjectManager.Current.Project.ProjectNotes);
             Preferences.Set("HeaderNotes", ProjectManager.Current.Project.HeaderNotes);
             Preferences.Set("FooterNotes", ProjectManager.Current.Project.FooterNotes);
-            // A new timer starts on every visit and none is stopped, so each return to this page
-            // adds another polling timer.
-            System.Timers.Timer timer = new System.Timers.Timer();
-            timer.Elapsed += new System.Timers.ElapsedEventHandler(StartTimer);
-            timer.Interval = 3000;
-            timer.Start();
+            // One polling timer for the page's life, started on the first visit; its ticks run on
+            // the main thread, which owns the bound page.
+            if (_PollTimer == null)
+            {
+                System.Timers.Timer timer = _PollTimer = new System.Timers.Timer();
+                timer.Elapsed += (s, e) => MainThread.BeginInvokeOnMainThread(() => StartTimer(s, e));
+                timer.Interval = 3000;
+                timer.Start();
+            }
 
-            // A file the app was opened with is loaded once by its extension, and then _Info is
-            // cleared so it is not loaded again.
+            // A file the app was opened with (the "Info" parameter) is loaded once by its
+            // extension, and then _Info is cleared so it is not loaded again.
+            if (parameters.TryGetValue("Info", out ProjectFileInfo info)) _Info = info;
             if (!string.IsNullOrEmpty(_Info?.Json))
             {
                 var extension = Path.GetExtension(_Info.Path);

@@ -19,6 +19,7 @@ using TRM.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Common.Constants.VPUnits;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {

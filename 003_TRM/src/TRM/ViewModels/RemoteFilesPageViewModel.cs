@@ -25,6 +25,7 @@ using TRM.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {
@@ -182,7 +183,6 @@ namespace TRM.ViewModels
 
             set
             {
-                _ShowPasswordError = value;
                 SetProperty(ref _ShowPasswordError, value);
             }
         }
@@ -383,7 +383,6 @@ namespace TRM.ViewModels
 
             set
             {
-                _AllowAction = value;
                 SetProperty(ref _AllowAction, value);
             }
         }
@@ -1758,7 +1757,6 @@ namespace TRM.ViewModels
                         break;
 
                     case "sortbydatedescending":
-                        // ModifiedDate is a string, so this orders by text, not by date value.
                         Traces = new ObservableCollection<RemoteTraceInfo>(Traces.OrderByDescending(x => x.ModifiedDate));
                         break;
 

@@ -18,6 +18,7 @@ using TRM.Events;
 using TRM.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {

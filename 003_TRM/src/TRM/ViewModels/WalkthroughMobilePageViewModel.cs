@@ -15,6 +15,7 @@ using Rg.Plugins.Popup.Extensions;
 using TRM.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {
@@ -31,6 +32,7 @@ namespace TRM.ViewModels
         public ICommand ExitCommand { get; set; }
         public ICommand CancelCommand { get; set; }
         public ICommand ChangeCheckBoxCommand { get; set; }
+        public ICommand NavigationCommand { get; set; }
         #endregion
 
         #region Public Properties
@@ -174,6 +176,7 @@ namespace TRM.ViewModels
             ExitCommand = new Command(async () => await ExitGuide());
             CancelCommand = new Command(CancelAlert);
             ChangeCheckBoxCommand = new Command(ChangeCheckBox);
+            NavigationCommand = new Command<string>(NavigationOption);
             FlyoutItems = new ObservableCollection<FlyoutPageItem>
             {
                 new FlyoutPageItem{Title= AppResources.Home, AutomationId = "MenuHome", IconSource = "\ue917", PageName = "MainPage", Id = 1},
@@ -289,6 +292,19 @@ namespace TRM.ViewModels
             if (WalkthroughId != 9)
                 PreviousWalkthroughId = WalkthroughId;
             WalkthroughId = 9;
+        }
+        /// <summary>
+        /// The page's Previous and Cancel buttons: Cancel opens the exit prompt, and on the prompt or
+        /// on step 8 (which has no prompt) leaves the guide.
+        /// </summary>
+        async void NavigationOption(string parameter)
+        {
+            if (parameter == "PreviousBtnCommand")
+                NextOption("Previous");
+            else if (IsExitAlertVisible || IsActionIconVisible)
+                await ExitGuide();
+            else
+                SkipOption("Yes");
         }
         public async Task ExitGuide()
         {

@@ -310,7 +310,9 @@ namespace TRM.ViewModels
                 await Application.Current.MainPage.Navigation.PopPopupAsync();
             }
 
-            if (Device.RuntimePlatform == Device.UWP || Device.RuntimePlatform == Device.macOS)
+            // A refused password is reported on every platform; the phone's page stays open for
+            // another try.
+            if (Device.RuntimePlatform == Device.UWP || Device.RuntimePlatform == Device.macOS || response == (int)System.Net.HttpStatusCode.Unauthorized)
             {
                 switch (response)
                 {

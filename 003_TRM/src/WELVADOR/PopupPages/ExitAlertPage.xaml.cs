@@ -7,7 +7,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace WELVADOR.PopupPages
+namespace TRM.PopupPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExitAlertPage : PopupPage

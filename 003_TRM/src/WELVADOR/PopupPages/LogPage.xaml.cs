@@ -12,9 +12,9 @@ using Fenberio.TraceViewer.Controls;
 using Fenberio.TraceViewer.Utilities;
 using Common.Localizations;
 using Common.GlobalFlags;
-using WELVADOR.ViewModels;
+using TRM.ViewModels;
 
-namespace WELVADOR.PopupPages
+namespace TRM.PopupPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LogPage : PopupPage

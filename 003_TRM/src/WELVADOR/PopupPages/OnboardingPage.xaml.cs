@@ -10,7 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
-namespace WELVADOR.PopupPages
+namespace TRM.PopupPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : PopupPage

@@ -4,10 +4,11 @@ using Rg.Plugins.Popup.Pages;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using WELVADOR.ViewModels;
+using TRM.ViewModels;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
-namespace WELVADOR.PopupPages
+namespace TRM.PopupPages
 {
     public partial class SearchFilePage : PopupPage
     {

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.Net.Wifi;
+using Fenberio.TraceViewer.Models;
+using Fenberio.TraceViewer.Utilities;
+using TRM.PopupPages;
+using TRM.ViewModels;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace TRM.Tests
+{
+    /// <summary>
+    /// Import from the device over SFTP, against the local server that .ci/sftp-device starts (user "sftp", password
+    /// $TRM_SFTP_PASSWORD, folder /tdr/ holding tests/data/device/span-a.tdr and span-b.tdr).
+    /// </summary>
+    public class ImportTests
+    {
+        // The app dials the Wi-Fi SSID as a host name (CheckSftpConnection and the first listing try), so the device's
+        // network name must lead to the device, as "localhost" leads to the local server.
+        const string Ssid = "localhost";
+
+        static string Password => Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
+            ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");
+
+        static RemoteFilesPageViewModel OpenFilesOnDevice()
+        {
+            var shell = (ShellPageMobileViewModel)Phone.Shell.BindingContext;
+            Phone.Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == 5)));
+            Phone.WaitFor(() => Phone.Popups.OfType<RemoteFilesPage>().Any());
+            return Phone.Run(() => (RemoteFilesPageViewModel)Phone.Popups.OfType<RemoteFilesPage>().Single().BindingContext);
+        }
+
+        [Fact]
+        public void DeviceFilesAreListedImportedIntoTRWeAndOpenedOntoTheGraph()
+        {
+            Phone.Start(() => WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1"));
+            Phone.Run(() => Phone.Main.WiFiSettingCommand.Execute(null));
+            var wifi = (WiFiSettingPageViewModel)Phone.Popup<WiFiSettingPage>().BindingContext;
+            Phone.Run(() => { wifi.Ssid = Ssid; wifi.Password = Password; wifi.ConnectWifiCommand.Execute(null); });
+            Phone.WaitFor(() => Phone.Main.WifiConnected);
+
+            var files = OpenFilesOnDevice();
+            Phone.WaitFor(() => files.Traces.Count == 2);
+            Assert.Equal(new[] { "span-a.tdr", "span-b.tdr" }, Phone.Run(() => files.Traces.Select(t => t.Name).OrderBy(n => n).ToArray()));
+
+            Phone.Run(() =>
+            {
+                foreach (var trace in files.Traces.ToList()) files.TapSelectFile.Execute(trace);
+                files.RemoteImportCommand.Execute(null);
+            });
+            var trwe = Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, "TRWe");
+            foreach (var name in new[] { "span-a.tdr", "span-b.tdr" })
+            {
+                Phone.WaitFor(() => File.Exists(Path.Combine(trwe, name)) && File.ReadAllText(Path.Combine(trwe, name)) == File.ReadAllText(Phone.Data("device/" + name)));
+            }
+
+            Phone.WaitFor(() => files.AllowAction && Phone.Popups.Last() is RemoteFilesPage);
+            Phone.Run(() => files.TapCommandOpen.Execute(files.Traces.Single(t => t.Name == "span-b.tdr")));
+            Phone.WaitFor(() => !Phone.Popups.Any() && Phone.Main.GraphVisibility);
+            Assert.Equal("Cable span-b", Phone.Run(() => TraceManager.Current.Traces.Single().Cable.Name));
+            Assert.Equal(2, Directory.GetFiles(trwe).Length);
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void AWrongPasswordSendsThePersonBackToTheWiFiSettingsAndIsForgotten()
+        {
+            // Connected on an earlier run; the device has since been given a new password, which the phone has joined with.
+            Phone.Start(() =>
+            {
+                WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1");
+                new TRM.Droid.Services.NetworkService().ConnectWifi(Ssid, Password).Wait();
+                Preferences.Set("Ssid", Ssid);
+                Preferences.Set("Password", "old-password");
+                Preferences.Set("IsConnected", true);
+            });
+
+            var files = OpenFilesOnDevice();
+            var wifi = (WiFiSettingPageViewModel)Phone.Popup<WiFiSettingPage>().BindingContext;
+            Assert.True(Phone.Run(() => wifi.ShowPasswordError));
+            Assert.True(Phone.Run(() => files.ShowNotConnectedStatus && !files.Traces.Any()));
+            Assert.Equal("", Preferences.Get("Password", "?"));
+
+            var sftpErrors = Phone.Run(() => LogUtil.GetLogs()).Where(l => l.LogTitle == "SFTP Connection Error").ToList();
+            var failure = Assert.Single(sftpErrors);
+            Assert.Contains(failure.Logs, l => l.Value == "Permission denied (password).");
+            Assert.Contains(failure.Logs, l => l.Key == "SSID:" && l.Value == Ssid);
+            Assert.Empty(Phone.Crashes);
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Common.Localizations;
+using Fenberio.TraceViewer.Models;
+using Fenberio.TraceViewer.PopupPages;
+using Fenberio.TraceViewer.Utilities;
+using TRM.Models;
+using TRM.PopupPages;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TRM.Tests
+{
+    /// <summary>Launch jobs: onboarding, the app guide, exit by the back button, opening the app with a file.</summary>
+    public class LaunchJobsTests
+    {
+        [Fact]
+        public void FirstLaunchShowsTheSlidesThenTheGuideAndNotAgain()
+        {
+            var root = Directory.CreateTempSubdirectory("trm-phone-").FullName;
+            Phone.Start(() => Preferences.Set("ShowOnboarding", true), root: root);
+            var onboarding = Phone.Popup<OnboardingPage>();
+            var slides = Phone.Run(() => ((IEnumerable<Onboarding>)onboarding.FindByName<CarouselView>("PortraitView").ItemsSource).Select(s => s.Title));
+            Assert.Equal(new[] { AppResources.Graph, AppResources.Trace, AppResources.Menu }, slides);
+
+            Tap(onboarding, AppResources.Next);
+            Tap(onboarding, AppResources.Next);
+            // Continue replaces Next on the last slide once the carousel renderer reports the slide.
+            Phone.Run(() => All(onboarding).OfType<Button>().Single(b => b.Text == AppResources.Continue).SendClicked());
+            Phone.Popup<WalkthroughPageMobile>();
+
+            // Next launch, with the preferences as this run left them.
+            var (onboard, guide) = Phone.Run(() => (Preferences.Get("ShowOnboarding", true), Preferences.Get("ToggleWalkthrough", true)));
+            Phone.Start(() => { Preferences.Set("ShowOnboarding", onboard); Preferences.Set("ToggleWalkthrough", guide); }, root: root);
+            Phone.Popup<WalkthroughPageMobile>();
+            Assert.DoesNotContain(Phone.Run(() => Phone.Popups.ToList()), p => p is OnboardingPage);
+            Assert.True(Phone.Crashes.Count == 0, string.Join("\n", Phone.Crashes));
+        }
+
+        [Fact]
+        public void GuideStepsForwardAndBackAndGotItLeavesIt()
+        {
+            Phone.Start(() => Preferences.Set("ToggleWalkthrough", true));
+            var guide = Phone.Popup<WalkthroughPageMobile>();
+            var shown = new List<string> { Message(guide) };
+            Assert.False(Phone.Run(() => guide.FindByName<Button>("PreviousBtn").IsVisible));
+            Tap(guide, "NextBtn");
+            Tap(guide, "PreviousBtn");
+            Assert.Equal(shown[0], Message(guide));
+
+            for (var step = 2; step <= 8; step++)
+            {
+                Tap(guide, "NextBtn");
+                shown.Add(Message(guide));
+            }
+            Assert.Equal(8, shown.Distinct().Count());
+            Tap(guide, "Got it");
+            Phone.WaitFor(() => Phone.Popups.Count == 0);
+            Assert.True(Phone.Crashes.Count == 0, string.Join("\n", Phone.Crashes));
+        }
+
+        [Fact]
+        public void GuideFromSystemSettingsIsSkippedAndLeftByTheBackButton()
+        {
+            Phone.Start();
+            Phone.Run(() =>
+            {
+                var shell = (ViewModels.ShellPageMobileViewModel)Phone.Shell.BindingContext;
+                shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.PageName == "SystemSettingPage"));
+            });
+            Tap(Phone.Popup<SystemSettingPage>(), "App Guide");
+            Confirm(Phone.Popup<CustomAlertPageMobile>());
+            var guide = Phone.Popup<WalkthroughPageMobile>();
+
+            Tap(guide, "CancelBtn");
+            Assert.Equal("Are you sure you want to exit the guide?", Message(guide));
+            Phone.Run(() => Phone.Activity.OnBackPressed());
+            Phone.WaitFor(() => !Phone.Popups.Contains(guide));
+            Assert.True(Phone.Crashes.Count == 0, string.Join("\n", Phone.Crashes));
+        }
+
+        [Fact]
+        public void BackOnTheMainPageAsksAndConfirmEndsTheApp()
+        {
+            var kills = 0;
+            global::Android.OS.Process.Killed += _ => kills++;
+            Phone.Start();
+
+            Phone.Run(() => Phone.Activity.OnBackPressed());
+            var alert = Phone.Popup<CustomAlertPageMobile>();
+            Assert.Contains(Phone.Run(() => alert.FindByName<Label>("messageLbl").Text), new[] { AppResources.MobileCloseConfirmation, AppResources.MobileCloseConfimationAlternative });
+            Phone.Run(() => Phone.Activity.OnBackPressed());   // back with the popup open closes it
+            Phone.WaitFor(() => Phone.Popups.Count == 0);
+
+            Phone.Run(() => Phone.Activity.OnBackPressed());
+            TapLabel(Phone.Popup<CustomAlertPageMobile>(), "CancelBtn");
+            Phone.WaitFor(() => Phone.Popups.Count == 0);
+            Assert.Equal(0, kills);
+
+            Phone.Run(() => Phone.Activity.OnBackPressed());
+            Confirm(Phone.Popup<CustomAlertPageMobile>());
+            Phone.WaitFor(() => kills == 1);
+            Assert.True(Phone.Crashes.Count == 0, string.Join("\n", Phone.Crashes));
+        }
+
+        [Fact]
+        public void OpenWithAFileShowsItsTraceAndDisplayTraceLoadsMore()
+        {
+            var feeder = Phone.Data("traces/feeder.tdr");
+            // A new process starts without traces.
+            Phone.Start(() => TraceManager.Current.Traces?.Clear(), new Intent(Intent.ActionView) { Data = global::Android.Net.Uri.FromFile(new Java.IO.File(feeder)) });
+            Phone.WaitFor(() => TraceManager.Current.Traces?.Count == 1 && Phone.Main.GraphVisibility);
+
+            var saved = Path.Combine(global::Android.App.Application.Context.FilesDir.Path, "saved.trw");
+            File.WriteAllText(saved, Phone.Run(() => Utilities.ProjectUtil.GetProjectJson(ProjectManager.Current.Project)));
+            Display(Phone.Data("traces/drop-v2.tdr"));
+            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 2);
+            Display(saved);
+            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1 && Phone.Main.Title == "saved");
+            Assert.True(Phone.Crashes.Count == 0, string.Join("\n", Phone.Crashes));
+        }
+
+        static void Display(string path) =>
+            Phone.Run(() => ((App)Xamarin.Forms.Application.Current).DisplayTrace(new ProjectFileInfo { Path = path, Json = File.ReadAllText(path) }));
+
+        static string Message(Page guide) => Phone.Run(() => guide.FindByName<Label>("MessageLbl").Text);
+
+        /// <summary>Taps the visible button with this x:Name or text.</summary>
+        static void Tap(Element page, string nameOrText) => Phone.Run(() =>
+            All(page).OfType<Button>().First(b => b.IsVisible && (b.Text == nameOrText || b.StyleId == nameOrText)).SendClicked());
+
+        static void TapLabel(Page page, string name) => Phone.Run(() =>
+        {
+            var label = page.FindByName<Label>(name);
+            foreach (var tap in label.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(label);
+        });
+
+        static void Confirm(Page alert) => TapLabel(alert, "ConfirmBtn");
+
+        static IEnumerable<Element> All(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+    }
+}
