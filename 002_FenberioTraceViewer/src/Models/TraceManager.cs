@@ -42,7 +42,7 @@ namespace Fenberio.TraceViewer.Models
         /// <summary>
         /// Valid velocity-factor range as a fraction of light speed; see IsVpValid.
         /// </summary>
-        private const float VP_MIN = 0.001f;
+        private const double VP_MIN = 0.001;
         private const double VP_MAX = 1.0;
         private const string VP_INPUT_UNIT_METRIC = "m/µs";
         private const string VP_INPUT_UNIT_IMPERIAL = "f/µs";
@@ -541,7 +541,7 @@ namespace Fenberio.TraceViewer.Models
                 }
             }
 
-            if (traceEventEOC != null && traceEventEOC.TimeToEventAdjusted > XMin)
+            if (traceEventEOC != null && traceEventEOC.TimeToEventAdjusted > XMax)
             {
                 // Extend the overall viewport out to the last event.
                 XMax = traceEventEOC.TimeToEventAdjusted;
