@@ -16,6 +16,8 @@ var root = Environment.GetEnvironmentVariable("ANDROID_DATA_ROOT") ?? Path.Combi
 Application.Context = new Application(root);
 // ApplicationData (the app's database) lies in the app's files folder, as on the phone.
 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Application.Context.FilesDir.Path, ".config")).FullName);
+// Runs here point the app's device address at this machine.
+if (!Xamarin.Essentials.Preferences.ContainsKey("DeviceAddress")) Xamarin.Essentials.Preferences.Set("DeviceAddress", "127.0.0.1");
 Looper.PrepareMainLooper();
 Looper.MainLooper.UnhandledException += e => Console.Error.WriteLine("Unhandled on the main thread: " + e);
 Looper.MainLooper.Post(() => Activity.Launch(launcher));

@@ -35,7 +35,12 @@ namespace TRM.Tests
         [Fact]
         public void DeviceFilesAreListedImportedIntoTRWeAndOpenedOntoTheGraph()
         {
-            Phone.Start(() => WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1"));
+            Phone.Start(() =>
+            {
+                // As in a new process: no traces left by an earlier test (TraceManager needs a started app).
+                if (Xamarin.Forms.Application.Current != null) TraceManager.Current.Traces.Clear();
+                WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1");
+            });
             Phone.Run(() => Phone.Main.WiFiSettingCommand.Execute(null));
             var wifi = (WiFiSettingPageViewModel)Phone.Popup<WiFiSettingPage>().BindingContext;
             Phone.Run(() => { wifi.Ssid = Ssid; wifi.Password = Password; wifi.ConnectWifiCommand.Execute(null); });
