@@ -108,6 +108,12 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (page == null) return;
             Attach(page);
+            if (page is IFlyoutPageController flyout)
+            {
+                // As the flyout renderer does: the detail fills the screen, the flyout slides over most of it.
+                flyout.DetailBounds = new Rectangle(Point.Zero, ScreenSize);
+                flyout.FlyoutBounds = new Rectangle(0, 0, ScreenSize.Width * 0.8, ScreenSize.Height);
+            }
             page.Layout(new Rectangle(Point.Zero, ScreenSize));
         }
     }

@@ -40,6 +40,15 @@ namespace TRM.Tests
         /// </summary>
         public static MainActivity Start(Action before = null, Intent intent = null, string root = null)
         {
+            if (Xamarin.Forms.Application.Current != null)
+            {
+                // A new launch is a new process on the phone: the app's static state starts afresh.
+                foreach (var type in new[] { typeof(Fenberio.TraceViewer.Models.TraceManager), typeof(Models.ProjectManager), typeof(Fenberio.TraceViewer.Utilities.LogUtil), typeof(ViewModels.CalloutViewModel) })
+                {
+                    Run(() => type.TypeInitializer?.Invoke(null, null));
+                }
+            }
+            lock (Crashes) Crashes.Clear();
             Application.Context = new Application(root ?? Directory.CreateTempSubdirectory("trm-phone-").FullName);
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Application.Context.FilesDir.Path, ".config")).FullName);
             Run(() =>

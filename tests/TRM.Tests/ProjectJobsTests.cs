@@ -1,25 +1,34 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.PopupPages;
+using TRM.Models;
 using TRM.PopupPages;
 using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace TRM.Tests
 {
-    /// <summary>Issue 8, jobs 1-4: open a trace, open a project, new project, save a project, from the "+" menu.</summary>
+    /// <summary>Issue 8, jobs 1-4 from the main page's "+" menu: add a trace, open a project, new project, save the project.</summary>
     public class ProjectJobsTests
     {
+        /// <summary>A fresh start; the app's static managers, left from an earlier start in this process, are emptied first.</summary>
+        static void Start() => Phone.Start(() =>
+        {
+            if (Application.Current == null) return;
+            TraceManager.Current.Traces.Clear();
+            ProjectManager.Current.Project = new Project();
+        });
+
         static string TRWe => Path.Combine(Phone.Activity.GetExternalFilesDir(null).AbsolutePath, "TRWe");
 
-        static int TraceCount => Phone.Run(() => TraceManager.Current.Traces.Count);
-
-        static T Find<T>(Element root, string automationId) where T : VisualElement
+        static T Find<T>(Element root, string automationId = null) where T : VisualElement
         {
-            if (root is T view && view.AutomationId == automationId) return view;
+            if (root is T view && (automationId == null || view.AutomationId == automationId)) return view;
             foreach (var child in ((IElementController)root).LogicalChildren)
             {
                 var found = Find<T>(child, automationId);
@@ -30,7 +39,7 @@ namespace TRM.Tests
 
         static void Tap(View view) => Phone.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
-        /// <summary>Taps "+" on the main page and then the menu entry with this id.</summary>
+        /// <summary>Taps "+" on the main page, then the menu entry with this id.</summary>
         static void Menu(string entry)
         {
             Tap(Phone.Run(() => Find<Frame>(Phone.MainPage, "AddTab")));
@@ -38,118 +47,152 @@ namespace TRM.Tests
             Phone.Run(() => ((CustomMenuPageViewModel)menu.BindingContext).MenuData.First(m => m.AutomationId == entry).ClickEvent.Execute(null));
         }
 
-        static string TitleShown => Phone.Run(() => Find<Label>(NavigationPage.GetTitleView(Phone.MainPage), "ProjectTitleLbl").Text);
-
-        /// <summary>Pixels of the trace's own colour in the last paint of the main page's graph.</summary>
-        static int TracePixels(TdrTrace trace) => Phone.Run(() =>
+        /// <summary>Types the name, if any, into the alert on top and taps its confirm button.</summary>
+        static CustomAlertPageMobile Confirm(string name = null)
         {
-            var image = Phone.MainPage.FindByName<Fenberio.TraceViewer.Views.GraphPage>("DetailGraphMobile").LastSnapshot;
-            if (image == null) return 0;
-            using (var bitmap = SkiaSharp.SKBitmap.FromImage(image))
-            {
-                var c = trace.Trace.TraceColor;
-                return bitmap.Pixels.Count(p => p.Red == c.R && p.Green == c.G && p.Blue == c.B);
-            }
-        });
+            var alert = Phone.Popup<CustomAlertPageMobile>();
+            if (name != null) Phone.Run(() => alert.FindByName<Entry>("TextCustomEntry").Text = name);
+            Tap(alert.FindByName<Label>("ConfirmBtn"));
+            return alert;
+        }
 
-        /// <summary>Loads a trace through the trace list's add button (the system picker).</summary>
+        /// <summary>Picks the file at the trace list's own add button (the system picker).</summary>
         static void AddThroughTraceList(string file)
         {
-            var count = TraceCount;
+            var count = Phone.Run(() => TraceManager.Current.Traces.Count);
             FilePicker.Enqueue(Phone.Data(file));
             Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn").SendClicked());
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == count + 1);
         }
 
-        [Fact]
-        public void OpenTraceFromFilesPageShowsItAndKeepsACopy()
+        /// <summary>Opens a project from the .trw tab of the files page ("+" → open project).</summary>
+        static void OpenProject(string name, bool confirm)
         {
-            Phone.Start();
+            Menu("BtnFileOpenTrw");
+            var files = Phone.Popup<FilesPage>();
+            var vm = Phone.Run(() => (FilesPageViewModel)files.BindingContext);
+            Phone.WaitFor(() => vm.IsSelectedTabTrw && vm.TrwList.Any(f => f.Name == name));
+            Phone.Run(() => vm.TapCommandOpen.Execute(vm.TrwList.First(f => f.Name == name)));
+            if (confirm) Confirm();
+            Phone.WaitFor(() => Phone.Popups.Count == 0);
+        }
+
+        static string[] Listed => Phone.Run(() => ((IEnumerable)Find<CollectionView>(Phone.MainPage, "TraceListMobileCv").ItemsSource).Cast<TdrTrace>().Select(t => t.FileName).ToArray());
+
+        static string Title => Phone.Run(() => Find<Label>(NavigationPage.GetTitleView(Phone.MainPage), "ProjectTitleLbl").Text);
+
+        /// <summary>Pixels of each trace's own colour on the main page's graph, laid out to the screen and painted.</summary>
+        static int[] GraphPixels() => Phone.Run(() =>
+        {
+            HeadlessPlatform.ShowFullScreen(Phone.MainPage);
+            var graph = Phone.MainPage.FindByName<Fenberio.TraceViewer.Views.GraphPage>("DetailGraphMobile");
+            graph.InvalidateSurface();
+            using (var bitmap = SkiaSharp.SKBitmap.FromImage(graph.LastSnapshot))
+            {
+                return TraceManager.Current.Traces.Select(t => t.Trace.TraceColor)
+                    .Select(c => bitmap.Pixels.Count(p => p.Red == c.R && p.Green == c.G && p.Blue == c.B)).ToArray();
+            }
+        });
+
+        [Fact]
+        public void AddTraceFileFromFilesPageShowsItKeepsACopyAndSetsTheVp()
+        {
+            Start();
             Menu("BtnFileOpenTdr");
             var files = Phone.Popup<FilesPage>();
             Assert.True(Phone.Run(() => ((FilesPageViewModel)files.BindingContext).IsSelectedTabTdr));
             Tap(Phone.Run(() => files.FindByName<View>("BrowseTdrFrame")));
-            var filter = Phone.Popup<CustomFilterPage>();
+            var where = Phone.Popup<CustomFilterPage>();
             FilePicker.Enqueue(Phone.Data("traces/feeder.tdr"));
-            Tap(Phone.Run(() => filter.FindByName<View>("BrowseOtherStk")));
+            Tap(Phone.Run(() => where.FindByName<View>("BrowseOtherStk")));
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1 && Phone.Popups.Count == 0);
 
-            var trace = Phone.Run(() => TraceManager.Current.Traces[0]);
-            System.Console.WriteLine("pixels " + TracePixels(trace) + " vp " + Phone.Run(() => Phone.Main.Vp) + " title " + TitleShown);
-            Assert.True(File.Exists(Path.Combine(TRWe, "feeder.tdr")));
-            Assert.Equal(0.7, Phone.Run(() => TraceManager.Vp));
+            Assert.Equal(new[] { "feeder.tdr" }, Listed);
+            Assert.True(GraphPixels()[0] > 0);
+            Assert.Equal(File.ReadAllText(Phone.Data("traces/feeder.tdr")), File.ReadAllText(Path.Combine(TRWe, "feeder.tdr")));
+            Assert.Equal("0.700", Phone.Run(() => Phone.Main.Vp));
             Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
-        public void TraceListAddButtonLoadsBothFormats()
+        public void TraceListAddButtonLoadsAV2Trace()
         {
-            Phone.Start();
-            AddThroughTraceList("traces/feeder.tdr");
+            Start();
             AddThroughTraceList("traces/drop-v2.tdr");
-            System.Console.WriteLine(string.Join(",", Phone.Run(() => TraceManager.Current.Traces.Select(t => t.FileName + ":" + t.Trace.Data.Length + ":" + TracePixels(t)).ToList())));
+
+            Assert.Equal(new[] { "drop-v2.tdr" }, Listed);
+            Assert.True(GraphPixels()[0] > 0);
+            Assert.False(Phone.Run(() => Find<ActivityIndicator>(Phone.MainPage).IsRunning));
+            Assert.Equal("0.700", Phone.Run(() => Phone.Main.Vp));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
         public void OpenProjectReplacesTracesNotesAndVp()
         {
-            Phone.Start();
+            Start();
             Directory.CreateDirectory(TRWe);
             File.Copy(Phone.Data("project-jobs/span.trw"), Path.Combine(TRWe, "span.trw"));
             AddThroughTraceList("traces/feeder.tdr");
 
-            Menu("BtnFileOpenTrw");
-            var files = Phone.Popup<FilesPage>();
-            var vm = Phone.Run(() => (FilesPageViewModel)files.BindingContext);
-            Phone.WaitFor(() => vm.IsSelectedTabTrw && vm.TrwList.Count == 1);
-            Phone.Run(() => vm.TapCommandOpen.Execute(vm.TrwList[0]));
-            Confirm();
-            Phone.WaitFor(() => Phone.Popups.Count == 0);
-            System.Console.WriteLine(string.Join(",", Phone.Run(() => TraceManager.Current.Traces.Select(t => t.FileName + ":" + TracePixels(t)).ToList())) + " vp " + Phone.Run(() => Phone.Main.Vp) + " title " + TitleShown + " notes " + Phone.Run(() => Phone.Main.ProjectNotes));
+            OpenProject("span.trw", confirm: true);
+
+            Assert.Equal(new[] { "span-a.tdr" }, Listed);
+            Assert.True(GraphPixels()[0] > 0);
+            Assert.Equal("span", Title);
+            Assert.Equal("0.660", Phone.Run(() => Phone.Main.Vp));
+            Assert.Equal(("Span survey", "North yard", "Checked"), Phone.Run(() => (Phone.Main.ProjectNotes, Phone.Main.HeaderNotes, Phone.Main.FooterNotes)));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
         public void NewProjectClearsTracesAndNotes()
         {
-            Phone.Start();
+            Start();
             Directory.CreateDirectory(TRWe);
             File.Copy(Phone.Data("project-jobs/span.trw"), Path.Combine(TRWe, "span.trw"));
-            Menu("BtnFileOpenTrw");
-            var files = Phone.Popup<FilesPage>();
-            var vm = Phone.Run(() => (FilesPageViewModel)files.BindingContext);
-            Phone.WaitFor(() => vm.TrwList.Count == 1);
-            Phone.Run(() => vm.TapCommandOpen.Execute(vm.TrwList[0]));
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1 && Phone.Popups.Count == 0);
-            System.Console.WriteLine("before vp " + Phone.Run(() => Phone.Main.Vp) + " title " + TitleShown + " notes " + Phone.Run(() => Phone.Main.ProjectNotes));
+            OpenProject("span.trw", confirm: false);
+            Assert.Equal("span", Title);
 
             Menu("BtnFileNew");
             Confirm();
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 0);
-            System.Console.WriteLine("after vp " + Phone.Run(() => Phone.Main.Vp) + " title " + TitleShown + " notes " + Phone.Run(() => Phone.Main.ProjectNotes) + " graph " + Phone.Run(() => Phone.Main.GraphVisibility));
-        }
 
-        /// <summary>Answers the alert on top: types the name (if given) and taps confirm.</summary>
-        static void Confirm(string name = null)
-        {
-            var alert = Phone.Popup<CustomAlertPageMobile>();
-            if (name != null) Phone.Run(() => alert.FindByName<Entry>("TextCustomEntry").Text = name);
-            Tap(alert.FindByName<Label>("ConfirmBtn"));
+            Assert.Empty(Listed);
+            Assert.True(Phone.Run(() => Phone.MainPage.FindByName<Label>("TraceEmptyStatus").IsVisible));
+            Assert.Equal("New Project", Title);
+            Assert.All(Phone.Run(() => new[] { Phone.Main.ProjectNotes, Phone.Main.HeaderNotes, Phone.Main.FooterNotes }), n => Assert.True(string.IsNullOrEmpty(n)));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
-        public void SaveProjectWritesTrwThatOpensAgain()
+        public void SaveProjectAsksANameWritesTheTrwAndItOpensAgain()
         {
-            Phone.Start();
-            FilePicker.Enqueue(Phone.Data("traces/feeder.tdr"));
-            Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn").SendClicked());
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1);
+            Start();
+            // Picked from a file without an extension, as the picker allows: the save must still work.
+            AddThroughTraceList("project-jobs/feeder");
 
+            var toasts = global::Android.Widget.Toast.Shown.Count;
             Menu("BtnFileSave");
             Confirm();
+            var prompt = Confirm();
+            Assert.Same(prompt, Phone.Popup<CustomAlertPageMobile>());
             Confirm("span");
-            Phone.WaitFor(() => global::Android.Widget.Toast.Shown.Contains("Saved to Files"));
-            var json = File.ReadAllText(Path.Combine(TRWe, "span.trw"));
-            System.Console.WriteLine(json);
+            Phone.WaitFor(() => ProjectManager.Current.Project.ProjectFilePath != null);
+            Assert.Contains("Saved to Files", global::Android.Widget.Toast.Shown.Skip(toasts));
+            Assert.Equal(new[] { "span.trw" }, Directory.GetFiles(TRWe).Select(Path.GetFileName));
+            Assert.Equal("span", Title);
+
+            var saved = Phone.Run(() => TraceManager.Current.Traces.Single());
+            Menu("BtnFileNew");
+            Confirm();
+            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 0);
+            OpenProject("span.trw", confirm: false);
+            var opened = Phone.Run(() => TraceManager.Current.Traces.Single());
+            Assert.Equal((saved.FileName, saved.Cable.Vp, saved.Trace.Events.Count()), (opened.FileName, opened.Cable.Vp, opened.Trace.Events.Count()));
+            Assert.Equal(saved.Trace.Data, opened.Trace.Data);
+            Assert.Equal(("span", "0.700"), (Title, Phone.Run(() => Phone.Main.Vp)));
+            Assert.Empty(Phone.Crashes);
         }
     }
 }

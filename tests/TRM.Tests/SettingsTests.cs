@@ -1,130 +1,296 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using Android.Locations;
 using Android.Net.Wifi;
+using Fenberio.TraceViewer.Models;
+using Fenberio.TraceViewer.Utilities;
+using Fenberio.TraceViewer.Views;
+using Prism.Navigation;
+using TRM.ContentViews;
 using TRM.PopupPages;
+using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TRM.Tests
 {
+    /// <summary>
+    /// The settings jobs: Wi-Fi, system settings, project settings, the log viewer, tips and help. The device's SFTP
+    /// server is the one .ci/sftp-device starts (user "sftp", password $TRM_SFTP_PASSWORD) at the device address 127.0.0.1.
+    /// </summary>
     public class SettingsTests
     {
-        readonly ITestOutputHelper _out;
-        public SettingsTests(ITestOutputHelper o) { _out = o; }
+        static string DevicePassword => Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
+            ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");
 
-        static T Find<T>(Element root, string automationId) where T : VisualElement
+        const string ConnectedIcon = "\ue925";
+
+        [Fact]
+        public void WiFiIndicatorJoinsTheDeviceNetworkAndThePollShowsItConnected()
         {
-            var stack = new Stack<Element>(new[] { root });
-            while (stack.Count > 0)
+            WifiManager.SetNetworkInRange("localhost", DevicePassword, "127.0.0.1");
+            Phone.Start();
+            // What the indicator was told: on which thread, and whether it was told "connected".
+            var told = new List<(bool MainThread, bool Connected)>();
+            Phone.Run(() => Phone.Main.PropertyChanged += (s, e) => { if (e.PropertyName == "WifiIconMobile") lock (told) told.Add((MainThread.IsMainThread, Phone.Main.WifiConnected)); });
+            // Prism calls OnNavigatedTo on every return to the main page.
+            Phone.Run(() => { Phone.Main.OnNavigatedTo(new NavigationParameters()); Phone.Main.OnNavigatedTo(new NavigationParameters()); });
+            var indicator = Phone.Run(() => Find<Button>(NavigationPage.GetTitleView(Phone.MainPage), "WifiMobileBtn"));
+            try
             {
-                var e = stack.Pop();
-                if (e is T t && t.AutomationId == automationId) return t;
-                foreach (var c in ((IElementController)e).LogicalChildren) stack.Push(c);
+                Tap(indicator);
+                var page = Phone.Popup<WiFiSettingPage>();
+                Phone.Run(() =>
+                {
+                    Find<Entry>(page, "WiFiSsidMobileEntry").Text = "localhost";
+                    Find<Entry>(page, "PasswordMobileEntry").Text = DevicePassword;
+                });
+                Tap(Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn")));
+                Phone.WaitFor(() => !Phone.Popups.Any());
+                Assert.Equal(("localhost", DevicePassword), (Preferences.Get("Ssid", ""), Preferences.Get("Password", "")));
+
+                Phone.WaitFor(() => indicator.Text == ConnectedIcon);
+                Thread.Sleep(3500);
+                lock (told)
+                {
+                    Assert.All(told, t => Assert.True(t.MainThread));
+                    Assert.Single(told, t => t.Connected);
+                }
+                Assert.Empty(Phone.Crashes);
             }
-            throw new InvalidOperationException(automationId + " not found");
+            finally
+            {
+                // The person walks away from the device, so this page's poll ends disconnected.
+                WifiManager.SetNetworkInRange("elsewhere", "-", "10.9.8.7");
+                Phone.WaitFor(() => indicator.Text != ConnectedIcon);
+            }
         }
 
-        static void Tap(Button b) => Phone.Run(() => b.SendClicked());
-
-        static IEnumerable<Element> All(Element root)
+        [Fact]
+        public void WiFiSettingsRefuseLocationOffEmptyFieldsWrongPasswordsAndADeviceThatRefusesThePassword()
         {
-            var stack = new Stack<Element>(new[] { root });
-            while (stack.Count > 0)
+            WifiManager.SetNetworkInRange("localhost", "radio-only-pw", "127.0.0.1");
+            Phone.Start();
+            var indicator = Phone.Run(() => Find<Button>(NavigationPage.GetTitleView(Phone.MainPage), "WifiMobileBtn"));
+            try
             {
-                var e = stack.Pop();
-                yield return e;
-                foreach (var c in ((IElementController)e).LogicalChildren) stack.Push(c);
+                // Location off: the alert's Allow opens the location settings instead of the Wi-Fi page.
+                LocationManager.LocationEnabled = false;
+                Tap(indicator);
+                var alert = Phone.Popup<Fenberio.TraceViewer.PopupPages.CustomAlertPageMobile>();
+                TapView(Phone.Run(() => Find<Label>(alert, "ConfirmBtn")));
+                Phone.WaitFor(() => global::Android.App.Activity.StartedIntents.Any(i => i.Intent.Action == global::Android.Provider.Settings.ActionLocationSourceSettings));
+                Phone.WaitFor(() => !Phone.Popups.Any());
+            }
+            finally
+            {
+                LocationManager.LocationEnabled = true;
+            }
+
+            Tap(indicator);
+            var page = Phone.Popup<WiFiSettingPage>();
+            var ssid = Phone.Run(() => Find<Entry>(page, "WiFiSsidMobileEntry"));
+            var password = Phone.Run(() => Find<Entry>(page, "PasswordMobileEntry"));
+            var connect = Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn"));
+            // An empty SSID: Connect stays off and nothing is joined or stored.
+            Phone.Run(() => password.Text = "radio-only-pw");
+            Tap(connect);
+            Assert.False(Phone.Run(() => connect.IsEnabled));
+            Assert.Equal(new Page[] { page }, Phone.Run(() => Phone.Popups.ToArray()));
+            Assert.Equal("", Preferences.Get("Password", ""));
+
+            // A wrong password: the page stays open with its invalid-password notice.
+            Phone.Run(() => { ssid.Text = "localhost"; password.Text = "wrong-password"; });
+            Tap(connect);
+            Phone.WaitFor(() => ((WiFiSettingPageViewModel)page.BindingContext).ShowPasswordError && Phone.Popups.Last() == page);
+
+            // The radio joins, but the device refuses the password: the poll clears it and stays disconnected.
+            Phone.Run(() => password.Text = "radio-only-pw");
+            Tap(connect);
+            Phone.WaitFor(() => !Phone.Popups.Any());
+            Phone.WaitFor(() => Preferences.Get("Password", "x") == "", 15);
+            Assert.NotEqual(ConnectedIcon, Phone.Run(() => indicator.Text));
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void SystemSettingsRedrawGraphAndListsInTheNewUnitsAndKeepThemAfterARestart()
+        {
+            var root = Directory.CreateTempSubdirectory("trm-settings-").FullName;
+            Phone.Start(root: root);
+            try
+            {
+                var row = LoadFeeder();
+                var time = Phone.Run(() => EventTimes(row).First());
+                Assert.EndsWith(" ns", Phone.Run(() => time.Text));
+                var graph = Phone.Run(() => Phone.MainPage.FindByName<GraphPage>("DetailGraphMobile"));
+                Phone.WaitFor(() => graph.LastSnapshot != null);
+                var before = Phone.Run(() => graph.LastSnapshot);
+
+                Menu(3);
+                var page = Phone.Popup<SystemSettingPage>();
+                TapView(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
+                Phone.Run(() => Find<Switch>(page, "GridlinesSwitch").IsToggled = false);
+                // Below the least count: the entry takes 5 when it loses focus.
+                Type(Phone.Run(() => Find<Entry>(page, "XLabelCountEntry")), "3");
+                Phone.WaitFor(() => time.Text == "3.4 ft");
+                Phone.WaitFor(() => graph.LastSnapshot != before);
+
+                Phone.Start(root: root);
+                Menu(3);
+                page = Phone.Popup<SystemSettingPage>();
+                Assert.Equal((true, false, "5"), Phone.Run(() => (Find<RadioButton>(page, "FeetRadio").IsChecked, Find<Switch>(page, "GridlinesSwitch").IsToggled, Find<Entry>(page, "XLabelCountEntry").Text)));
+                Assert.Empty(Phone.Crashes);
+            }
+            finally
+            {
+                // The choices are cached for the whole process; later tests start from the defaults.
+                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Nanoseconds;
+                TraceManager.XLabelCount = 10;
             }
         }
+
+        [Fact]
+        public void ProjectSettingsRefuseAVpOutOfRangeAndHandTheVpAndNotesToTheProject()
+        {
+            Phone.Start();
+            var (vpUnit, vp, displayVp) = (TraceManager.VpUnit, TraceManager.Vp, TraceManager.DisplayVp);
+            try
+            {
+                var cell = LoadFeeder();
+                Menu(2);
+                var page = Phone.Popup<ProjectSettingPage>();
+                var entry = Phone.Run(() => Find<TRM.Controls.OutlinedEntryControl>(page, "VpMobileEntry"));
+                var save = Phone.Run(() => Find<Button>(page, "SaveMobileBtn"));
+                Phone.Run(() => { Focus(entry, true); entry.Text = "1.5"; });
+                Assert.Equal((Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"], Phone.Run(() => entry.BorderColor));
+                Assert.False(Phone.Run(() => save.IsEnabled));
+
+                Phone.Run(() => { entry.Text = "0.75"; Focus(entry, false); });
+                TapView(Phone.Run(() => Find<RadioButton>(page, "MetrePerNanoSecondRadio")));
+                Assert.Equal("224.844", Phone.Run(() => entry.Text));
+                Phone.Run(() =>
+                {
+                    Find<Editor>(page, "ProjectNotesFloatingInput").Text = "Feeder run 3";
+                    Find<Editor>(page, "HeaderNotesFloatingInput").Text = "Site A";
+                    Find<Editor>(page, "FooterNotesFloatingInput").Text = "Checked by J";
+                });
+                Tap(save);
+                Phone.WaitFor(() => !Phone.Popups.Any());
+
+                var project = Phone.Run(() => TRM.Models.ProjectManager.Current.Project);
+                Assert.Equal(("Feeder run 3", "Site A", "Checked by J"), (project.ProjectNotes, project.HeaderNotes, project.FooterNotes));
+                Phone.WaitFor(() => cell.Descendants().OfType<Label>().Any(l => l.Text == "224.844"));
+                Assert.Contains("224.844 m/µs", Phone.Run(() => TraceUtil.Viewport.UnitsName));
+                Assert.Empty(Phone.Crashes);
+            }
+            finally
+            {
+                (TraceManager.VpUnit, TraceManager.Vp, TraceManager.DisplayVp) = (vpUnit, vp, displayVp);
+            }
+        }
+
+        [Fact]
+        public void LogPageListsTheStoredRowsAndDownloadWritesThemToDownloads()
+        {
+            Phone.Start();
+            Menu(3);
+            var settings = Phone.Popup<SystemSettingPage>();
+            Tap(Phone.Run(() => Find<Button>(settings, "OpenLogsBtn")));
+            var page = Phone.Popup<LogPage>();
+            var list = Phone.Run(() => Find<StackLayout>(page, "LogItemList"));
+            Phone.WaitFor(() => list.Descendants().OfType<Label>().Any(l => l.Text == "App Launched"));
+
+            Tap(Phone.Run(() => Find<Button>(page, "DownloadBtn")));
+            var downloads = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads).Path;
+            var file = Assert.Single(Directory.GetFiles(downloads));
+            Assert.Matches(@"^log_\d{4}-\d\d-\d\d \d\d_\d\d_\d\d\.log$", Path.GetFileName(file));
+            var rows = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Fenberio.TraceViewer.DbModels.LogDataModel>>(File.ReadAllText(file));
+            Assert.Contains(rows, r => r.LogTitle == "App Status" && r.Logs.Single().Value == "App Launched");
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void ClosedTipStaysHiddenAfterARestartUntilSystemSettingsTurnTipsOn()
+        {
+            var root = Directory.CreateTempSubdirectory("trm-settings-").FullName;
+            Phone.Start(root: root);
+            var tip = Phone.Run(() => Phone.MainPage.Descendants().OfType<CalloutView>().Single());
+            Assert.True(Phone.Run(() => tip.IsVisible));
+            Tap(Phone.Run(() => Find<Button>(tip, "BtnCalloutCross")));
+            Assert.False(Phone.Run(() => tip.IsVisible));
+
+            Phone.Start(root: root);
+            tip = Phone.Run(() => Phone.MainPage.Descendants().OfType<CalloutView>().Single());
+            Assert.False(Phone.Run(() => tip.IsVisible));
+            Menu(3);
+            var settings = Phone.Popup<SystemSettingPage>();
+            var tips = Phone.Run(() => Find<Switch>(settings, "TipsSwitch"));
+            Assert.False(Phone.Run(() => tips.IsToggled));
+            Phone.Run(() => tips.IsToggled = true);
+            Assert.True(Phone.Run(() => tip.IsVisible));
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void ShellFooterLinkAndHelpPageOpenTheWebAddressInTheBrowser()
+        {
+            Phone.Start();
+            var opened = Browser.Opened.Count;
+            TapView(Phone.Run(() => (View)Find<Label>(Phone.Shell.Flyout, "LblMobileAppLink").Parent));
+            Phone.Run(() => Phone.Main.HelpSettingCommand.Execute(null));
+            var help = Phone.Popup<HelpSettingPage>();
+            var link = Phone.Run(() => Find<Label>(help, "LblApplicationLink"));
+            TapView(link);
+            var url = "http://" + Phone.Run(() => link.Text) + "/";
+            Phone.WaitFor(() => Browser.Opened.Count == opened + 2);
+            Assert.Equal(new[] { url, url }, Browser.Opened.Skip(opened).Select(u => u.ToString()));
+            Assert.Empty(Phone.Crashes);
+        }
+
+        // ---- the person's side ----
+
+        static T Find<T>(Element root, string automationId) where T : Element =>
+            root.Descendants().OfType<T>().First(e => e.AutomationId == automationId);
+
+        static void Tap(Button button) => Phone.Run(() => button.SendClicked());
 
         static void TapView(View view) => Phone.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
+        static void Focus(VisualElement element, bool focused) =>
+            ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+
+        /// <summary>Focuses the entry, types the text and leaves the entry.</summary>
+        static void Type(Entry entry, string text) => Phone.Run(() => { Focus(entry, true); entry.Text = text; Focus(entry, false); });
+
+        /// <summary>Taps the flyout menu entry with this id.</summary>
         static void Menu(int id)
         {
-            var shell = (TRM.ViewModels.ShellPageMobileViewModel)Phone.Run(() => Phone.Shell.BindingContext);
+            var shell = (ShellPageMobileViewModel)Phone.Run(() => Phone.Shell.BindingContext);
             Phone.Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == id)));
         }
 
-        static void Type(Entry entry, string text) => Phone.Run(() =>
+        /// <summary>Lays out the shell as the phone does, adds feeder.tdr through the trace list's add button and returns its row.</summary>
+        static Cell LoadFeeder()
         {
-            ((IVisualElementController)entry).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-            entry.Text = text;
-            ((IVisualElementController)entry).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-        });
-
-        [Fact]
-        public void Explore()
-        {
-            var root = System.IO.Directory.CreateTempSubdirectory("trm-settings-").FullName;
-            Phone.Start(root: root);
             Phone.Run(() =>
             {
                 ((IFlyoutPageController)Phone.Shell).DetailBounds = new Rectangle(Point.Zero, Xamarin.Forms.Platform.Android.HeadlessPlatform.ScreenSize);
                 Phone.Shell.ForceLayout();
             });
+            var count = Phone.Run(() => TraceManager.Current.Traces.Count);
             FilePicker.Enqueue(Phone.Data("traces/feeder.tdr"));
-            Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn").SendClicked());
-            Phone.WaitFor(() => Fenberio.TraceViewer.Models.TraceManager.Current.Traces.Count == 1);
-            var lv = Phone.Run(() => Phone.MainPage.Descendants().OfType<ListView>().Single());
-            var cell = Phone.Run(() => ((ITemplatedItemsView<Cell>)lv).TemplatedItems[0]);
-            var graph = Phone.Run(() => Phone.MainPage.FindByName<Fenberio.TraceViewer.Views.GraphPage>("DetailGraphMobile"));
-            Phone.WaitFor(() => graph.LastSnapshot != null);
-            var before = Phone.Run(() => graph.LastSnapshot);
-            Menu(3);
-            var page = Phone.Popup<SystemSettingPage>();
-            TapView(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
-            Phone.Run(() => Find<Switch>(page, "GridlinesSwitch").IsToggled = false);
-            Type(Phone.Run(() => Find<Entry>(page, "XLabelCountEntry")), "7");
-            System.Threading.Thread.Sleep(1500);
-            _out.WriteLine(string.Join("\n", Phone.Run(() => cell.Descendants().OfType<Label>().Select(l => "'" + l.Text + "'").ToArray())));
-            _out.WriteLine((before != Phone.Run(() => graph.LastSnapshot)) + " " + Preferences.Get("Units", "") + Preferences.Get("ShowGridlines", true) + Preferences.Get("XLabelCount", 0));
-            Phone.Start(root: root);
-            Menu(3);
-            page = Phone.Popup<SystemSettingPage>();
-            _out.WriteLine(Phone.Run(() => Find<RadioButton>(page, "FeetRadio").IsChecked + " " + Find<Switch>(page, "GridlinesSwitch").IsToggled + " " + Find<Entry>(page, "XLabelCountEntry").Text));
-            Assert.Empty(Phone.Crashes);
+            Tap(Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn")));
+            Phone.WaitFor(() => TraceManager.Current.Traces.Count == count + 1);
+            return Phone.Run(() => ((ITemplatedItemsView<Cell>)Phone.MainPage.Descendants().OfType<ListView>().Single()).TemplatedItems[count]);
         }
 
-        [Fact]
-        public void WiFiWrong()
-        {
-            WifiManager.SetNetworkInRange("TRM-device", "right-password", "127.0.0.1");
-            Phone.Start();
-            Tap(Phone.Run(() => Find<Button>(NavigationPage.GetTitleView(Phone.MainPage), "WifiMobileBtn")));
-            var page = Phone.Popup<WiFiSettingPage>();
-            Phone.Run(() =>
-            {
-                Find<Entry>(page, "WiFiSsidMobileEntry").Text = "TRM-device";
-                Find<Entry>(page, "PasswordMobileEntry").Text = "wrong-password";
-            });
-            Tap(Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn")));
-            var msg = Phone.Popup<ImportMessagePage>();
-            _out.WriteLine(Phone.Run(() => Find<Label>(msg, "MessageMobileLbl").Text));
-            _out.WriteLine(string.Join(",", Phone.Run(() => Phone.Popups.Select(p => p.GetType().Name).ToArray())));
-            Assert.Empty(Phone.Crashes);
-        }
-
-        [Fact]
-        public void WiFi()
-        {
-            var password = Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD") ?? "device-pw1";
-            WifiManager.SetNetworkInRange("TRM-device", password, "127.0.0.1");
-            Phone.Start();
-            Tap(Phone.Run(() => Find<Button>(NavigationPage.GetTitleView(Phone.MainPage), "WifiMobileBtn")));
-            var page = Phone.Popup<WiFiSettingPage>();
-            Phone.Run(() =>
-            {
-                Find<Entry>(page, "WiFiSsidMobileEntry").Text = "TRM-device";
-                Find<Entry>(page, "PasswordMobileEntry").Text = password;
-            });
-            Tap(Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn")));
-            Phone.WaitFor(() => !Phone.Popups.Any());
-            _out.WriteLine(Preferences.Get("Ssid", "") + " " + Preferences.Get("Password", ""));
-            Phone.WaitFor(() => Phone.Main.WifiConnected, 15);
-            Assert.Empty(Phone.Crashes);
-        }
+        /// <summary>The time/distance labels of the trace row's events.</summary>
+        static IEnumerable<Label> EventTimes(Cell row) =>
+            row.Descendants().OfType<Label>().Where(l => l.Text != null && (l.Text.EndsWith(" ns") || l.Text.EndsWith(" m") || l.Text.EndsWith(" ft")));
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
@@ -15,6 +16,13 @@ namespace Fenberio.TraceViewer.PopupPages
         public TraceInfoPage()
         {
             InitializeComponent();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Closed: panning the graph moves the view again, not this trace (GestureContainer).
+            TraceManager.Current.InfoTrace = null;
         }
 
         private void TimeEntryFocused(object sender, FocusEventArgs e)

@@ -1119,6 +1119,7 @@ namespace TRM.ViewModels
         private void MenuSelectionChange(MenuSelectionChangeEventData data)
         {
             UpdateView();
+            UpdateProperties();
         }
 
         /// <summary>
@@ -1451,9 +1452,9 @@ namespace TRM.ViewModels
                 {
                     // The text from the first dot onward is taken as the extension, so a name like
                     // "a.b.trw" yields ".b.trw" and gets the plain save message. A name with no
-                    // dot makes IndexOf return -1 and Substring throw.
+                    // dot has no extension and gets it too.
                     int extensionIndex = existingFileName.IndexOf(".");
-                    if (existingFileName.Substring(extensionIndex) == ".trw")
+                    if (extensionIndex >= 0 && existingFileName.Substring(extensionIndex) == ".trw")
                         fileExisting = AppResources.SaveChangedFile;
                 }
 
@@ -1624,6 +1625,7 @@ namespace TRM.ViewModels
                         else
                         {
                             ProjectManager.Current.Project.ProjectFilePath = path;
+                            UpdateProperties();
                         }
                     }
                 }
@@ -1747,6 +1749,7 @@ namespace TRM.ViewModels
             // from the trace count.
             GraphVisibility = false;
             UpdateView();
+            UpdateProperties();
         }
 
         private async Task ExportPDFClickedMobile()

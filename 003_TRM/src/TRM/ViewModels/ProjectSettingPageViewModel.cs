@@ -23,7 +23,7 @@ using Device = Xamarin.Forms.Device;
 
 namespace TRM.ViewModels
 {
-    public class ProjectSettingPageViewModel : BindableBase, INavigationAware
+    public class ProjectSettingPageViewModel : BindableBase, INavigationAware, IInitialize
     {
         #region Fields
         private readonly IEventAggregator _EventAggregator;

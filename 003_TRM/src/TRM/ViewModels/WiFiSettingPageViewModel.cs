@@ -310,9 +310,7 @@ namespace TRM.ViewModels
                 await Application.Current.MainPage.Navigation.PopPopupAsync();
             }
 
-            // A refused password is reported on every platform; the phone's page stays open for
-            // another try.
-            if (Device.RuntimePlatform == Device.UWP || Device.RuntimePlatform == Device.macOS || response == (int)System.Net.HttpStatusCode.Unauthorized)
+            if (Device.RuntimePlatform == Device.UWP || Device.RuntimePlatform == Device.macOS)
             {
                 switch (response)
                 {
@@ -344,7 +342,13 @@ namespace TRM.ViewModels
             }
             else
             {
-                if (!PageUtil.CanPopupPageOpen("WiFiSettingPage"))
+                // A refused password keeps the page open and shows its invalid-password notice.
+                if (response == (int)System.Net.HttpStatusCode.Unauthorized)
+                {
+                    ShowPasswordError = true;
+                    (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() as WiFiSettingPage)?.IsBackgroundPopupExists();
+                }
+                else if (!PageUtil.CanPopupPageOpen("WiFiSettingPage"))
                 {
                     await Application.Current.MainPage.Navigation.PopPopupAsync();
                 }

@@ -26,7 +26,7 @@ namespace TRM.UWP.Services
         public static TaskCompletionSource<byte[]> FilePickerCompletion;
 
         /// <summary>
-        /// Returns "Success" on success, or an empty string after logging the failure.
+        /// Returns "Success" on success, or null after logging the failure.
         /// </summary>
         [Obsolete]
         public async Task<string> Export(string filePath, byte[] pdf, bool alert)
@@ -105,7 +105,7 @@ namespace TRM.UWP.Services
             LogUtil.AddLog(logModel);
 
             await Task.Delay(1);
-            return string.Empty;
+            return null;
         }
 
         public string GetLastPickedPath()
