@@ -107,9 +107,3 @@ namespace Rg.Plugins.Popup
         }
     }
 }
-
-// The code imports this namespace without using a type from it; an internal type keeps the namespace present.
-namespace Rg.Plugins.Popup.Events
-{
-    internal static class NamespaceAnchor { }
-}

@@ -12,9 +12,3 @@ namespace Xamarin.CommunityToolkit.Helpers
         public static void Init() { }
     }
 }
-
-// The code imports this namespace without using a type from it; an internal type keeps the namespace present.
-namespace Xamarin.CommunityToolkit.Behaviors
-{
-    internal static class NamespaceAnchor { }
-}

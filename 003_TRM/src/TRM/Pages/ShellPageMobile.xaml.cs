@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using System;
 using System.ComponentModel;
-using Xamarin.CommunityToolkit.Behaviors;
 
 namespace TRM.Pages
 {
