@@ -97,7 +97,16 @@ namespace Xamarin.Forms.Platform.Android
         public static void Attach(Element element, bool subtree = true)
         {
             if (element is VisualElement v && !((IVisualElementController)v).IsPlatformEnabled)
+            {
                 ((IVisualElementController)v).IsPlatformEnabled = true;
+                // As the carousel renderer does: scrolling to a position makes that item the current one.
+                if (v is CarouselView carousel)
+                    carousel.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(CarouselView.Position))
+                            carousel.CurrentItem = carousel.ItemsSource?.Cast<object>().ElementAtOrDefault(carousel.Position);
+                    };
+            }
             if (subtree)
                 foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
                     Attach(child);

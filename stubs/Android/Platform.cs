@@ -25,6 +25,8 @@ namespace Xamarin.Forms.Platform.Android
                 else HeadlessPlatform.Attach(e.Element, false); // raised for each added descendant
             };
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) HeadlessPlatform.ShowFullScreen(application.MainPage); };
+            // Pages shown over the app (popups, whose parent is the application) fill the window too.
+            application.PageAppearing += (s, p) => { if (p.Parent == application && p != application.MainPage) HeadlessPlatform.ShowFullScreen(p); };
             HeadlessPlatform.ShowFullScreen(application.MainPage);
         }
 

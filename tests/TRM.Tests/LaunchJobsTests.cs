@@ -28,8 +28,7 @@ namespace TRM.Tests
 
             Tap(onboarding, AppResources.Next);
             Tap(onboarding, AppResources.Next);
-            // Continue replaces Next on the last slide once the carousel renderer reports the slide.
-            Phone.Run(() => All(onboarding).OfType<Button>().Single(b => b.Text == AppResources.Continue).SendClicked());
+            Tap(onboarding, AppResources.Continue);
             Phone.Popup<WalkthroughPageMobile>();
 
             // Next launch, with the preferences as this run left them.
