@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -31,6 +32,9 @@ namespace TRM.Tests
             Looper.MainLooper.UnhandledException += e => { lock (Crashes) Crashes.Add(e); };
         }
 
+        static void Fresh(Type type, string field, object value = null) =>
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
 
         /// <summary>
@@ -43,10 +47,18 @@ namespace TRM.Tests
             if (Xamarin.Forms.Application.Current != null)
             {
                 // A new launch is a new process on the phone: the app's static state starts afresh.
-                foreach (var type in new[] { typeof(Fenberio.TraceViewer.Models.TraceManager), typeof(Models.ProjectManager), typeof(Fenberio.TraceViewer.Utilities.LogUtil), typeof(ViewModels.CalloutViewModel) })
+                Run(() =>
                 {
-                    Run(() => type.TypeInitializer?.Invoke(null, null));
-                }
+                    var traces = typeof(Fenberio.TraceViewer.Models.TraceManager);
+                    foreach (var field in new[] { "_Current", "_Units", "_XLabelCount", "<Vp>k__BackingField", "<DisplayVp>k__BackingField" })
+                    {
+                        Fresh(traces, field);
+                    }
+                    Fenberio.TraceViewer.Models.TraceManager.VpUnit = Common.Constants.VPUnits.Decimal;
+                    Fresh(typeof(Models.ProjectManager), "_Current");
+                    Fresh(typeof(Fenberio.TraceViewer.Utilities.LogUtil), "logModels");
+                    Fresh(typeof(ViewModels.CalloutViewModel), "_AllCallouts", new List<ViewModels.CalloutViewModel>());
+                });
             }
             lock (Crashes) Crashes.Clear();
             Application.Context = new Application(root ?? Directory.CreateTempSubdirectory("trm-phone-").FullName);

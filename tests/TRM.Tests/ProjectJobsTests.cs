@@ -8,7 +8,6 @@ using TRM.PopupPages;
 using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace TRM.Tests
@@ -81,12 +80,10 @@ namespace TRM.Tests
 
         static string Title => Phone.Run(() => Find<Label>(NavigationPage.GetTitleView(Phone.MainPage), "ProjectTitleLbl").Text);
 
-        /// <summary>Pixels of each trace's own colour on the main page's graph, laid out to the screen and painted.</summary>
+        /// <summary>Pixels of each trace's own colour in the last paint of the main page's graph.</summary>
         static int[] GraphPixels() => Phone.Run(() =>
         {
-            HeadlessPlatform.ShowFullScreen(Phone.MainPage);
             var graph = Phone.MainPage.FindByName<Fenberio.TraceViewer.Views.GraphPage>("DetailGraphMobile");
-            graph.InvalidateSurface();
             using (var bitmap = SkiaSharp.SKBitmap.FromImage(graph.LastSnapshot))
             {
                 return TraceManager.Current.Traces.Select(t => t.Trace.TraceColor)
