@@ -122,76 +122,59 @@ namespace TRM.Tests
         {
             var root = Directory.CreateTempSubdirectory("trm-settings-").FullName;
             Phone.Start(root: root);
-            try
-            {
-                var row = LoadFeeder();
-                var time = Phone.Run(() => EventTimes(row).First());
-                Assert.EndsWith(" ns", Phone.Run(() => time.Text));
-                var graph = Phone.Run(() => Phone.MainPage.FindByName<GraphPage>("DetailGraphMobile"));
-                Phone.WaitFor(() => graph.LastSnapshot != null);
-                var before = Phone.Run(() => graph.LastSnapshot);
+            var row = LoadFeeder();
+            var time = Phone.Run(() => EventTimes(row).First());
+            Assert.EndsWith(" ns", Phone.Run(() => time.Text));
+            var graph = Phone.Run(() => Phone.MainPage.FindByName<GraphPage>("DetailGraphMobile"));
+            Phone.WaitFor(() => graph.LastSnapshot != null);
+            var before = Phone.Run(() => graph.LastSnapshot);
 
-                Menu(3);
-                var page = Phone.Popup<SystemSettingPage>();
-                TapView(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
-                Phone.Run(() => Find<Switch>(page, "GridlinesSwitch").IsToggled = false);
-                // Below the least count: the entry takes 5 when it loses focus.
-                Type(Phone.Run(() => Find<Entry>(page, "XLabelCountEntry")), "3");
-                Phone.WaitFor(() => time.Text == "3.4 ft");
-                Phone.WaitFor(() => graph.LastSnapshot != before);
+            Menu(3);
+            var page = Phone.Popup<SystemSettingPage>();
+            TapView(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
+            Phone.Run(() => Find<Switch>(page, "GridlinesSwitch").IsToggled = false);
+            // Below the least count: the entry takes 5 when it loses focus.
+            Type(Phone.Run(() => Find<Entry>(page, "XLabelCountEntry")), "3");
+            Phone.WaitFor(() => time.Text == "3.4 ft");
+            Phone.WaitFor(() => graph.LastSnapshot != before);
 
-                Phone.Start(root: root);
-                Menu(3);
-                page = Phone.Popup<SystemSettingPage>();
-                Assert.Equal((true, false, "5"), Phone.Run(() => (Find<RadioButton>(page, "FeetRadio").IsChecked, Find<Switch>(page, "GridlinesSwitch").IsToggled, Find<Entry>(page, "XLabelCountEntry").Text)));
-                Assert.Empty(Phone.Crashes);
-            }
-            finally
-            {
-                // The choices are cached for the whole process; later tests start from the defaults.
-                TraceManager.Units = TraceUtil.Viewport.ViewportUnits.Nanoseconds;
-                TraceManager.XLabelCount = 10;
-            }
+            Phone.Start(root: root);
+            Menu(3);
+            page = Phone.Popup<SystemSettingPage>();
+            Assert.Equal((true, false, "5"), Phone.Run(() => (Find<RadioButton>(page, "FeetRadio").IsChecked, Find<Switch>(page, "GridlinesSwitch").IsToggled, Find<Entry>(page, "XLabelCountEntry").Text)));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
         public void ProjectSettingsRefuseAVpOutOfRangeAndHandTheVpAndNotesToTheProject()
         {
             Phone.Start();
-            var (vpUnit, vp, displayVp) = (TraceManager.VpUnit, TraceManager.Vp, TraceManager.DisplayVp);
-            try
-            {
-                var cell = LoadFeeder();
-                Menu(2);
-                var page = Phone.Popup<ProjectSettingPage>();
-                var entry = Phone.Run(() => Find<TRM.Controls.OutlinedEntryControl>(page, "VpMobileEntry"));
-                var save = Phone.Run(() => Find<Button>(page, "SaveMobileBtn"));
-                Phone.Run(() => { Focus(entry, true); entry.Text = "1.5"; });
-                Assert.Equal((Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"], Phone.Run(() => entry.BorderColor));
-                Assert.False(Phone.Run(() => save.IsEnabled));
+            var cell = LoadFeeder();
+            Menu(2);
+            var page = Phone.Popup<ProjectSettingPage>();
+            var entry = Phone.Run(() => Find<TRM.Controls.OutlinedEntryControl>(page, "VpMobileEntry"));
+            var save = Phone.Run(() => Find<Button>(page, "SaveMobileBtn"));
+            Phone.Run(() => { Focus(entry, true); entry.Text = "1.5"; });
+            Assert.Equal((Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"], Phone.Run(() => entry.BorderColor));
+            Assert.False(Phone.Run(() => save.IsEnabled));
 
-                Phone.Run(() => { entry.Text = "0.75"; Focus(entry, false); });
-                TapView(Phone.Run(() => Find<RadioButton>(page, "MetrePerNanoSecondRadio")));
-                Assert.Equal("224.844", Phone.Run(() => entry.Text));
-                Phone.Run(() =>
-                {
-                    Find<Editor>(page, "ProjectNotesFloatingInput").Text = "Feeder run 3";
-                    Find<Editor>(page, "HeaderNotesFloatingInput").Text = "Site A";
-                    Find<Editor>(page, "FooterNotesFloatingInput").Text = "Checked by J";
-                });
-                Tap(save);
-                Phone.WaitFor(() => !Phone.Popups.Any());
-
-                var project = Phone.Run(() => TRM.Models.ProjectManager.Current.Project);
-                Assert.Equal(("Feeder run 3", "Site A", "Checked by J"), (project.ProjectNotes, project.HeaderNotes, project.FooterNotes));
-                Phone.WaitFor(() => cell.Descendants().OfType<Label>().Any(l => l.Text == "224.844"));
-                Assert.Contains("224.844 m/µs", Phone.Run(() => TraceUtil.Viewport.UnitsName));
-                Assert.Empty(Phone.Crashes);
-            }
-            finally
+            Phone.Run(() => { entry.Text = "0.75"; Focus(entry, false); });
+            TapView(Phone.Run(() => Find<RadioButton>(page, "MetrePerNanoSecondRadio")));
+            Assert.Equal("224.844", Phone.Run(() => entry.Text));
+            Phone.Run(() =>
             {
-                (TraceManager.VpUnit, TraceManager.Vp, TraceManager.DisplayVp) = (vpUnit, vp, displayVp);
-            }
+                Find<Editor>(page, "ProjectNotesFloatingInput").Text = "Feeder run 3";
+                Find<Editor>(page, "HeaderNotesFloatingInput").Text = "Site A";
+                Find<Editor>(page, "FooterNotesFloatingInput").Text = "Checked by J";
+            });
+            Tap(save);
+            Phone.WaitFor(() => !Phone.Popups.Any());
+
+            var project = Phone.Run(() => TRM.Models.ProjectManager.Current.Project);
+            Assert.Equal(("Feeder run 3", "Site A", "Checked by J"), (project.ProjectNotes, project.HeaderNotes, project.FooterNotes));
+            Phone.WaitFor(() => cell.Descendants().OfType<Label>().Any(l => l.Text == "224.844"));
+            Assert.Contains("224.844 m/µs", Phone.Run(() => TraceUtil.Viewport.UnitsName));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
@@ -274,14 +257,9 @@ namespace TRM.Tests
             Phone.Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == id)));
         }
 
-        /// <summary>Lays out the shell as the phone does, adds feeder.tdr through the trace list's add button and returns its row.</summary>
+        /// <summary>Adds feeder.tdr through the trace list's add button and returns its row.</summary>
         static Cell LoadFeeder()
         {
-            Phone.Run(() =>
-            {
-                ((IFlyoutPageController)Phone.Shell).DetailBounds = new Rectangle(Point.Zero, Xamarin.Forms.Platform.Android.HeadlessPlatform.ScreenSize);
-                Phone.Shell.ForceLayout();
-            });
             var count = Phone.Run(() => TraceManager.Current.Traces.Count);
             FilePicker.Enqueue(Phone.Data("traces/feeder.tdr"));
             Tap(Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn")));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using WindowManagerFlags = Android.Views.WindowManagerFlags;
 using Fenberio.TraceViewer.ContentViews;
@@ -28,7 +27,6 @@ namespace TRM.Tests
     /// </summary>
     public class TraceViewTests
     {
-
         [Fact]
         public void TraceListChangesReachTheGraph()
         {
@@ -51,11 +49,14 @@ namespace TRM.Tests
             Tap(Phone.Run(() => Find<Button>(list, "BtnMaximize")), click: true);
             Assert.True(Phone.Run(() => Find<Button>(list, "BtnMinimize").IsVisible && TraceManager.IsTraceListExpanded));
 
-            // Trace checkbox: the trace leaves the graph, the other stays.
+            // Trace checkbox: the trace leaves the graph, the other stays; checked again, it comes back.
+            int dropPixels = Phone.Run(() => Pixels(graph, drop.Trace.TraceColor));
             Phone.Run(() => Find<CheckBox>(rows[1], "CheckBoxTrace").IsChecked = false);
             Phone.WaitFor(() => Pixels(graph, drop.Trace.TraceColor) < 300);
             int feederPixels = Phone.Run(() => Pixels(graph, feeder.Trace.TraceColor));
-            Assert.True(feederPixels > 300);
+            Assert.True(feederPixels > 300 && dropPixels > 600);
+            Phone.Run(() => Find<CheckBox>(rows[1], "CheckBoxTrace").IsChecked = true);
+            Phone.WaitFor(() => Pixels(graph, drop.Trace.TraceColor) == dropPixels);
 
             // Event type: the feeder's BOC made Dimensioned gets a distance arrow to its EOC, in the trace's colour.
             var (boc, eoc) = Phone.Run(() => (Events(rows[0])[0], Events(rows[0])[1]));
@@ -135,7 +136,7 @@ namespace TRM.Tests
             Phone.Run(() => Find<Button>(info, "BtnCloseTraceInfo").SendClicked());
             Phone.WaitFor(() => Phone.Popups.Count == 0);
             Pan(graph, 100);
-            Phone.WaitFor(() => HasMarker(graph, eoc - 5 * pelsPerNs) && Graph("DetailGraphMobile").TheTranslationTime == 0);
+            Phone.WaitFor(() => HasMarker(graph, eoc - 5 * pelsPerNs) && graph.TheTranslationTime == 0);
             Assert.Empty(Phone.Crashes);
         }
 
