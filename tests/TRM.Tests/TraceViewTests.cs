@@ -46,7 +46,7 @@ namespace TRM.Tests
             Assert.True(Phone.Run(() => ((Xamarin.CommunityToolkit.UI.Views.Expander)Find<View>(rows[0], "ExpanderHeaderTrace")).Content.IsVisible));
             View[] Events(View row) => Find<StackLayout>(row, "EventsListStk").Children.ToArray();
             Phone.WaitFor(() => Events(rows[0]).Length == 2 && Events(rows[1]).Length == 2);
-            Tap(Phone.Run(() => Find<Button>(list, "BtnMaximize")), click: true);
+            Phone.Run(() => Find<Button>(list, "BtnMaximize").SendClicked());
             Assert.True(Phone.Run(() => Find<Button>(list, "BtnMinimize").IsVisible && TraceManager.IsTraceListExpanded));
 
             // Trace checkbox: the trace leaves the graph, the other stays; checked again, it comes back.
@@ -69,9 +69,9 @@ namespace TRM.Tests
             int black = Phone.Run(() => Pixels(graph, Color.Black));
             Phone.Run(() => Find<Switch>(eoc, "DetailsSwitch").IsToggled = true);
             Phone.WaitFor(() => Pixels(graph, Color.Black) > black + 50);
-            var markers = Phone.Run(() => Markers(graph, Color.Black));
+            var markers = Phone.Run(() => Markers(graph));
             Phone.Run(() => Find<CheckBox>(eoc, "EventVisibilityCheckbox").IsChecked = false);
-            Phone.WaitFor(() => Markers(graph, Color.Black).Length == markers.Length - 1);
+            Phone.WaitFor(() => Markers(graph).Length == markers.Length - 1);
 
             // Deleting the person's marker from the list takes it off the graph.
             var marker = Phone.Run(() => Events(rows[1]).Single(e => ((TraceEvent)e.BindingContext).IsUserDefined));
@@ -106,7 +106,7 @@ namespace TRM.Tests
             var rows = Rows(list);
             var (feeder, drop) = Phone.Run(() => (TraceManager.Current.Traces[0], TraceManager.Current.Traces[1]));
             // Black marker lines: the feeder's EOC at 50 ns and the other trace's EOC at the right edge.
-            var (eoc, dropEoc) = Phone.Run(() => (Markers(graph, Color.Black).First(x => x > 100), Markers(graph, Color.Black).Last()));
+            var (eoc, dropEoc) = Phone.Run(() => (Markers(graph).First(x => x > 100), Markers(graph).Last()));
             double pelsPerNs = Phone.Run(() => graph.PelsPerNs);
 
             Phone.Run(() => Find<Button>(rows[0], "BtnInfoTrace").SendClicked());
@@ -186,19 +186,19 @@ namespace TRM.Tests
             var overview = Graph("FullGraph");
             var drop = Phone.Run(() => TraceManager.Current.Traces[1]);
             // The feeder's EOC (50 ns) stands as a black marker line; zooming about the left edge moves it in proportion.
-            int eoc = Phone.Run(() => Markers(graph, Color.Black).First(x => x > 100));
+            int eoc = Phone.Run(() => Markers(graph).First(x => x > 100));
             double pelsPerNs = Phone.Run(() => graph.PelsPerNs);
 
             // Pinch 2x about the left edge: the marker moves twice as far out. The zoom holds within 1-50x.
             Pinch(graph, 2, 0);
             Phone.WaitFor(() => HasMarker(graph, 2 * eoc, 2));
             Pinch(graph, 100, 0);
-            Phone.WaitFor(() => Math.Abs(graph.PelsPerNs - 50 * pelsPerNs) < 0.01 && Markers(graph, Color.Black).Length == 0);
+            Phone.WaitFor(() => Math.Abs(graph.PelsPerNs - 50 * pelsPerNs) < 0.01 && Markers(graph).Length == 0);
             Pinch(graph, 0.001, 0);
             Phone.WaitFor(() => graph.PelsPerNs <= pelsPerNs && graph.PelsPerNs >= pelsPerNs / 2 && !HasMarker(graph, eoc, 2));
 
             // Reset scale restores the full view.
-            Phone.Run(() => Reset(graph));
+            Phone.Run(ResetScale);
             Phone.WaitFor(() => HasMarker(graph, eoc) && graph.PelsPerNs == pelsPerNs);
 
             // Pan: zoomed 2x, a 100 px drag to the left moves the marker 100 px; panning right stops at the start.
@@ -219,12 +219,12 @@ namespace TRM.Tests
             Phone.WaitFor(() => Shaded(overview) is var (from, to) && Math.Abs((from + to) / 2.0 - 200) <= 3 && Math.Abs(to - from - overview.Width / 2) <= 3);
 
             // The mouse wheel zooms 10% a notch about the pointer.
-            Phone.Run(() => Reset(graph));
+            Phone.Run(ResetScale);
             Phone.Run(() => graph.SendTouch(new SKTouchEventArgs(2, SKTouchAction.WheelChanged, SKMouseButton.Unknown, SKTouchDeviceType.Mouse, new SKPoint(0, 100), false, 120)));
             Phone.WaitFor(() => HasMarker(graph, 1.1 * eoc, 2));
 
             // Double tap adds a marker to the selected trace; the person drags it.
-            Phone.Run(() => Reset(graph));
+            Phone.Run(ResetScale);
             DoubleTap(graph, 250);
             Phone.WaitFor(() => Column(graph, drop.Trace.TraceColor, 250) > 100);
             Phone.Run(() =>
@@ -261,17 +261,10 @@ namespace TRM.Tests
 
         // ---- the person's side ----
 
-        /// <summary>A fresh start (the app's static managers, left from an earlier start in this process, emptied first)
-        /// with two traces loaded through the trace list's add button.</summary>
+        /// <summary>Launches the app with two traces loaded through the trace list's add button.</summary>
         static TracesListPage Start()
         {
-            Phone.Start(() =>
-            {
-                if (Xamarin.Forms.Application.Current == null) return;
-                TraceManager.Current.Traces.Clear();
-                TraceManager.Current.InfoTrace = null;
-                ProjectManager.Current.Project = new Project();
-            });
+            Phone.Start();
             LayOut();
             var list = Phone.Run(() => Phone.MainPage.FindByName<Grid>("EventBody").Children.OfType<TracesListPage>().Single());
             foreach (var file in new[] { "traces/feeder.tdr", "traces/drop-v2.tdr" })
@@ -308,11 +301,7 @@ namespace TRM.Tests
         static List<TapGestureRecognizer> Taps(View view, int taps) =>
             view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps).ToList();
 
-        static void Tap(View view, bool click = false) => Phone.Run(() =>
-        {
-            if (click) ((Button)view).SendClicked();
-            else Taps(view, 1).ForEach(t => t.SendTapped(view));
-        });
+        static void Tap(View view) => Phone.Run(() => Taps(view, 1).ForEach(t => t.SendTapped(view)));
 
         static T Find<T>(Element root, string automationId) where T : Element =>
             root.Descendants().OfType<T>().First(e => e.AutomationId == automationId);
@@ -364,7 +353,7 @@ namespace TRM.Tests
             Taps(graph, 2).ForEach(t => t.SendTapped(graph));
         });
 
-        static void Reset(GraphPage graph) => Find<Button>(Phone.MainPage, "ResetGraphBtn").SendClicked();
+        static void ResetScale() => Find<Button>(Phone.MainPage, "ResetGraphBtn").SendClicked();
 
         // ---- reading the painted graph ----
 
@@ -388,15 +377,15 @@ namespace TRM.Tests
         /// <summary>The tallest run of the colour within two columns of x.</summary>
         static int Column(GraphPage graph, Color c, int x) => Columns(graph, c).Skip(x - 2).Take(5).Max();
 
-        /// <summary>The columns where the colour stands as a marker line (first column of each).</summary>
-        static int[] Markers(GraphPage graph, Color c)
+        /// <summary>The columns where a black marker line (BOC, EOC) stands: the first column of each.</summary>
+        static int[] Markers(GraphPage graph)
         {
-            var columns = Columns(graph, c);
+            var columns = Columns(graph, Color.Black);
             return Enumerable.Range(0, columns.Length).Where(x => columns[x] > 100 && (x == 0 || columns[x - 1] <= 100)).ToArray();
         }
 
         /// <summary>Whether a black marker line stands at x.</summary>
-        static bool HasMarker(GraphPage graph, double x, double tolerance = 1) => Markers(graph, Color.Black).Any(m => Math.Abs(m - x) <= tolerance);
+        static bool HasMarker(GraphPage graph, double x, double tolerance = 1) => Markers(graph).Any(m => Math.Abs(m - x) <= tolerance);
 
         /// <summary>The leftmost column painted in the trace's colour.</summary>
         static int Left(GraphPage graph, TdrTrace trace) => Array.FindIndex(Columns(graph, trace.Trace.TraceColor), n => n > 0);
