@@ -39,9 +39,13 @@ namespace Xamarin.CommunityToolkit.Extensions
 {
     public static class VisualElementExtension
     {
+        /// <summary>The messages of the snack bars shown, in order, as the person at the phone read them.</summary>
+        public static List<string> Shown { get; } = new List<string>();
+
         // No screen here: the snack bar stays for its Duration and closes without an action tap (false).
         public static async Task<bool> DisplaySnackBarAsync(this VisualElement visualElement, SnackBarOptions snackBarOptions)
         {
+            lock (Shown) Shown.Add(snackBarOptions.MessageOptions?.Message);
             await Task.Delay(snackBarOptions.Duration);
             return false;
         }

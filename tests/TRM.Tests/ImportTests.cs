@@ -7,6 +7,7 @@ using Fenberio.TraceViewer.Utilities;
 using TRM.PopupPages;
 using TRM.ViewModels;
 using Xamarin.Essentials;
+using Xamarin.CommunityToolkit.Extensions;
 using Xunit;
 
 namespace TRM.Tests
@@ -85,6 +86,7 @@ namespace TRM.Tests
             var files = OpenFilesOnDevice();
             var wifi = (WiFiSettingPageViewModel)Phone.Popup<WiFiSettingPage>().BindingContext;
             Assert.True(Phone.Run(() => wifi.ShowPasswordError));
+            Phone.WaitFor(() => VisualElementExtension.Shown.Contains(Common.Localizations.AppResources.InvalidPassword + " \"" + Ssid + "\""));
             Assert.True(Phone.Run(() => files.ShowNotConnectedStatus && !files.Traces.Any()));
             Assert.Equal("", Preferences.Get("Password", "?"));
 

@@ -61,6 +61,7 @@ namespace TRM.Tests
                 });
             }
             lock (Crashes) Crashes.Clear();
+            lock (Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown) Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown.Clear();
             Application.Context = new Application(root ?? Directory.CreateTempSubdirectory("trm-phone-").FullName);
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Application.Context.FilesDir.Path, ".config")).FullName);
             Run(() =>

@@ -107,6 +107,7 @@ namespace TRM.Tests
             Phone.Run(() => { ssid.Text = "localhost"; password.Text = "wrong-password"; });
             Tap(connect);
             Phone.WaitFor(() => ((WiFiSettingPageViewModel)page.BindingContext).ShowPasswordError && Phone.Popups.Last() == page);
+            Phone.WaitFor(() => Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown.Contains(Common.Localizations.AppResources.InvalidPassword + " \"localhost\""));
 
             // The radio joins, but the device refuses the password: the poll clears it and stays disconnected.
             Phone.Run(() => password.Text = "radio-only-pw");
