@@ -265,7 +265,6 @@ namespace TRM.Tests
         static TracesListPage Start()
         {
             Phone.Start();
-            LayOut();
             var list = Phone.Run(() => Phone.MainPage.FindByName<Grid>("EventBody").Children.OfType<TracesListPage>().Single());
             foreach (var file in new[] { "traces/feeder.tdr", "traces/drop-v2.tdr" })
             {
@@ -277,12 +276,8 @@ namespace TRM.Tests
             return list;
         }
 
-        /// <summary>Lays the shell out on the display, giving the detail the whole screen as Android's FlyoutPage renderer does.</summary>
-        static void LayOut() => Phone.Run(() =>
-        {
-            ((IFlyoutPageController)Phone.Shell).DetailBounds = new Rectangle(Point.Zero, HeadlessPlatform.ScreenSize);
-            HeadlessPlatform.ShowFullScreen(Phone.Shell);
-        });
+        /// <summary>Lays the shell out on the display again, as Android does when the screen turns.</summary>
+        static void LayOut() => Phone.Run(() => HeadlessPlatform.ShowFullScreen(Phone.Shell));
 
         /// <summary>The rows of the trace list as Android's CollectionView realises them: template content, bound to the
         /// trace, added to the view.</summary>
