@@ -18,9 +18,7 @@ namespace TRM.Tests
     /// </summary>
     public class ImportTests
     {
-        // The app dials the Wi-Fi SSID as a host name (CheckSftpConnection and the first listing try), so the device's
-        // network name must lead to the device, as "localhost" leads to the local server.
-        const string Ssid = "localhost";
+        const string Ssid = "TRM-Device";
 
         static string Password => Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
             ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");

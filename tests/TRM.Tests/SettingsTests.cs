@@ -32,7 +32,7 @@ namespace TRM.Tests
         [Fact]
         public void WiFiIndicatorJoinsTheDeviceNetworkAndThePollShowsItConnected()
         {
-            WifiManager.SetNetworkInRange("localhost", DevicePassword, "127.0.0.1");
+            WifiManager.SetNetworkInRange("TRM-Device", DevicePassword, "127.0.0.1");
             Phone.Start();
             // What the indicator was told: on which thread, and whether it was told "connected".
             var told = new List<(bool MainThread, bool Connected)>();
@@ -46,12 +46,12 @@ namespace TRM.Tests
                 var page = Phone.Popup<WiFiSettingPage>();
                 Phone.Run(() =>
                 {
-                    Find<Entry>(page, "WiFiSsidMobileEntry").Text = "localhost";
+                    Find<Entry>(page, "WiFiSsidMobileEntry").Text = "TRM-Device";
                     Find<Entry>(page, "PasswordMobileEntry").Text = DevicePassword;
                 });
                 Tap(Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn")));
                 Phone.WaitFor(() => !Phone.Popups.Any());
-                Assert.Equal(("localhost", DevicePassword), (Preferences.Get("Ssid", ""), Preferences.Get("Password", "")));
+                Assert.Equal(("TRM-Device", DevicePassword), (Preferences.Get("Ssid", ""), Preferences.Get("Password", "")));
 
                 Phone.WaitFor(() => indicator.Text == ConnectedIcon);
                 Thread.Sleep(3500);
@@ -73,7 +73,7 @@ namespace TRM.Tests
         [Fact]
         public void WiFiSettingsRefuseLocationOffEmptyFieldsWrongPasswordsAndADeviceThatRefusesThePassword()
         {
-            WifiManager.SetNetworkInRange("localhost", "radio-only-pw", "127.0.0.1");
+            WifiManager.SetNetworkInRange("TRM-Device", "radio-only-pw", "127.0.0.1");
             Phone.Start();
             var indicator = Phone.Run(() => Find<Button>(NavigationPage.GetTitleView(Phone.MainPage), "WifiMobileBtn"));
             try
@@ -104,10 +104,10 @@ namespace TRM.Tests
             Assert.Equal("", Preferences.Get("Password", ""));
 
             // A wrong password: the page stays open with its invalid-password notice.
-            Phone.Run(() => { ssid.Text = "localhost"; password.Text = "wrong-password"; });
+            Phone.Run(() => { ssid.Text = "TRM-Device"; password.Text = "wrong-password"; });
             Tap(connect);
             Phone.WaitFor(() => ((WiFiSettingPageViewModel)page.BindingContext).ShowPasswordError && Phone.Popups.Last() == page);
-            Phone.WaitFor(() => Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown.Contains(Common.Localizations.AppResources.InvalidPassword + " \"localhost\""));
+            Phone.WaitFor(() => Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown.Contains(Common.Localizations.AppResources.InvalidPassword + " \"TRM-Device\""));
 
             // The radio joins, but the device refuses the password: the poll clears it and stays disconnected.
             Phone.Run(() => password.Text = "radio-only-pw");

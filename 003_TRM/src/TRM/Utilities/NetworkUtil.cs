@@ -136,7 +136,7 @@ namespace TRM.Utilities
         {
             try
             {
-                using (var client = new SftpClient(hostName, 22, sftpUser, sftpPassword))
+                using (var client = new SftpClient(DeviceAddress, 22, sftpUser, sftpPassword))
                 {
                     client.ConnectionInfo.Timeout = TimeSpan.FromSeconds(10);
                     client.HostKeyReceived += delegate (object sender, HostKeyEventArgs e)
