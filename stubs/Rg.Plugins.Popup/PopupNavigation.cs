@@ -61,29 +61,40 @@ namespace Rg.Plugins.Popup.Services
             return Task.WhenAll(_stack.AsEnumerable().Reverse().ToList().Select(p => RemovePageAsync(p, animate)));
         }
 
+        // The page stays on the stack until its removal, run on the main thread after this call, has finished;
+        // a removal asked for meanwhile gets the running one.
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             if (page == null) throw new InvalidOperationException("Page can not be null");
             if (_removing.TryGetValue(page, out var running)) return running;
             if (!_stack.Contains(page)) throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
-            var task = HideAsync(page, animate);
-            if (!task.IsCompleted) _removing[page] = task;
-            return task;
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _removing[page] = done.Task;
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await HideAsync(page, animate);
+                    _removing.Remove(page);
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    _removing.Remove(page);
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
         }
 
         async Task HideAsync(PopupPage page, bool animate)
         {
-            _removing[page] = Task.CompletedTask; // marks the removal as running while Disappearing handlers execute
-            try
-            {
-                var animation = animate ? page.Animation : null;
-                if (animation != null) await animation.Disappearing(page.Content, page);
-                page.SendDisappearing();
-                animation?.Disposing(page.Content, page);
-                _stack.Remove(page);
-                page.Parent = null;
-            }
-            finally { _removing.Remove(page); }
+            var animation = animate ? page.Animation : null;
+            if (animation != null) await animation.Disappearing(page.Content, page);
+            page.SendDisappearing();
+            animation?.Disposing(page.Content, page);
+            _stack.Remove(page);
+            page.Parent = null;
         }
     }
 }

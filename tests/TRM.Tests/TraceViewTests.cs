@@ -62,8 +62,8 @@ namespace TRM.Tests
             var (boc, eoc) = Phone.Run(() => (Events(rows[0])[0], Events(rows[0])[1]));
             Phone.Run(() => Find<Button>(boc, "EventsMoreBtn").Command.Execute(boc.BindingContext));
             var filter = Phone.Popup<CustomFilterPage>();
-            Phone.Run(() => filter.FindByName<CheckBox>("DimensionCheckBox").IsChecked = true);
-            Phone.WaitFor(() => Pixels(graph, feeder.Trace.TraceColor) > feederPixels + 100);
+            Tap(Phone.Run(() => filter.FindByName<StackLayout>("DimensionStk")));
+            Phone.WaitFor(() => !Phone.Popups.Any() && Pixels(graph, feeder.Trace.TraceColor) > feederPixels + 100);
 
             // Event details: the EOC's label gets its name. Event checkbox: the EOC's marker goes.
             int black = Phone.Run(() => Pixels(graph, Color.Black));
