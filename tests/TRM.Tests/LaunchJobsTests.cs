@@ -60,7 +60,7 @@ namespace TRM.Tests
         }
 
         [Fact]
-        public void GuideFromSystemSettingsIsSkippedAndLeftByTheBackButton()
+        public void GuideExitPromptGoesBackToTheStepOrLeavesWithTheDontShowAgainChoice()
         {
             Phone.Start();
             Phone.Run(() =>
@@ -71,11 +71,24 @@ namespace TRM.Tests
             Tap(Phone.Popup<SystemSettingPage>(), "App Guide");
             Confirm(Phone.Popup<CustomAlertPageMobile>());
             var guide = Phone.Popup<WalkthroughPageMobile>();
+            Tap(guide, "NextBtn");
+            var step = Message(guide);
 
+            // The prompt's Cancel, and back on the prompt, return to the step.
             Tap(guide, "CancelBtn");
             Assert.Equal("Are you sure you want to exit the guide?", Message(guide));
+            Tap(guide, "CancelBtn");
+            Assert.Equal(step, Message(guide));
+            Tap(guide, "CancelBtn");
             Phone.Run(() => Phone.Activity.OnBackPressed());
+            Assert.Equal(step, Message(guide));
+
+            // Yes leaves the guide and keeps "Don't show again".
+            Tap(guide, "CancelBtn");
+            Phone.Run(() => guide.FindByName<CheckBox>("ShowAgainCheckBox").IsChecked = true);
+            Tap(guide, AppResources.Yes);
             Phone.WaitFor(() => !Phone.Popups.Contains(guide));
+            Assert.False(Preferences.Get("ToggleWalkthrough", true));
         }
 
         [Fact]

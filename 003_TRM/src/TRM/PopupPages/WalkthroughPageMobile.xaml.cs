@@ -90,10 +90,10 @@ namespace TRM.PopupPages
         {
             if (BindingContext is WalkthroughMobilePageViewModel vm)
             {
-                // Back on a step opens the exit prompt; back on the prompt (or on the action step)
-                // leaves the guide, so back never cycles between a step and the prompt.
+                // Back closes the open alert first, then leaves the guide when the action icon
+                // shows, and otherwise skips the guide.
                 if (vm.IsExitAlertVisible)
-                    vm.ExitGuide();
+                    vm.CancelAlert();
                 else if (vm.IsActionIconVisible)
                     vm.ExitGuide();
                 else if (!vm.IsExitAlertVisible)

@@ -294,14 +294,16 @@ namespace TRM.ViewModels
             WalkthroughId = 9;
         }
         /// <summary>
-        /// The page's Previous and Cancel buttons: Cancel opens the exit prompt, and on the prompt or
-        /// on step 8 (which has no prompt) leaves the guide.
+        /// The page's Previous and Cancel buttons: Cancel opens the exit prompt, on the prompt goes
+        /// back to the step, and on step 8 (which has no prompt) leaves the guide.
         /// </summary>
         async void NavigationOption(string parameter)
         {
             if (parameter == "PreviousBtnCommand")
                 NextOption("Previous");
-            else if (IsExitAlertVisible || IsActionIconVisible)
+            else if (IsExitAlertVisible)
+                CancelAlert();
+            else if (IsActionIconVisible)
                 await ExitGuide();
             else
                 SkipOption("Yes");
