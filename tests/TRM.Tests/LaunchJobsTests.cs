@@ -23,8 +23,9 @@ namespace TRM.Tests
             var root = Directory.CreateTempSubdirectory("trm-phone-").FullName;
             Phone.Start(() => Preferences.Set("ShowOnboarding", true), root: root);
             var onboarding = Phone.Popup<OnboardingPage>();
-            var slides = Phone.Run(() => ((IEnumerable<Onboarding>)onboarding.FindByName<CarouselView>("PortraitView").ItemsSource).Select(s => s.Title));
-            Assert.Equal(new[] { AppResources.Graph, AppResources.Trace, AppResources.Menu }, slides);
+            var slides = Phone.Run(() => ((IEnumerable<Onboarding>)onboarding.FindByName<CarouselView>("PortraitView").ItemsSource).ToList());
+            Assert.Equal(new[] { AppResources.Graph, AppResources.Trace, AppResources.Menu }, slides.Select(s => s.Title));
+            Assert.All(slides, s => Assert.NotNull(((StreamImageSource)s.OnboardingBackgroundImage).Stream(default).Result));
 
             Tap(onboarding, AppResources.Next);
             Tap(onboarding, AppResources.Next);
@@ -117,14 +118,15 @@ namespace TRM.Tests
         [Fact]
         public void OpenWithAFileShowsItsTraceAndDisplayTraceLoadsMore()
         {
-            var feeder = Phone.Data("traces/feeder.tdr");
+            var drop = Phone.Data("traces/drop-v2.tdr");
             // A new process starts without traces (TraceManager outlives the launches here).
-            Phone.Start(() => { if (Xamarin.Forms.Application.Current != null) TraceManager.Current.Traces?.Clear(); }, new Intent(Intent.ActionView) { Data = global::Android.Net.Uri.FromFile(new Java.IO.File(feeder)) });
+            Phone.Start(() => { if (Xamarin.Forms.Application.Current != null) TraceManager.Current.Traces?.Clear(); }, new Intent(Intent.ActionView) { Data = global::Android.Net.Uri.FromFile(new Java.IO.File(drop)) });
             Phone.WaitFor(() => TraceManager.Current.Traces?.Count == 1 && Phone.Main.GraphVisibility);
+            Assert.Equal("drop-v2.tdr", Phone.Run(() => TraceManager.Current.Traces.Single().FileName));
 
             var saved = Path.Combine(global::Android.App.Application.Context.FilesDir.Path, "saved.trw");
             File.WriteAllText(saved, Phone.Run(() => Utilities.ProjectUtil.GetProjectJson(ProjectManager.Current.Project)));
-            Display(Phone.Data("traces/drop-v2.tdr"));
+            Display(Phone.Data("traces/feeder.tdr"));
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 2);
             Display(saved);
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1 && Phone.Main.Title == "saved");

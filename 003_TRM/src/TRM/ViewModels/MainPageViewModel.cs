@@ -2254,6 +2254,7 @@ namespace TRM.ViewModels
                 var extension = Path.GetExtension(_Info.Path);
                 if (extension == ".tdr")
                 {
+                    Preferences.Set("LastFileName", Path.GetFileName(_Info.Path));
                     LoadTraceCommand.Execute(new TraceFileInfo { TraceJson = _Info.Json });
                 }
                 else if (extension == ProjectManager.ProjectFileExtension)
