@@ -124,16 +124,10 @@ namespace TRM.Tests
             Phone.WaitFor(() => TraceManager.Current.Traces?.Count == 1 && Phone.Main.GraphVisibility);
             Assert.Equal("drop-v2.tdr", Phone.Run(() => TraceManager.Current.Traces.Single().FileName));
 
-            var saved = Path.Combine(global::Android.App.Application.Context.FilesDir.Path, "saved.trw");
-            File.WriteAllText(saved, Phone.Run(() => Utilities.ProjectUtil.GetProjectJson(ProjectManager.Current.Project)));
-            Display(Phone.Data("traces/feeder.tdr"));
+            var feeder = Phone.Data("traces/feeder.tdr");
+            Phone.Run(() => ((App)Xamarin.Forms.Application.Current).DisplayTrace(new ProjectFileInfo { Path = feeder, Json = File.ReadAllText(feeder) }));
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 2);
-            Display(saved);
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 1 && Phone.Main.Title == "saved");
         }
-
-        static void Display(string path) =>
-            Phone.Run(() => ((App)Xamarin.Forms.Application.Current).DisplayTrace(new ProjectFileInfo { Path = path, Json = File.ReadAllText(path) }));
 
         static string Message(Page guide) => Phone.Run(() => guide.FindByName<Label>("MessageLbl").Text);
 

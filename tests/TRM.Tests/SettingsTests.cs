@@ -71,7 +71,7 @@ namespace TRM.Tests
         }
 
         [Fact]
-        public void WiFiSettingsRefuseLocationOffEmptyFieldsWrongPasswordsAndADeviceThatRefusesThePassword()
+        public void WiFiSettingsRefuseLocationOffEmptyFieldsAndADeviceThatRefusesThePassword()
         {
             WifiManager.SetNetworkInRange("TRM-Device", "radio-only-pw", "127.0.0.1");
             Phone.Start();
@@ -103,14 +103,8 @@ namespace TRM.Tests
             Assert.Equal(new Page[] { page }, Phone.Run(() => Phone.Popups.ToArray()));
             Assert.Equal("", Preferences.Get("Password", ""));
 
-            // A wrong password: the page stays open with its invalid-password notice.
-            Phone.Run(() => { ssid.Text = "TRM-Device"; password.Text = "wrong-password"; });
-            Tap(connect);
-            Phone.WaitFor(() => ((WiFiSettingPageViewModel)page.BindingContext).ShowPasswordError && Phone.Popups.Last() == page);
-            Phone.WaitFor(() => Xamarin.CommunityToolkit.Extensions.VisualElementExtension.Shown.Contains(Common.Localizations.AppResources.InvalidPassword + " \"TRM-Device\""));
-
             // The radio joins, but the device refuses the password: the poll clears it and stays disconnected.
-            Phone.Run(() => password.Text = "radio-only-pw");
+            Phone.Run(() => ssid.Text = "TRM-Device");
             Tap(connect);
             Phone.WaitFor(() => !Phone.Popups.Any());
             Phone.WaitFor(() => Preferences.Get("Password", "x") == "", 15);

@@ -81,14 +81,6 @@ namespace TRM.Tests
             Confirm();
             Phone.WaitFor(() => Column(graph, drop.Trace.TraceColor, 300) < 20 && Events(rows[1]).Length == 1);
 
-            // Tapping a trace's Vp makes it the project's Vp again after the project's was changed; the graph's axis title shows it.
-            var painted = Phone.Run(() => Image(graph));
-            Phone.Run(() => { Phone.Main.Vp = "0.65"; Phone.Main.UpdateTraces(); });
-            Phone.WaitFor(() => !Image(graph).SequenceEqual(painted));
-            painted = Phone.Run(() => Image(graph));
-            Tap(Phone.Run(() => rows[1].Descendants().OfType<Label>().Single(l => l.Text == drop.Cable.DisplayVp)));
-            Phone.WaitFor(() => Phone.Main.Vp == "0.700" && !Image(graph).SequenceEqual(painted));
-
             // Deleting a trace (confirmed) takes it off the list and the graph.
             Phone.Run(() => Find<Button>(rows[0], "DeleteTraceMobileBtn").SendClicked());
             Confirm();
@@ -352,7 +344,6 @@ namespace TRM.Tests
 
         // ---- reading the painted graph ----
 
-        static byte[] Image(GraphPage graph) => graph.LastSnapshot.PeekPixels().GetPixelSpan().ToArray();
 
         static bool Near(SKColor p, Color c) => Math.Abs(p.Red - c.R) + Math.Abs(p.Green - c.G) + Math.Abs(p.Blue - c.B) < 24;
 

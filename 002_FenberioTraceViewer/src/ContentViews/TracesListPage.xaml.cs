@@ -537,7 +537,7 @@ namespace Fenberio.TraceViewer.ContentViews
         /// </summary>
         private void VpClicked(object sender, EventArgs e)
         {
-            if (sender is View VpFrame)
+            if (sender is Frame VpFrame)
             {
                 if (VpFrame.BindingContext is TdrTrace _tdrTrace)
                 {
@@ -965,10 +965,6 @@ namespace Fenberio.TraceViewer.ContentViews
                 VerticalOptions = LayoutOptions.Center
             };
             vpValue.SetBinding(Label.TextProperty, new Binding("Cable.DisplayVp"));
-            // Tapping the Vp asks for it to become the project's Vp, as the desktop row's Vp frame does.
-            var vpTap = new TapGestureRecognizer();
-            vpTap.Tapped += VpClicked;
-            vpValue.GestureRecognizers.Add(vpTap);
             vpValue.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
             Grid.SetRow(vpValue, 2);
             Grid.SetColumn(vpValue, 1);

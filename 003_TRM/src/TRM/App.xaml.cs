@@ -96,8 +96,8 @@ namespace TRM
         }
 
         /// <summary>
-        /// Loads the file into the main page: a .trw opens as the project, anything else is added as
-        /// a trace. Does nothing before the main page is shown; info must not be null.
+        /// Does nothing unless the shell shows a MainPageViewModel. If it does, info must not be
+        /// null.
         /// </summary>
         public void DisplayTrace(ProjectFileInfo info)
         {
@@ -105,10 +105,7 @@ namespace TRM
 
             if (vm != null)
             {
-                if (System.IO.Path.GetExtension(info.Path) == ProjectManager.ProjectFileExtension)
-                    vm.OpenProjectCommand.Execute(info);
-                else
-                    vm.LoadTraceCommand.Execute(new Fenberio.TraceViewer.Models.TraceFileInfo { TraceJson = info.Json });
+                vm.LoadTraceCommand.Execute(new Fenberio.TraceViewer.Models.TraceFileInfo { TraceJson = info.Json });
             }
         }
 

@@ -342,13 +342,7 @@ namespace TRM.ViewModels
             }
             else
             {
-                // A refused password keeps the page open and shows its invalid-password notice.
-                if (response == (int)System.Net.HttpStatusCode.Unauthorized)
-                {
-                    ShowPasswordError = true;
-                    (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() as WiFiSettingPage)?.IsBackgroundPopupExists();
-                }
-                else if (!PageUtil.CanPopupPageOpen("WiFiSettingPage"))
+                if (!PageUtil.CanPopupPageOpen("WiFiSettingPage"))
                 {
                     await Application.Current.MainPage.Navigation.PopPopupAsync();
                 }
