@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 [assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Mvvm")]
-[assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Unity")]
 
 namespace Prism.Mvvm
 {
@@ -36,9 +35,6 @@ namespace Prism.Mvvm
     {
         public static readonly BindableProperty AutowireViewModelProperty = BindableProperty.CreateAttached(
             "AutowireViewModel", typeof(bool?), typeof(ViewModelLocator), null, propertyChanged: OnAutowireViewModelChanged);
-
-        // WiFiSettingPage.xaml writes the attribute as "AutowireViewModelProperty"; same property.
-        public static readonly BindableProperty AutowireViewModelPropertyProperty = AutowireViewModelProperty;
 
         static readonly Dictionary<Type, Type> _viewModels = new Dictionary<Type, Type>();
 
