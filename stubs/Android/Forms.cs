@@ -1,11 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android (Forms.Init and the platform services): a headless Android platform for Xamarin.Forms.
 // Forms.Init(context, bundle): installs Device.PlatformServices (main thread = Android.OS.Looper.MainLooper, see Looper.cs),
-// Device.Info (display from Resources.System.DisplayMetrics), the system styles, and registers [assembly: ExportRenderer]
+// Device.Info (display from Resources.System.DisplayMetrics), the system resources, and registers [assembly: ExportRenderer]
 // and [assembly: Dependency] types of the loaded assemblies. Safe to call more than once.
-// HeadlessPlatform records what the platform would show the person at the phone: alerts, action sheets, prompts
-// (answer them with args.SetResult) and opened URIs.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -38,11 +35,9 @@ namespace Xamarin.Forms
                     try { Assembly.Load(name); } catch (IOException) { }
                 Device.PlatformServices = new HeadlessPlatformServices();
                 Device.Info = new HeadlessDeviceInfo();
-                var m = global::Android.Util.DisplayMetrics.Current;
-                Device.SetIdiom(Math.Min(m.WidthPixels, m.HeightPixels) / m.Density >= 600 ? TargetIdiom.Tablet : TargetIdiom.Phone);
+                Device.SetIdiom(HeadlessPlatform.IsTablet ? TargetIdiom.Tablet : TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
                 Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-                HeadlessPlatform.SubscribeDialogs();
                 IsInitialized = true;
             }
         }
@@ -60,38 +55,14 @@ namespace Xamarin.Forms.Platform.Android
     using Looper = global::Android.OS.Looper;
     using DisplayMetrics = global::Android.Util.DisplayMetrics;
 
-    /// <summary>Dialogs and URIs the app asked the platform to show; a host or test answers a dialog with args.SetResult(...).</summary>
+    /// <summary>How the headless platform shows pages: laid out on the display, as the renderers would.</summary>
     public static class HeadlessPlatform
     {
-        static readonly List<object> _dialogs = new List<object>();
-        static readonly List<Uri> _uris = new List<Uri>();
-        static readonly object _subscriber = new object();
-        static bool _subscribed;
-
-        /// <summary>AlertArguments, ActionSheetArguments and PromptArguments, in the order shown.</summary>
-        public static IReadOnlyList<object> Dialogs { get { lock (_dialogs) return _dialogs.ToArray(); } }
-        public static event Action<object> DialogShown;
-        public static IReadOnlyList<Uri> OpenedUris { get { lock (_uris) return _uris.ToArray(); } }
-
-        internal static void SubscribeDialogs()
-        {
-            if (_subscribed) return;
-            _subscribed = true;
-            MessagingCenter.Subscribe<Page, AlertArguments>(_subscriber, Page.AlertSignalName, (p, a) => Show(a));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(_subscriber, Page.ActionSheetSignalName, (p, a) => Show(a));
-            MessagingCenter.Subscribe<Page, PromptArguments>(_subscriber, Page.PromptSignalName, (p, a) => Show(a));
-        }
-
-        static void Show(object args) { lock (_dialogs) _dialogs.Add(args); DialogShown?.Invoke(args); }
-
-        internal static void OpenUri(Uri uri)
-        {
-            lock (_uris) _uris.Add(uri);
-            global::Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())).AddFlags(ActivityFlags.NewTask));
-        }
-
         /// <summary>The display in device-independent units.</summary>
         public static Size ScreenSize => new Size(DisplayMetrics.Current.WidthPixels / DisplayMetrics.Current.Density, DisplayMetrics.Current.HeightPixels / DisplayMetrics.Current.Density);
+
+        /// <summary>Tablet when the display's smallest width is at least 600 dp, as Android's resource qualifiers decide.</summary>
+        public static bool IsTablet => Math.Min(ScreenSize.Width, ScreenSize.Height) >= 600;
 
         /// <summary>Marks the element (and its subtree) as having a native view, so it measures, as renderers do.</summary>
         public static void Attach(Element element, bool subtree = true)
@@ -158,7 +129,8 @@ namespace Xamarin.Forms.Platform.Android
 
         public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage(global::Android.App.Application.Context.FilesDir.Path);
 
-        public void OpenUriAction(Uri uri) => HeadlessPlatform.OpenUri(uri);
+        public void OpenUriAction(Uri uri)
+            => global::Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())).AddFlags(ActivityFlags.NewTask));
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -197,17 +169,12 @@ namespace Xamarin.Forms.Platform.Android
                 Button b => Text(b.Text, b.FontSize, 32, 24, 88, 48, false),
                 Editor e => Text(string.IsNullOrEmpty(e.Text) ? e.Placeholder : e.Text, e.FontSize, 8, 26, 0, 45, true),
                 Entry e => Text(string.IsNullOrEmpty(e.Text) ? e.Placeholder : e.Text, e.FontSize, 8, 26, 0, 45, false),
-                SearchBar s => Text(s.Text ?? s.Placeholder, s.FontSize, 56, 26, 0, 48, false),
                 Picker p => Text(p.SelectedItem?.ToString() ?? p.Title, p.FontSize, 8, 26, 0, 45, false),
-                DatePicker d => Text(d.Date.ToString(d.Format), d.FontSize, 8, 26, 0, 45, false),
-                TimePicker t => Text(DateTime.Today.Add(t.Time).ToString(t.Format), t.FontSize, 8, 26, 0, 45, false),
                 Switch => new Size(52, 32),
                 CheckBox => new Size(32, 32),
                 RadioButton r => Text(r.Content?.ToString(), r.FontSize, 32, 24, 0, 32, false),
                 ActivityIndicator => new Size(48, 48),
                 ProgressBar => new Size(Fill(widthConstraint, 100), 4),
-                Slider => new Size(Fill(widthConstraint, 100), 32),
-                Stepper => new Size(96, 48),
                 _ => new Size(Fill(widthConstraint, 0), Fill(heightConstraint, 0)),
             };
             return new SizeRequest(size, new Size(Math.Min(size.Width, 40), size.Height));
@@ -243,24 +210,10 @@ namespace Xamarin.Forms.Platform.Android
         public override double ScalingFactor => M.Density;
     }
 
+    /// <summary>Xamarin.Forms' Application asks for it; the app names none of the system styles (Device.Styles).</summary>
     sealed class HeadlessSystemResources : ISystemResourcesProvider
     {
-        public IResourceDictionary GetSystemResources()
-        {
-            Style S(double size, FontAttributes attributes = FontAttributes.None) => new Style(typeof(Label))
-            {
-                Setters = { new Setter { Property = Label.FontSizeProperty, Value = size }, new Setter { Property = Label.FontAttributesProperty, Value = attributes } },
-            };
-            return new ResourceDictionary
-            {
-                [Device.Styles.TitleStyleKey] = S(24, FontAttributes.Bold),
-                [Device.Styles.SubtitleStyleKey] = S(16),
-                [Device.Styles.BodyStyleKey] = S(14),
-                [Device.Styles.CaptionStyleKey] = S(12),
-                [Device.Styles.ListItemTextStyleKey] = S(16),
-                [Device.Styles.ListItemDetailTextStyleKey] = S(14),
-            };
-        }
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 }
 
@@ -273,7 +226,5 @@ namespace Android.Util
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
         public float Density { get; set; }
-        public float Xdpi => Density * 160;
-        public float Ydpi => Density * 160;
     }
 }

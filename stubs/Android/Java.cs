@@ -47,13 +47,6 @@ namespace Java.IO
             return true;
         }
 
-        public bool Mkdirs()
-        {
-            if (Exists()) return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
-
         public bool Delete()
         {
             try
@@ -93,9 +86,7 @@ namespace Java.IO
     public class FileWriter : IDisposable
     {
         readonly StreamWriter _writer;
-        public FileWriter(File file) : this(file, false) { }
-        public FileWriter(File file, bool append) { _writer = new StreamWriter(file.Path, append, new System.Text.UTF8Encoding(false)); }
-        public FileWriter(string fileName) : this(new File(fileName)) { }
+        public FileWriter(File file) { _writer = new StreamWriter(file.Path, false, new System.Text.UTF8Encoding(false)); }
         public void Write(string str) => _writer.Write(str);
         public void Flush() => _writer.Flush();
         public void Close() => _writer.Dispose();
@@ -103,6 +94,6 @@ namespace Java.IO
     }
 }
 
-// Namespaces that 004 imports without using a member.
+// Namespaces that 004 imports without using a member (GpsService.cs: using Java.Interop, Java.Net).
 namespace Java.Interop { internal static class NamespacePlaceholder { } }
 namespace Java.Net { internal static class NamespacePlaceholder { } }

@@ -3,7 +3,7 @@
 //   Looper.PrepareMainLooper()  - the calling thread becomes the main thread (a host calls it first, as ActivityThread does);
 //                                 it also gets a SynchronizationContext that posts to the loop, so awaits resume on it.
 //   Looper.Loop()               - the calling (main) thread drains the queue until MainLooper.Quit().
-//   Looper.MainLooper.Post(a)   - queue an action; new Handler(Looper.MainLooper).Post/PostDelayed do the same.
+//   Looper.MainLooper.Post(a)   - queue an action; new Handler(Looper.MainLooper).PostDelayed queues it after a delay.
 //   Looper.EnsureMainThread()   - called by Forms.Init: if no thread was prepared as main, a dedicated background thread
 //                                 is started and runs Loop() (used by tests; Device.InvokeOnMainThreadAsync then works).
 using System;
@@ -19,8 +19,6 @@ namespace Android.OS
         CancellationTokenSource _quit = new CancellationTokenSource();
 
         public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
-        public Thread Thread => _thread;
         public bool IsCurrentThread => _thread == System.Threading.Thread.CurrentThread;
 
         public static void PrepareMainLooper()
@@ -81,9 +79,6 @@ namespace Android.OS
     {
         readonly Looper _looper;
         public Handler(Looper looper) { _looper = looper; }
-        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
-        public Looper Looper => _looper;
-        public bool Post(Action action) { _looper.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis)
         {
             Timer t = null;

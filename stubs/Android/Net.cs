@@ -5,18 +5,16 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Android.Net
 {
-    public enum TransportType { Cellular = 0, Wifi = 1, Ethernet = 3 }
-    public enum NetCapability { Internet = 12, NotRestricted = 13, Validated = 16 }
+    public enum TransportType { Wifi = 1 }
+    public enum NetCapability { Internet = 12 }
 
     public class Network
     {
-        internal Network(TransportType transport, bool internet) { Transport = transport; HasInternet = internet; }
-        internal TransportType Transport { get; }
+        internal Network(bool internet) { HasInternet = internet; }
         internal bool HasInternet { get; }
     }
 
@@ -24,22 +22,18 @@ namespace Android.Net
     {
         readonly Network _n;
         internal NetworkCapabilities(Network n) { _n = n; }
-        public bool HasTransport(TransportType transport) => _n.Transport == transport;
-        public bool HasCapability(NetCapability capability) => capability != NetCapability.Internet && capability != NetCapability.Validated || _n.HasInternet;
+        public bool HasCapability(NetCapability capability) => capability != NetCapability.Internet || _n.HasInternet;
     }
 
     public abstract class NetworkSpecifier { }
 
     public class NetworkRequest
     {
-        internal TransportType? Transport;
         internal NetworkSpecifier Specifier;
         public class Builder
         {
             readonly NetworkRequest _r = new NetworkRequest();
-            public Builder AddTransportType(TransportType transport) { _r.Transport = transport; return this; }
-            public Builder AddCapability(NetCapability capability) => this;
-            public Builder RemoveCapability(NetCapability capability) => this;
+            public Builder AddTransportType(TransportType transport) => this;
             public Builder SetNetworkSpecifier(NetworkSpecifier specifier) { _r.Specifier = specifier; return this; }
             public NetworkRequest Build() => _r;
         }
@@ -48,42 +42,33 @@ namespace Android.Net
     public class ConnectivityManager
     {
         internal static readonly ConnectivityManager Instance = new ConnectivityManager();
-        /// <summary>Whether the phone has Internet through its other networks (mobile data); default true.</summary>
-        public static bool InternetAvailable { get; set; } = true;
-        static readonly Network Cellular = new Network(TransportType.Cellular, true);
+        /// <summary>The phone's mobile data, which has Internet.</summary>
+        static readonly Network Cellular = new Network(true);
 
-        public Network BoundNetwork { get; private set; }
-
-        public Network ActiveNetwork => InternetAvailable ? Cellular : Wifi.WifiManager.Instance.Joined;
-        public Network[] GetAllNetworks() => new[] { InternetAvailable ? Cellular : null, Wifi.WifiManager.Instance.Joined }.Where(n => n != null).ToArray();
+        public Network[] GetAllNetworks() => new[] { Cellular, Wifi.WifiManager.Instance.Joined }.Where(n => n != null).ToArray();
         public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities(network);
-        public bool BindProcessToNetwork(Network network) { BoundNetwork = network; return true; }
+        public bool BindProcessToNetwork(Network network) => true;
 
         public class NetworkCallback
         {
             public virtual void OnAvailable(Network network) { }
             public virtual void OnUnavailable() { }
-            public virtual void OnLost(Network network) { }
         }
-
-        public void RequestNetwork(NetworkRequest request, NetworkCallback callback) => RequestNetwork(request, callback, 0);
 
         /// <summary>Joins the Wi-Fi the specifier names: OnAvailable on success; OnUnavailable at once on a wrong password,
         /// or after the timeout when the SSID is not in range.</summary>
         public void RequestNetwork(NetworkRequest request, NetworkCallback callback, int timeoutMs)
         {
-            var spec = request.Specifier as Wifi.WifiNetworkSpecifier;
+            var spec = (Wifi.WifiNetworkSpecifier)request.Specifier;
             var wifi = Wifi.WifiManager.Instance;
-            var network = spec == null ? ActiveNetwork : wifi.Connect(spec.Ssid, spec.Passphrase);
+            var network = wifi.Connect(spec.Ssid, spec.Passphrase);
             Task.Run(async () =>
             {
                 if (network != null) { callback.OnAvailable(network); return; }
-                if (spec != null && !wifi.InRange(spec.Ssid) && timeoutMs > 0) await Task.Delay(timeoutMs);
+                if (!wifi.InRange(spec.Ssid) && timeoutMs > 0) await Task.Delay(timeoutMs);
                 callback.OnUnavailable();
             });
         }
-
-        public void UnregisterNetworkCallback(NetworkCallback callback) { }
     }
 }
 
@@ -97,24 +82,21 @@ namespace Android.Net.Wifi
             readonly WifiNetworkSpecifier _s = new WifiNetworkSpecifier();
             public Builder SetSsid(string ssid) { _s.Ssid = ssid; return this; }
             public Builder SetWpa2Passphrase(string passphrase) { _s.Passphrase = passphrase; return this; }
-            public Builder SetWpa3Passphrase(string passphrase) { _s.Passphrase = passphrase; return this; }
             public WifiNetworkSpecifier Build() => _s;
         }
     }
 
     public class WifiInfo
     {
-        internal WifiInfo(string ssid, int ip) { SSID = ssid; IpAddress = ip; }
+        internal WifiInfo(string ssid) { SSID = ssid; }
         /// <summary>Quoted, as Android reports it ("\"name\""), or "&lt;unknown ssid&gt;".</summary>
         public string SSID { get; }
-        public int IpAddress { get; }
     }
 
     public class DhcpInfo
     {
         public int IpAddress;
         public int Gateway;
-        public int Netmask;
     }
 
     public class WifiManager
@@ -134,8 +116,7 @@ namespace Android.Net.Wifi
             }
         }
 
-        public bool IsWifiEnabled { get; set; } = true;
-        internal bool InRange(string ssid) => IsWifiEnabled && ssid != null && ssid == _ssid;
+        internal bool InRange(string ssid) => ssid != null && ssid == _ssid;
 
         /// <summary>Joins when SSID and password match; null otherwise.</summary>
         internal Network Connect(string ssid, string password)
@@ -143,11 +124,9 @@ namespace Android.Net.Wifi
             lock (this)
             {
                 if (!InRange(ssid) || password != _password) return null;
-                return Joined = new Network(Android.Net.TransportType.Wifi, false);
+                return Joined = new Network(false);
             }
         }
-
-        public bool Disconnect() { Joined = null; return true; }
 
         static int ToInt(IPAddress a) => a == null ? 0 : BitConverter.ToInt32(a.GetAddressBytes(), 0);
         IPAddress PhoneAddress()
@@ -157,8 +136,8 @@ namespace Android.Net.Wifi
             return new IPAddress(b);
         }
 
-        public WifiInfo ConnectionInfo => Joined == null ? new WifiInfo("<unknown ssid>", 0) : new WifiInfo("\"" + _ssid + "\"", ToInt(PhoneAddress()));
-        public DhcpInfo DhcpInfo => Joined == null ? new DhcpInfo() : new DhcpInfo { IpAddress = ToInt(PhoneAddress()), Gateway = ToInt(_gateway), Netmask = ToInt(IPAddress.Parse("255.255.255.0")) };
+        public WifiInfo ConnectionInfo => new WifiInfo(Joined == null ? "<unknown ssid>" : "\"" + _ssid + "\"");
+        public DhcpInfo DhcpInfo => Joined == null ? new DhcpInfo() : new DhcpInfo { IpAddress = ToInt(PhoneAddress()), Gateway = ToInt(_gateway) };
     }
 }
 
@@ -177,10 +156,8 @@ namespace Android.Locations
     {
         internal static readonly LocationManager Instance = new LocationManager();
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
-        public static bool GpsEnabled { get; set; } = true;
         public static bool LocationEnabled { get; set; } = true;
-        public bool IsProviderEnabled(string provider) => LocationEnabled && (provider != GpsProvider || GpsEnabled);
+        public bool IsProviderEnabled(string provider) => LocationEnabled;
         public bool IsLocationEnabled => LocationEnabled;
     }
 }
@@ -191,10 +168,5 @@ namespace Android.Provider
     {
         public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
         public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
-        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
-        public static class Panel
-        {
-            public const string ActionWifi = "android.settings.panel.action.WIFI";
-        }
     }
 }

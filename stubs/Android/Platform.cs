@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android (FormsAppCompatActivity, renderer bases) and Rg.Plugins.Popup.Droid's PopupPageRenderer.
 using System;
-using System.ComponentModel;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -9,11 +8,11 @@ using Android.Widget;
 namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>Hosts a Xamarin.Forms Application: LoadApplication makes it Application.Current and shows its MainPage full screen;
-    /// the activity lifecycle drives the app's OnStart (first OnStart), OnSleep (OnPause), OnResume (OnResume after a pause).</summary>
+    /// the activity's first OnStart starts the app.</summary>
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         Application _application;
-        bool _started, _paused;
+        bool _started;
 
         protected void LoadApplication(Application application)
         {
@@ -36,9 +35,6 @@ namespace Xamarin.Forms.Platform.Android
             if (!_started) { _started = true; _application?.SendStart(); }
         }
 
-        protected override void OnPause() { base.OnPause(); _paused = true; _application?.SendSleep(); }
-        protected override void OnResume() { base.OnResume(); if (_paused) { _paused = false; _application?.SendResume(); } }
-
         /// <summary>Back goes to the app's navigation first, like the platform: a page that handles it, else pop, else finish.</summary>
         public override void OnBackPressed()
         {
@@ -48,9 +44,9 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    /// <summary>No renderer is made here (the platform is headless): renderers and their arguments keep the shape 004 compiles against.</summary>
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
         public TElement OldElement { get; }
         public TElement NewElement { get; }
     }
@@ -58,19 +54,7 @@ namespace Xamarin.Forms.Platform.Android
     public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup where TElement : VisualElement
     {
         public VisualElementRenderer(Context context) : base(context) { }
-        public TElement Element { get; private set; }
-
-        public void SetElement(VisualElement element)
-        {
-            var old = Element;
-            if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
-            Element = (TElement)element;
-            if (Element != null) { Element.PropertyChanged += OnElementPropertyChanged; HeadlessPlatform.Attach(Element); }
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
-        }
-
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
     }
 
     public class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : global::Android.Views.View
@@ -89,7 +73,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnElementChanged(e);
             if (e.NewElement != null && Control == null) SetNativeControl(new FormsEditText(Context));
-            if (Control != null) Control.Text = e.NewElement?.Text;
         }
     }
 
@@ -100,7 +83,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnElementChanged(e);
             if (e.NewElement != null && Control == null) SetNativeControl(new EditText(Context));
-            if (Control != null) Control.Text = e.NewElement?.SelectedItem?.ToString();
         }
     }
 

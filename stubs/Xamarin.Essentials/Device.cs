@@ -10,9 +10,7 @@ namespace Xamarin.Essentials
     public static class Platform
     {
         public static Activity CurrentActivity { get; private set; }
-        public static Android.Content.Context AppContext => Android.App.Application.Context;
         public static void Init(Activity activity, Bundle bundle) { CurrentActivity = activity; }
-        public static void Init(Android.App.Application application) { }
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
     }
 
@@ -32,40 +30,17 @@ namespace Xamarin.Essentials
             Looper.EnsureMainThread();
             Looper.MainLooper.Post(action);
         }
-
-        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() => { action(); return Task.CompletedTask; });
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            BeginInvokeOnMainThread(async () =>
-            {
-                try { await funcTask(); done.SetResult(true); }
-                catch (Exception e) { done.SetException(e); }
-            });
-            return done.Task;
-        }
     }
 
-    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    /// <summary>Told apart by name (a struct's own equality), as the keys of the dictionaries handed to FilePickerFileType.</summary>
+    public readonly struct DevicePlatform
     {
         readonly string _name;
         DevicePlatform(string name) { _name = name; }
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
         public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
         public static DevicePlatform macOS { get; } = new DevicePlatform("macOS");
-        public static DevicePlatform tvOS { get; } = new DevicePlatform("tvOS");
-        public static DevicePlatform watchOS { get; } = new DevicePlatform("watchOS");
-        public static DevicePlatform Tizen { get; } = new DevicePlatform("Tizen");
         public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
-        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
-        public static DevicePlatform Create(string devicePlatform) => new DevicePlatform(devicePlatform);
-        public bool Equals(DevicePlatform other) => string.Equals(_name, other._name, StringComparison.Ordinal);
-        public override bool Equals(object obj) => obj is DevicePlatform p && Equals(p);
-        public override int GetHashCode() => _name?.GetHashCode() ?? 0;
-        public override string ToString() => _name ?? "";
-        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
-        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
     }
 
     public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
@@ -75,49 +50,27 @@ namespace Xamarin.Essentials
         public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
         public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
         public static DeviceIdiom Desktop { get; } = new DeviceIdiom("Desktop");
-        public static DeviceIdiom TV { get; } = new DeviceIdiom("TV");
-        public static DeviceIdiom Watch { get; } = new DeviceIdiom("Watch");
-        public static DeviceIdiom Unknown { get; } = new DeviceIdiom("Unknown");
-        public static DeviceIdiom Create(string deviceIdiom) => new DeviceIdiom(deviceIdiom);
         public bool Equals(DeviceIdiom other) => string.Equals(_name, other._name, StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is DeviceIdiom i && Equals(i);
         public override int GetHashCode() => _name?.GetHashCode() ?? 0;
-        public override string ToString() => _name ?? "";
         public static bool operator ==(DeviceIdiom left, DeviceIdiom right) => left.Equals(right);
         public static bool operator !=(DeviceIdiom left, DeviceIdiom right) => !left.Equals(right);
     }
 
     public static class DeviceInfo
     {
-        public static DevicePlatform Platform => DevicePlatform.Android;
-        /// <summary>Tablet when the display's smallest width is at least 600 dp, as Android's resource qualifiers decide.</summary>
-        public static DeviceIdiom Idiom
-        {
-            get
-            {
-                var m = Android.Util.DisplayMetrics.Current;
-                return Math.Min(m.WidthPixels, m.HeightPixels) / m.Density >= 600 ? DeviceIdiom.Tablet : DeviceIdiom.Phone;
-            }
-        }
-        public static string Model => Build.Model;
-        public static string Manufacturer => Build.Manufacturer;
-        public static string VersionString => Build.VERSION.Release;
+        /// <summary>The Android stand-in's rule (HeadlessPlatform.IsTablet), the one Forms.Init gives Xamarin.Forms' Device.Idiom.</summary>
+        public static DeviceIdiom Idiom => Xamarin.Forms.Platform.Android.HeadlessPlatform.IsTablet ? DeviceIdiom.Tablet : DeviceIdiom.Phone;
     }
 
-    public enum DisplayOrientation { Unknown, Portrait, Landscape }
-    public enum DisplayRotation { Unknown, Rotation0, Rotation90, Rotation180, Rotation270 }
+    public enum DisplayOrientation { Portrait, Landscape }
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation, float rate)
-        { Width = width; Height = height; Density = density; Orientation = orientation; Rotation = rotation; RefreshRate = rate; }
+        public DisplayInfo(double width, double height, DisplayOrientation orientation) { Width = width; Height = height; Orientation = orientation; }
         public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
         public DisplayOrientation Orientation { get; }
-        public DisplayRotation Rotation { get; }
-        public float RefreshRate { get; }
-        public override string ToString() => $"Height: {Height}, Width: {Width}, Density: {Density}, Orientation: {Orientation}, Rotation: {Rotation}, RefreshRate: {RefreshRate}";
     }
 
     public static class DeviceDisplay
@@ -128,25 +81,12 @@ namespace Xamarin.Essentials
             get
             {
                 var m = Android.Util.DisplayMetrics.Current;
-                var portrait = m.HeightPixels >= m.WidthPixels;
-                return new DisplayInfo(m.WidthPixels, m.HeightPixels, m.Density, portrait ? DisplayOrientation.Portrait : DisplayOrientation.Landscape,
-                    portrait ? DisplayRotation.Rotation0 : DisplayRotation.Rotation90, 60);
-            }
-        }
-
-        public static bool KeepScreenOn
-        {
-            get => Platform.CurrentActivity?.Window.Attributes.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn) ?? false;
-            set
-            {
-                var window = Platform.CurrentActivity?.Window;
-                if (value) window?.AddFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
-                else window?.ClearFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
+                return new DisplayInfo(m.WidthPixels, m.HeightPixels, m.HeightPixels >= m.WidthPixels ? DisplayOrientation.Portrait : DisplayOrientation.Landscape);
             }
         }
     }
 
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum NetworkAccess { None, Local, Internet }
 
     public static class Connectivity
     {
@@ -163,23 +103,20 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Denied, Disabled, Granted }
 
     public static class Permissions
     {
         /// <summary>The person at the phone allows every request.</summary>
         public abstract class BasePermission
         {
-            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
             public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
-            public virtual bool ShouldShowRationale() => false;
         }
 
         public class StorageRead : BasePermission { }
         public class StorageWrite : BasePermission { }
         public class LocationWhenInUse : BasePermission { }
 
-        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -14,7 +13,6 @@ namespace Xamarin.Essentials
         protected FileBase(string fullPath) { FullPath = fullPath; }
         public string FullPath { get; }
         public string FileName => Path.GetFileName(FullPath);
-        public string ContentType { get; set; }
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 
@@ -22,12 +20,10 @@ namespace Xamarin.Essentials
     public class ShareFile : FileBase { public ShareFile(string fullPath) : base(fullPath) { } }
     public class ReadOnlyFile : FileBase { public ReadOnlyFile(string fullPath) : base(fullPath) { } }
 
+    /// <summary>The picker here is the host's, which filters nothing: the types are not kept.</summary>
     public class FilePickerFileType
     {
-        readonly IDictionary<DevicePlatform, IEnumerable<string>> _types;
-        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { _types = fileTypes; }
-        /// <summary>The types for this platform (Android).</summary>
-        public IEnumerable<string> Value => _types.TryGetValue(DevicePlatform.Android, out var t) ? t : Enumerable.Empty<string>();
+        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { }
     }
 
     public class PickOptions
@@ -39,24 +35,12 @@ namespace Xamarin.Essentials
     public static class FilePicker
     {
         static readonly ConcurrentQueue<string[]> _next = new ConcurrentQueue<string[]>();
-        static readonly ConcurrentQueue<PickOptions> _shown = new ConcurrentQueue<PickOptions>();
 
         /// <summary>What the person will pick at the next picker: one call per picker shown; no paths = cancel.</summary>
         public static void Enqueue(params string[] paths) => _next.Enqueue(paths);
-        /// <summary>The options of every picker shown.</summary>
-        public static IReadOnlyList<PickOptions> Shown => _shown.ToArray();
-
-        static string[] Take(PickOptions options)
-        {
-            _shown.Enqueue(options);
-            return _next.TryDequeue(out var paths) && paths.Length > 0 ? paths : null;
-        }
 
         public static Task<FileResult> PickAsync(PickOptions options = null)
-            => Task.FromResult(Take(options) is string[] p ? new FileResult(p[0]) : null);
-
-        public static Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null)
-            => Task.FromResult(Take(options)?.Select(p => new FileResult(p)));
+            => Task.FromResult(_next.TryDequeue(out var paths) && paths.Length > 0 ? new FileResult(paths[0]) : null);
     }
 
     public abstract class ShareRequestBase { public string Title { get; set; } }
@@ -86,7 +70,6 @@ namespace Xamarin.Essentials
 
     public class OpenFileRequest
     {
-        public string Title { get; set; }
         public ReadOnlyFile File { get; set; }
     }
 
@@ -104,7 +87,7 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum BrowserLaunchMode { SystemPreferred, External }
+    public enum BrowserLaunchMode { SystemPreferred }
 
     public static class Browser
     {
