@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Android.Net.Wifi;
@@ -20,13 +19,9 @@ namespace TRM.Tests
     {
         const string Ssid = "TRM-Device";
 
-        static string Password => Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
-            ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");
-
         static RemoteFilesPageViewModel OpenFilesOnDevice()
         {
-            var shell = (ShellPageMobileViewModel)Phone.Shell.BindingContext;
-            Phone.Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == 5)));
+            Phone.FlyoutMenu(5);
             Phone.WaitFor(() => Phone.Popups.OfType<RemoteFilesPage>().Any());
             return Phone.Run(() => (RemoteFilesPageViewModel)Phone.Popups.OfType<RemoteFilesPage>().Single().BindingContext);
         }
@@ -38,11 +33,11 @@ namespace TRM.Tests
             {
                 // As in a new process: no traces left by an earlier test (TraceManager needs a started app).
                 if (Xamarin.Forms.Application.Current != null) TraceManager.Current.Traces.Clear();
-                WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1");
+                WifiManager.SetNetworkInRange(Ssid, Phone.SftpPassword, "127.0.0.1");
             });
             Phone.Run(() => Phone.Main.WiFiSettingCommand.Execute(null));
             var wifi = (WiFiSettingPageViewModel)Phone.Popup<WiFiSettingPage>().BindingContext;
-            Phone.Run(() => { wifi.Ssid = Ssid; wifi.Password = Password; wifi.ConnectWifiCommand.Execute(null); });
+            Phone.Run(() => { wifi.Ssid = Ssid; wifi.Password = Phone.SftpPassword; wifi.ConnectWifiCommand.Execute(null); });
             Phone.WaitFor(() => Phone.Main.WifiConnected);
 
             var files = OpenFilesOnDevice();
@@ -74,8 +69,8 @@ namespace TRM.Tests
             // Connected on an earlier run; the device has since been given a new password, which the phone has joined with.
             Phone.Start(() =>
             {
-                WifiManager.SetNetworkInRange(Ssid, Password, "127.0.0.1");
-                new TRM.Droid.Services.NetworkService().ConnectWifi(Ssid, Password).Wait();
+                WifiManager.SetNetworkInRange(Ssid, Phone.SftpPassword, "127.0.0.1");
+                new TRM.Droid.Services.NetworkService().ConnectWifi(Ssid, Phone.SftpPassword).Wait();
                 Preferences.Set("Ssid", Ssid);
                 Preferences.Set("Password", "old-password");
                 Preferences.Set("IsConnected", true);

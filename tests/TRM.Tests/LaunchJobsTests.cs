@@ -5,7 +5,6 @@ using Android.Content;
 using Common.Localizations;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.PopupPages;
-using Fenberio.TraceViewer.Utilities;
 using TRM.Models;
 using TRM.PopupPages;
 using Xamarin.Essentials;
@@ -27,9 +26,9 @@ namespace TRM.Tests
             Assert.Equal(new[] { AppResources.Graph, AppResources.Trace, AppResources.Menu }, slides.Select(s => s.Title));
             Assert.All(slides, s => Assert.NotNull(((StreamImageSource)s.OnboardingBackgroundImage).Stream(default).Result));
 
-            Tap(onboarding, AppResources.Next);
-            Tap(onboarding, AppResources.Next);
-            Tap(onboarding, AppResources.Continue);
+            TapButton(onboarding, AppResources.Next);
+            TapButton(onboarding, AppResources.Next);
+            TapButton(onboarding, AppResources.Continue);
             Phone.Popup<WalkthroughPageMobile>();
 
             // Next launch, with the preferences as this run left them.
@@ -46,17 +45,17 @@ namespace TRM.Tests
             var guide = Phone.Popup<WalkthroughPageMobile>();
             var shown = new List<string> { Message(guide) };
             Assert.False(Phone.Run(() => guide.FindByName<Button>("PreviousBtn").IsVisible));
-            Tap(guide, "NextBtn");
-            Tap(guide, "PreviousBtn");
+            TapButton(guide, "NextBtn");
+            TapButton(guide, "PreviousBtn");
             Assert.Equal(shown[0], Message(guide));
 
             for (var step = 2; step <= 8; step++)
             {
-                Tap(guide, "NextBtn");
+                TapButton(guide, "NextBtn");
                 shown.Add(Message(guide));
             }
             Assert.Equal(8, shown.Distinct().Count());
-            Tap(guide, "Got it");
+            TapButton(guide, "Got it");
             Phone.WaitFor(() => Phone.Popups.Count == 0);
         }
 
@@ -64,30 +63,26 @@ namespace TRM.Tests
         public void GuideExitPromptGoesBackToTheStepOrLeavesWithTheDontShowAgainChoice()
         {
             Phone.Start();
-            Phone.Run(() =>
-            {
-                var shell = (ViewModels.ShellPageMobileViewModel)Phone.Shell.BindingContext;
-                shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.PageName == "SystemSettingPage"));
-            });
-            Tap(Phone.Popup<SystemSettingPage>(), "App Guide");
-            Confirm(Phone.Popup<CustomAlertPageMobile>());
+            Phone.FlyoutMenu(3);
+            TapButton(Phone.Popup<SystemSettingPage>(), "App Guide");
+            Phone.Confirm();
             var guide = Phone.Popup<WalkthroughPageMobile>();
-            Tap(guide, "NextBtn");
+            TapButton(guide, "NextBtn");
             var step = Message(guide);
 
             // The prompt's Cancel, and back on the prompt, return to the step.
-            Tap(guide, "CancelBtn");
+            TapButton(guide, "CancelBtn");
             Assert.Equal("Are you sure you want to exit the guide?", Message(guide));
-            Tap(guide, "CancelBtn");
+            TapButton(guide, "CancelBtn");
             Assert.Equal(step, Message(guide));
-            Tap(guide, "CancelBtn");
+            TapButton(guide, "CancelBtn");
             Phone.Run(() => Phone.Activity.OnBackPressed());
             Assert.Equal(step, Message(guide));
 
             // Yes leaves the guide and keeps "Don't show again".
-            Tap(guide, "CancelBtn");
+            TapButton(guide, "CancelBtn");
             Phone.Run(() => guide.FindByName<CheckBox>("ShowAgainCheckBox").IsChecked = true);
-            Tap(guide, AppResources.Yes);
+            TapButton(guide, AppResources.Yes);
             Phone.WaitFor(() => !Phone.Popups.Contains(guide));
             Assert.False(Preferences.Get("ToggleWalkthrough", true));
         }
@@ -106,12 +101,12 @@ namespace TRM.Tests
             Phone.WaitFor(() => Phone.Popups.Count == 0);
 
             Phone.Run(() => Phone.Activity.OnBackPressed());
-            TapLabel(Phone.Popup<CustomAlertPageMobile>(), "CancelBtn");
+            Phone.Tap(Phone.Popup<CustomAlertPageMobile>().FindByName<Label>("CancelBtn"));
             Phone.WaitFor(() => Phone.Popups.Count == 0);
             Assert.Equal(0, kills);
 
             Phone.Run(() => Phone.Activity.OnBackPressed());
-            Confirm(Phone.Popup<CustomAlertPageMobile>());
+            Phone.Confirm();
             Phone.WaitFor(() => kills == 1);
         }
 
@@ -132,16 +127,8 @@ namespace TRM.Tests
         static string Message(Page guide) => Phone.Run(() => guide.FindByName<Label>("MessageLbl").Text);
 
         /// <summary>Taps the visible button with this x:Name or text.</summary>
-        static void Tap(Element page, string nameOrText) => Phone.Run(() =>
+        static void TapButton(Element page, string nameOrText) => Phone.Run(() =>
             All(page).OfType<Button>().First(b => b.IsVisible && (b.Text == nameOrText || b.StyleId == nameOrText)).SendClicked());
-
-        static void TapLabel(Page page, string name) => Phone.Run(() =>
-        {
-            var label = page.FindByName<Label>(name);
-            foreach (var tap in label.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(label);
-        });
-
-        static void Confirm(Page alert) => TapLabel(alert, "ConfirmBtn");
 
         static IEnumerable<Element> All(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));

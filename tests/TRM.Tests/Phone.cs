@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Fenberio.TraceViewer.PopupPages;
 using Rg.Plugins.Popup.Services;
 using TRM.Droid;
 using Xamarin.Essentials;
@@ -129,6 +130,55 @@ namespace TRM.Tests
         {
             WaitFor(() => Popups.LastOrDefault() is T, seconds);
             return Run(() => (T)Popups.Last());
+        }
+
+        /// <summary>The device's SFTP password, which .ci/sftp-device gave the local server.</summary>
+        public static string SftpPassword => System.Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
+            ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");
+
+        // ---- the person's side ----
+
+        /// <summary>The first element of the type (with this automation id, when given) under the root.</summary>
+        public static T Find<T>(Element root, string automationId = null) where T : Element =>
+            root.Descendants().OfType<T>().First(e => automationId == null || e.AutomationId == automationId);
+
+        public static void Tap(Button button) => Run(() => button.SendClicked());
+
+        /// <summary>A single tap on the view's tap gestures.</summary>
+        public static void Tap(View view) => Run(() =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired == 1).ToList().ForEach(t => t.SendTapped(view)));
+
+        /// <summary>Taps "+" on the main page, then the menu entry with this automation id.</summary>
+        public static void Menu(string entry)
+        {
+            Tap(Run(() => Find<Frame>(MainPage, "AddTab")));
+            var menu = Popup<TRM.PopupPages.CustomMenuPage>();
+            Run(() => ((ViewModels.CustomMenuPageViewModel)menu.BindingContext).MenuData.First(m => m.AutomationId == entry).ClickEvent.Execute(null));
+        }
+
+        /// <summary>Taps the flyout menu entry with this id.</summary>
+        public static void FlyoutMenu(int id)
+        {
+            var shell = Run(() => (ViewModels.ShellPageMobileViewModel)Shell.BindingContext);
+            Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == id)));
+        }
+
+        /// <summary>Picks the file at the trace list's own add button (the system picker) and waits for its trace.</summary>
+        public static void AddThroughTraceList(string file)
+        {
+            var count = Run(() => Fenberio.TraceViewer.Models.TraceManager.Current.Traces.Count);
+            FilePicker.Enqueue(Data(file));
+            Tap(Run(() => Find<Button>(MainPage, "AddTraceUwpBtn")));
+            WaitFor(() => Fenberio.TraceViewer.Models.TraceManager.Current.Traces.Count == count + 1);
+        }
+
+        /// <summary>Types the name, if any, into the alert on top and taps its confirm button.</summary>
+        public static CustomAlertPageMobile Confirm(string name = null)
+        {
+            var alert = Popup<CustomAlertPageMobile>();
+            if (name != null) Run(() => alert.FindByName<Entry>("TextCustomEntry").Text = name);
+            Tap(Run(() => alert.FindByName<Label>("ConfirmBtn")));
+            return alert;
         }
     }
 }

@@ -9,6 +9,7 @@ using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static TRM.Tests.Phone;
 
 namespace TRM.Tests
 {
@@ -24,45 +25,6 @@ namespace TRM.Tests
         });
 
         static string TRWe => Path.Combine(Phone.Activity.GetExternalFilesDir(null).AbsolutePath, "TRWe");
-
-        static T Find<T>(Element root, string automationId = null) where T : VisualElement
-        {
-            if (root is T view && (automationId == null || view.AutomationId == automationId)) return view;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                var found = Find<T>(child, automationId);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
-        static void Tap(View view) => Phone.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
-
-        /// <summary>Taps "+" on the main page, then the menu entry with this id.</summary>
-        static void Menu(string entry)
-        {
-            Tap(Phone.Run(() => Find<Frame>(Phone.MainPage, "AddTab")));
-            var menu = Phone.Popup<CustomMenuPage>();
-            Phone.Run(() => ((CustomMenuPageViewModel)menu.BindingContext).MenuData.First(m => m.AutomationId == entry).ClickEvent.Execute(null));
-        }
-
-        /// <summary>Types the name, if any, into the alert on top and taps its confirm button.</summary>
-        static CustomAlertPageMobile Confirm(string name = null)
-        {
-            var alert = Phone.Popup<CustomAlertPageMobile>();
-            if (name != null) Phone.Run(() => alert.FindByName<Entry>("TextCustomEntry").Text = name);
-            Tap(alert.FindByName<Label>("ConfirmBtn"));
-            return alert;
-        }
-
-        /// <summary>Picks the file at the trace list's own add button (the system picker).</summary>
-        static void AddThroughTraceList(string file)
-        {
-            var count = Phone.Run(() => TraceManager.Current.Traces.Count);
-            FilePicker.Enqueue(Phone.Data(file));
-            Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn").SendClicked());
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == count + 1);
-        }
 
         /// <summary>Opens a project from the .trw tab of the files page ("+" → open project).</summary>
         static void OpenProject(string name, bool confirm)

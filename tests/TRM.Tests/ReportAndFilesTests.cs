@@ -13,6 +13,7 @@ using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static TRM.Tests.Phone;
 
 namespace TRM.Tests
 {
@@ -30,7 +31,7 @@ namespace TRM.Tests
             using var internet = Internet();
 
             Menu("BtnShareProject");
-            Answer(Phone.Popup<CustomAlertPageMobile>(), "site 4 drop");
+            Confirm("site 4 drop");
             var trw = Path.Combine(FileSystem.CacheDirectory, "site 4 drop.trw");
             Phone.WaitFor(() => Share.Requests.LastOrDefault() is ShareFileRequest r && r.File.FullPath == trw);
             Assert.Contains("\"feeder.tdr\"", File.ReadAllText(trw));
@@ -52,7 +53,7 @@ namespace TRM.Tests
             var folder = Path.Combine(Phone.Activity.GetExternalFilesDir(null).AbsolutePath, "TRWe");
 
             Menu("BtnFilePdf");
-            Answer(Phone.Popup<CustomAlertPageMobile>(), "site 4 report");
+            Confirm("site 4 report");
             Phone.WaitFor(() => File.Exists(Path.Combine(folder, "site 4 report.pdf")) && !Phone.Main.ExportPdf);
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(folder, "site 4 report.pdf")));
             Assert.Equal("PDF Saved", global::Android.Widget.Toast.Shown.Last());
@@ -61,7 +62,7 @@ namespace TRM.Tests
             Directory.Delete(folder, true);
             File.WriteAllText(folder, "");
             Menu("BtnFilePdf");
-            Answer(Phone.Popup<CustomAlertPageMobile>(), "site 4 report");
+            Confirm("site 4 report");
             Phone.WaitFor(() => Title(Phone.Popups.LastOrDefault()) == AppResources.PDFPrintError);
         }
 
@@ -79,11 +80,7 @@ namespace TRM.Tests
             Put(trwe, "report-and-files/route.trw", "route.trw", 20);
             var pdf = Put(trwe, "report-and-files/survey.pdf", "survey.pdf", 10);
 
-            Phone.Run(() =>
-            {
-                var shell = (ShellPageMobileViewModel)Phone.Shell.BindingContext;
-                shell.NavigateCommand.Execute(shell.FlyoutItems.First(i => i.AutomationId == "LocalFiles"));
-            });
+            FlyoutMenu(4);
             var page = Phone.Popup<FilesPage>();
             var vm = (FilesPageViewModel)page.BindingContext;
             Phone.WaitFor(() => !vm.IsBusy);
@@ -91,11 +88,11 @@ namespace TRM.Tests
             Assert.Equal("route.trw", Phone.Run(() => vm.TrwList.Single().Name));
             Assert.Equal((1L, File.GetLastWriteTime(pdf)), Phone.Run(() => (vm.TdrList[1].Size, vm.PdfList.Single().CreatedDate)));
 
-            Click(page, "SortFilesBtn");
+            Tap(Phone.Run(() => Find<Button>(page, "SortFilesBtn")));
             Choose("SortByNameAscendingStk");
             Phone.WaitFor(() => vm.TdrList.Select(f => f.Name).SequenceEqual(new[] { "drop.tdr", "feeder.tdr" }));
 
-            Click(page, "SearchFilesBtn");
+            Tap(Phone.Run(() => Find<Button>(page, "SearchFilesBtn")));
             var search = Phone.Popup<SearchFilePage>();
             var found = Phone.Run(() =>
             {
@@ -109,16 +106,16 @@ namespace TRM.Tests
 
             Phone.Run(() => vm.TapFileOption.Execute(vm.TdrList.Single(f => f.Name == "feeder.tdr")));
             Choose("RenameStk");
-            Answer(Phone.Popup<CustomAlertPageMobile>(), "feeder north");
+            Confirm("feeder north");
             Phone.WaitFor(() => vm.TdrList.Any(f => f.Name == "feeder north.tdr"));
             Assert.False(File.Exists(Path.Combine(trwe, "feeder.tdr")));
 
             using var internet = Internet();
             Phone.Run(() => { foreach (var file in vm.TdrList) vm.TapSelectFile.Execute(file); });
-            Click(page, "ShareFilesBtn");
+            Tap(Phone.Run(() => Find<Button>(page, "ShareFilesBtn")));
             Phone.WaitFor(() => Share.Requests.LastOrDefault() is ShareMultipleFilesRequest r && r.Files.Select(f => Path.GetFileName(f.FullPath)).OrderBy(n => n).SequenceEqual(new[] { "drop.tdr", "feeder north.tdr" }));
-            Click(page, "DeleteFilesBtn");
-            Answer(Phone.Popup<CustomAlertPageMobile>());
+            Tap(Phone.Run(() => Find<Button>(page, "DeleteFilesBtn")));
+            Confirm();
             Phone.WaitFor(() => vm.TdrList.Count == 0);
             Assert.Equal(new[] { "route.trw", "survey.pdf" }, Directory.GetFiles(trwe).Select(Path.GetFileName).OrderBy(n => n));
         }
@@ -149,13 +146,10 @@ namespace TRM.Tests
             return listener;
         }
 
-        static void Click(Page page, string automationId) =>
-            Phone.Run(() => ((IButtonController)page.Descendants().OfType<Button>().First(b => b.AutomationId == automationId)).SendClicked());
-
         static void Choose(string option)
         {
             var filter = Phone.Popup<CustomFilterPage>();
-            Phone.Run(() => Tap(filter.FindByName<View>(option)));
+            Tap(Phone.Run(() => filter.FindByName<View>(option)));
         }
 
         static void LoadTrace(string name)
@@ -168,33 +162,7 @@ namespace TRM.Tests
             Phone.WaitFor(() => Phone.Main.GraphVisibility);
         }
 
-        /// <summary>Taps "+" on the main page, then the menu item with this automation id.</summary>
-        static void Menu(string automationId)
-        {
-            Phone.Run(() => Tap(Phone.MainPage.Descendants().OfType<Frame>().First(f => f.ClassId == "addTab")));
-            var menu = Phone.Popup<CustomMenuPage>();
-            Phone.Run(() => ((CustomMenuPageViewModel)menu.BindingContext).MenuData.First(m => m.AutomationId == automationId).ClickEvent.Execute(null));
-        }
-
-        /// <summary>Types the text into the alert's entry (when given) and taps its confirm button.</summary>
-        static void Answer(CustomAlertPageMobile alert, string text = null)
-        {
-            Phone.Run(() =>
-            {
-                if (text != null) alert.FindByName<Entry>("TextCustomEntry").Text = text;
-                Tap(alert.FindByName<View>("ConfirmBtn"));
-            });
-        }
-
         static string Title(Page alert) => (alert?.BindingContext as CustomAlertPageMobileViewModel)?.Title;
-
-        static void Tap(View view)
-        {
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-            {
-                tap.SendTapped(view);
-            }
-        }
 
         static int FreePort()
         {

@@ -1,20 +1,18 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.Locations;
 using Android.Net.Wifi;
-using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.Utilities;
 using Fenberio.TraceViewer.Views;
 using Prism.Navigation;
 using TRM.ContentViews;
 using TRM.PopupPages;
-using TRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static TRM.Tests.Phone;
 
 namespace TRM.Tests
 {
@@ -24,15 +22,12 @@ namespace TRM.Tests
     /// </summary>
     public class SettingsTests
     {
-        static string DevicePassword => Environment.GetEnvironmentVariable("TRM_SFTP_PASSWORD")
-            ?? throw new InvalidOperationException("TRM_SFTP_PASSWORD is not set: start the device with .ci/sftp-device (see README).");
-
         const string ConnectedIcon = "\ue925";
 
         [Fact]
         public void WiFiIndicatorJoinsTheDeviceNetworkAndThePollShowsItConnected()
         {
-            WifiManager.SetNetworkInRange("TRM-Device", DevicePassword, "127.0.0.1");
+            WifiManager.SetNetworkInRange("TRM-Device", SftpPassword, "127.0.0.1");
             Phone.Start();
             // What the indicator was told: on which thread, and whether it was told "connected".
             var told = new List<(bool MainThread, bool Connected)>();
@@ -47,11 +42,11 @@ namespace TRM.Tests
                 Phone.Run(() =>
                 {
                     Find<Entry>(page, "WiFiSsidMobileEntry").Text = "TRM-Device";
-                    Find<Entry>(page, "PasswordMobileEntry").Text = DevicePassword;
+                    Find<Entry>(page, "PasswordMobileEntry").Text = SftpPassword;
                 });
                 Tap(Phone.Run(() => Find<Button>(page, "WiFiConnectionMobileBtn")));
                 Phone.WaitFor(() => !Phone.Popups.Any());
-                Assert.Equal(("TRM-Device", DevicePassword), (Preferences.Get("Ssid", ""), Preferences.Get("Password", "")));
+                Assert.Equal(("TRM-Device", SftpPassword), (Preferences.Get("Ssid", ""), Preferences.Get("Password", "")));
 
                 Phone.WaitFor(() => indicator.Text == ConnectedIcon);
                 Thread.Sleep(3500);
@@ -81,8 +76,7 @@ namespace TRM.Tests
                 // Location off: the alert's Allow opens the location settings instead of the Wi-Fi page.
                 LocationManager.LocationEnabled = false;
                 Tap(indicator);
-                var alert = Phone.Popup<Fenberio.TraceViewer.PopupPages.CustomAlertPageMobile>();
-                TapView(Phone.Run(() => Find<Label>(alert, "ConfirmBtn")));
+                Confirm();
                 Phone.WaitFor(() => global::Android.App.Activity.StartedIntents.Any(i => i.Intent.Action == global::Android.Provider.Settings.ActionLocationSourceSettings));
                 Phone.WaitFor(() => !Phone.Popups.Any());
             }
@@ -124,9 +118,9 @@ namespace TRM.Tests
             Phone.WaitFor(() => graph.LastSnapshot != null);
             var before = Phone.Run(() => graph.LastSnapshot);
 
-            Menu(3);
+            FlyoutMenu(3);
             var page = Phone.Popup<SystemSettingPage>();
-            TapView(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
+            Tap(Phone.Run(() => Find<RadioButton>(page, "FeetRadio")));
             Phone.Run(() => Find<Switch>(page, "GridlinesSwitch").IsToggled = false);
             // Below the least count: the entry takes 5 when it loses focus.
             Type(Phone.Run(() => Find<Entry>(page, "XLabelCountEntry")), "3");
@@ -134,7 +128,7 @@ namespace TRM.Tests
             Phone.WaitFor(() => graph.LastSnapshot != before);
 
             Phone.Start(root: root);
-            Menu(3);
+            FlyoutMenu(3);
             page = Phone.Popup<SystemSettingPage>();
             Assert.Equal((true, false, "5"), Phone.Run(() => (Find<RadioButton>(page, "FeetRadio").IsChecked, Find<Switch>(page, "GridlinesSwitch").IsToggled, Find<Entry>(page, "XLabelCountEntry").Text)));
             Assert.Empty(Phone.Crashes);
@@ -145,7 +139,7 @@ namespace TRM.Tests
         {
             Phone.Start();
             var cell = LoadFeeder();
-            Menu(2);
+            FlyoutMenu(2);
             var page = Phone.Popup<ProjectSettingPage>();
             var entry = Phone.Run(() => Find<TRM.Controls.OutlinedEntryControl>(page, "VpMobileEntry"));
             var save = Phone.Run(() => Find<Button>(page, "SaveMobileBtn"));
@@ -154,7 +148,7 @@ namespace TRM.Tests
             Assert.False(Phone.Run(() => save.IsEnabled));
 
             Phone.Run(() => { entry.Text = "0.75"; Focus(entry, false); });
-            TapView(Phone.Run(() => Find<RadioButton>(page, "MetrePerNanoSecondRadio")));
+            Tap(Phone.Run(() => Find<RadioButton>(page, "MetrePerNanoSecondRadio")));
             Assert.Equal("224.844", Phone.Run(() => entry.Text));
             Phone.Run(() =>
             {
@@ -176,7 +170,7 @@ namespace TRM.Tests
         public void LogPageListsTheStoredRowsAndDownloadWritesThemToDownloads()
         {
             Phone.Start();
-            Menu(3);
+            FlyoutMenu(3);
             var settings = Phone.Popup<SystemSettingPage>();
             Tap(Phone.Run(() => Find<Button>(settings, "OpenLogsBtn")));
             var page = Phone.Popup<LogPage>();
@@ -205,7 +199,7 @@ namespace TRM.Tests
             Phone.Start(root: root);
             tip = Phone.Run(() => Phone.MainPage.Descendants().OfType<CalloutView>().Single());
             Assert.False(Phone.Run(() => tip.IsVisible));
-            Menu(3);
+            FlyoutMenu(3);
             var settings = Phone.Popup<SystemSettingPage>();
             var tips = Phone.Run(() => Find<Switch>(settings, "TipsSwitch"));
             Assert.False(Phone.Run(() => tips.IsToggled));
@@ -219,11 +213,11 @@ namespace TRM.Tests
         {
             Phone.Start();
             var opened = Browser.Opened.Count;
-            TapView(Phone.Run(() => (View)Find<Label>(Phone.Shell.Flyout, "LblMobileAppLink").Parent));
+            Tap(Phone.Run(() => (View)Find<Label>(Phone.Shell.Flyout, "LblMobileAppLink").Parent));
             Phone.Run(() => Phone.Main.HelpSettingCommand.Execute(null));
             var help = Phone.Popup<HelpSettingPage>();
             var link = Phone.Run(() => Find<Label>(help, "LblApplicationLink"));
-            TapView(link);
+            Tap(link);
             var url = "http://" + Phone.Run(() => link.Text) + "/";
             Phone.WaitFor(() => Browser.Opened.Count == opened + 2);
             Assert.Equal(new[] { url, url }, Browser.Opened.Skip(opened).Select(u => u.ToString()));
@@ -232,34 +226,17 @@ namespace TRM.Tests
 
         // ---- the person's side ----
 
-        static T Find<T>(Element root, string automationId) where T : Element =>
-            root.Descendants().OfType<T>().First(e => e.AutomationId == automationId);
-
-        static void Tap(Button button) => Phone.Run(() => button.SendClicked());
-
-        static void TapView(View view) => Phone.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
-
         static void Focus(VisualElement element, bool focused) =>
             ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         /// <summary>Focuses the entry, types the text and leaves the entry.</summary>
         static void Type(Entry entry, string text) => Phone.Run(() => { Focus(entry, true); entry.Text = text; Focus(entry, false); });
 
-        /// <summary>Taps the flyout menu entry with this id.</summary>
-        static void Menu(int id)
-        {
-            var shell = (ShellPageMobileViewModel)Phone.Run(() => Phone.Shell.BindingContext);
-            Phone.Run(() => shell.NavigateCommand.Execute(shell.FlyoutItems.Single(i => i.Id == id)));
-        }
-
         /// <summary>Adds feeder.tdr through the trace list's add button and returns its row.</summary>
         static Cell LoadFeeder()
         {
-            var count = Phone.Run(() => TraceManager.Current.Traces.Count);
-            FilePicker.Enqueue(Phone.Data("traces/feeder.tdr"));
-            Tap(Phone.Run(() => Find<Button>(Phone.MainPage, "AddTraceUwpBtn")));
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == count + 1);
-            return Phone.Run(() => ((ITemplatedItemsView<Cell>)Phone.MainPage.Descendants().OfType<ListView>().Single()).TemplatedItems[count]);
+            AddThroughTraceList("traces/feeder.tdr");
+            return Phone.Run(() => ((ITemplatedItemsView<Cell>)Phone.MainPage.Descendants().OfType<ListView>().Single()).TemplatedItems.Last());
         }
 
         /// <summary>The time/distance labels of the trace row's events.</summary>

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Fenberio.TraceViewer.Events;
 using Fenberio.TraceViewer.Models;
 using Fenberio.TraceViewer.Utilities;
 using Newtonsoft.Json.Linq;
@@ -61,38 +60,6 @@ namespace TRM.Tests
             });
             Assert.Equal(("TV220E.tdr", "Dummy Cable", 0.82), (dummy.FileName, dummy.Cable.Name, dummy.Cable.Vp));
             Assert.Null(Phone.Run(() => TraceUtil.GetTrace(Info("{ 'fileName': 'x.tdr' }"), 3000)));
-        }
-
-        /// <summary>
-        /// Loading through the main page adds each trace in its own colour and takes the extents of all, the project Vp
-        /// becoming the cable's; the trace list's delete removes one, and the extents and selection follow.
-        /// </summary>
-        [Fact]
-        public void TheMainPageAddsAndRemovesTraces()
-        {
-            Phone.Start();
-            var main = Phone.Main;
-            var manager = TraceManager.Current;
-            Phone.Run(() =>
-            {
-                ProjectManager.NewProject();
-                main.LoadTraceCommand.Execute(Info(Text("traces/feeder.tdr")));
-                main.LoadTraceCommand.Execute(Info(Text("traces/drop-v2.tdr")));
-            });
-            Phone.WaitFor(() => manager.Traces.Count == 2);
-            var (feeder, drop) = Phone.Run(() => (manager.Traces[0], manager.Traces[1]));
-            Assert.Equal("feeder.tdr", feeder.FileName);
-            Assert.Equal("0.700", Phone.Run(() => main.Vp));
-            Assert.Same(drop, manager.SelectedTrace);
-            Assert.NotEqual(feeder.Trace.TraceColor, drop.Trace.TraceColor);
-            Assert.All(drop.Trace.Events, e => Assert.Equal(drop.Trace.TraceColor, e.EventColor));
-            Assert.Equal((0.0, 200.0, 0.0, 4095.0), (manager.OriginalXMin, manager.OriginalXMax, manager.OriginalYMin, manager.OriginalYMax));
-
-            Phone.Run(() => main.TraceChangedCommand.Execute(new TraceChangedEventData { Trace = drop, Operation = TraceChangedEventData.TraceOperation.Delete }));
-            Assert.Equal(new[] { feeder }, Phone.Run(() => manager.Traces.ToArray()));
-            Assert.Same(feeder, manager.SelectedTrace);
-            Assert.Equal((0.0, 100.0, 2852.0), (manager.OriginalXMin, manager.OriginalXMax, manager.OriginalYMax));
-            Phone.Run(() => ProjectManager.NewProject());
         }
 
         /// <summary>

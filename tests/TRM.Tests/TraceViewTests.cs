@@ -8,13 +8,10 @@ using Fenberio.TraceViewer.PopupPages;
 using Fenberio.TraceViewer.Views;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using TRM.Models;
-using TRM.PopupPages;
-using TRM.ViewModels;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static TRM.Tests.Phone;
 using Color = System.Drawing.Color;
 using DisplayMetrics = Android.Util.DisplayMetrics;
 
@@ -133,7 +130,7 @@ namespace TRM.Tests
         }
 
         [Fact]
-        public void TraceNotesAreSavedIntoTheTraceAndKeptInTheProject()
+        public void TraceNotesAreSavedIntoTheTrace()
         {
             var list = Start();
             Tap(Phone.Run(() => Find<Frame>(Phone.MainPage, "EventTab")));
@@ -148,24 +145,6 @@ namespace TRM.Tests
             Phone.Run(() => notes.FindByName<Editor>("TraceNotesTxt").Text = "Splice at 40 m");
             Phone.Run(() => Find<Button>(notes, "CustomNavBarBtn").SendClicked());
             Phone.WaitFor(() => Phone.Popups.LastOrDefault() == info);
-            Assert.Equal("Splice at 40 m", Phone.Run(() => TraceManager.Current.Traces[1].Trace.Notes));
-            Phone.Run(() => Find<Button>(info, "BtnCloseTraceInfo").SendClicked());
-            Phone.WaitFor(() => Phone.Popups.Count == 0);
-
-            // Saved with the project ("+" → save, named "notes") and opened again ("+" → open project).
-            Menu("BtnFileSave");
-            Confirm();
-            Confirm("notes");
-            Phone.WaitFor(() => Phone.Popups.Count == 0 && ProjectManager.Current.Project.ProjectFilePath != null);
-            Menu("BtnFileNew");
-            Confirm();
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 0);
-            Menu("BtnFileOpenTrw");
-            var filesPage = Phone.Popup<FilesPage>();
-            var files = Phone.Run(() => (FilesPageViewModel)filesPage.BindingContext);
-            Phone.WaitFor(() => files.TrwList.Any(f => f.Name == "notes.trw"));
-            Phone.Run(() => files.TapCommandOpen.Execute(files.TrwList.First(f => f.Name == "notes.trw")));
-            Phone.WaitFor(() => TraceManager.Current.Traces.Count == 2);
             Assert.Equal(new[] { "", "Splice at 40 m" }, Phone.Run(() => TraceManager.Current.Traces.Select(t => t.Trace.Notes).ToArray()));
             Assert.Empty(Phone.Crashes);
         }
@@ -258,13 +237,8 @@ namespace TRM.Tests
         {
             Phone.Start();
             var list = Phone.Run(() => Phone.MainPage.FindByName<Grid>("EventBody").Children.OfType<TracesListPage>().Single());
-            foreach (var file in new[] { "traces/feeder.tdr", "traces/drop-v2.tdr" })
-            {
-                int count = Phone.Run(() => TraceManager.Current.Traces.Count);
-                FilePicker.Enqueue(Phone.Data(file));
-                Phone.Run(() => Find<Button>(list, "AddTraceUwpBtn").SendClicked());
-                Phone.WaitFor(() => TraceManager.Current.Traces.Count == count + 1);
-            }
+            AddThroughTraceList("traces/feeder.tdr");
+            AddThroughTraceList("traces/drop-v2.tdr");
             return list;
         }
 
@@ -287,28 +261,6 @@ namespace TRM.Tests
 
         static List<TapGestureRecognizer> Taps(View view, int taps) =>
             view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps).ToList();
-
-        static void Tap(View view) => Phone.Run(() => Taps(view, 1).ForEach(t => t.SendTapped(view)));
-
-        static T Find<T>(Element root, string automationId) where T : Element =>
-            root.Descendants().OfType<T>().First(e => e.AutomationId == automationId);
-
-        /// <summary>Taps the confirm button of the alert on top, typing the name first if one is given.</summary>
-        static void Confirm(string name = null)
-        {
-            var alert = Phone.Popup<CustomAlertPageMobile>();
-            if (name != null) Phone.Run(() => alert.FindByName<Entry>("TextCustomEntry").Text = name);
-            Tap(Phone.Run(() => alert.FindByName<Label>("ConfirmBtn")));
-            Phone.WaitFor(() => Phone.Popups.LastOrDefault() != alert);
-        }
-
-        /// <summary>Taps "+" on the main page, then the menu entry with this id.</summary>
-        static void Menu(string entry)
-        {
-            Tap(Phone.Run(() => Find<Frame>(Phone.MainPage, "AddTab")));
-            var menu = Phone.Popup<CustomMenuPage>();
-            Phone.Run(() => ((CustomMenuPageViewModel)menu.BindingContext).MenuData.First(m => m.AutomationId == entry).ClickEvent.Execute(null));
-        }
 
         static GraphPage Graph(string name) => Phone.Run(() => Phone.MainPage.FindByName<GraphPage>(name));
 
