@@ -93,7 +93,3 @@ namespace Java.IO
         public void Dispose() => Close();
     }
 }
-
-// Namespaces that 004 imports without using a member (GpsService.cs: using Java.Interop, Java.Net).
-namespace Java.Interop { internal static class NamespacePlaceholder { } }
-namespace Java.Net { internal static class NamespacePlaceholder { } }

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Enums
 {
-    public enum MoveAnimationOptions { Center, Left, Right, Top, Bottom }
+    public enum MoveAnimationOptions { Center, Bottom }
 }
 
 namespace Rg.Plugins.Popup.Interfaces.Animations
@@ -27,8 +27,6 @@ namespace Rg.Plugins.Popup.Animations
     {
         public uint DurationIn { get; set; } = 200;
         public uint DurationOut { get; set; } = 200;
-        public Easing EasingIn { get; set; } = Easing.Linear;
-        public Easing EasingOut { get; set; } = Easing.Linear;
         public abstract void Preparing(View content, PopupPage page);
         public abstract void Disposing(View content, PopupPage page);
         public abstract Task Appearing(View content, PopupPage page);
@@ -74,24 +72,7 @@ namespace Rg.Plugins.Popup.Animations
 
         static void Offset(View content, PopupPage page, MoveAnimationOptions position)
         {
-            switch (position)
-            {
-                case MoveAnimationOptions.Left: content.TranslationX = -page.Width; break;
-                case MoveAnimationOptions.Right: content.TranslationX = page.Width; break;
-                case MoveAnimationOptions.Top: content.TranslationY = -page.Height; break;
-                case MoveAnimationOptions.Bottom: content.TranslationY = page.Height; break;
-            }
+            if (position == MoveAnimationOptions.Bottom) content.TranslationY = page.Height;
         }
-    }
-
-    public class ScaleAnimation : FadeAnimation
-    {
-        public double ScaleIn { get; set; } = 0.8;
-        public double ScaleOut { get; set; } = 0.8;
-
-        public override void Preparing(View content, PopupPage page) { base.Preparing(content, page); if (content != null) content.Scale = ScaleIn; }
-        public override Task Appearing(View content, PopupPage page) { if (content != null) content.Scale = 1; return base.Appearing(content, page); }
-        public override Task Disappearing(View content, PopupPage page) { if (content != null) content.Scale = ScaleOut; return base.Disappearing(content, page); }
-        public override void Disposing(View content, PopupPage page) { base.Disposing(content, page); if (content != null) content.Scale = 1; }
     }
 }

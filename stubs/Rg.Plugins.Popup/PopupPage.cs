@@ -1,9 +1,6 @@
 // Stand-in for Rg.Plugins.Popup: the popup page base class.
 using System;
-using System.Linq;
-using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Interfaces.Animations;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -17,8 +14,7 @@ namespace Rg.Plugins.Popup.Pages
         public static readonly BindableProperty HasKeyboardOffsetProperty =
             BindableProperty.Create(nameof(HasKeyboardOffset), typeof(bool), typeof(PopupPage), true);
         public static readonly BindableProperty AnimationProperty =
-            BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage), null,
-                defaultValueCreator: b => new ScaleAnimation());
+            BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage), null);
 
         public event EventHandler BackgroundClicked;
 
@@ -34,13 +30,5 @@ namespace Rg.Plugins.Popup.Pages
 
         // A popup does not handle back itself: false lets the popup service close it.
         protected override bool OnBackButtonPressed() => false;
-
-        // What the platform layer calls when the dimmed area around the content is tapped.
-        public void SendBackgroundClick()
-        {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
-            if (CloseWhenBackgroundIsClicked && PopupNavigation.Instance.PopupStack.Contains(this))
-                PopupNavigation.Instance.RemovePageAsync(this);
-        }
     }
 }

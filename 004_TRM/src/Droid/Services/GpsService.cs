@@ -3,8 +3,6 @@ using Android.OS;
 using Common.DependencyServiceInterfaces;
 using System;
 using Android.Locations;
-using Java.Interop;
-using Java.Net;
 using Android.Provider;
 using Android.Content;
 using System.Collections.Generic;
