@@ -124,6 +124,19 @@ namespace TRM.Tests
             Phone.WaitFor(() => TraceManager.Current.Traces.Count == 2);
         }
 
+        [Fact]
+        public void OpenWithATraceWithoutACableShowsIt()
+        {
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Phone.Data("traces/feeder.tdr")));
+            json.Remove("cable");
+            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "no-cable.tdr");
+            File.WriteAllText(path, json.ToString());
+            Phone.Start(() => { if (Xamarin.Forms.Application.Current != null) TraceManager.Current.Traces?.Clear(); }, new Intent(Intent.ActionView) { Data = global::Android.Net.Uri.FromFile(new Java.IO.File(path)) });
+            Phone.WaitFor(() => TraceManager.Current.Traces?.Count == 1 && Phone.Main.GraphVisibility);
+            System.Threading.Thread.Sleep(1000);
+            Assert.Empty(Phone.Crashes);
+        }
+
         static string Message(Page guide) => Phone.Run(() => guide.FindByName<Label>("MessageLbl").Text);
 
         /// <summary>Taps the visible button with this x:Name or text.</summary>

@@ -86,8 +86,8 @@ namespace Fenberio.TraceViewer.ViewModels
 					{
 						// Every trace is brought to the shared display Vp before the
 						// property-changed events below re-render it.
-						tr.Cable.DisplayVp = TraceManager.DisplayVp;
-						tr.Cable.TriggerPropertyChanged(nameof(tr.Cable.DisplayVp));
+						tr.Cable?.DisplayVp = TraceManager.DisplayVp;
+						tr.Cable?.TriggerPropertyChanged(nameof(tr.Cable.DisplayVp));
 
 					}
 

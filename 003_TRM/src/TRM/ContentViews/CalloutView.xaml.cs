@@ -24,7 +24,7 @@ namespace TRM.ContentViews
                 defaultValue: string.Empty,
                 defaultBindingMode: BindingMode.TwoWay,
                 propertyChanged: OnTitlePropertyChanged);
-        public string Title { get; set; }
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
 
         public static readonly BindableProperty DetailProperty =
             BindableProperty.Create(
@@ -34,7 +34,7 @@ namespace TRM.ContentViews
                 defaultValue: string.Empty,
                 defaultBindingMode: BindingMode.TwoWay,
                 propertyChanged: OnDetailPropertyChanged);
-        public string Detail { get; set; }
+        public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
 
         public static readonly BindableProperty IsArrowUpperLeftProperty =
             BindableProperty.Create(
@@ -44,7 +44,7 @@ namespace TRM.ContentViews
                 defaultValue: false,
                 defaultBindingMode: BindingMode.TwoWay,
                 propertyChanged: OnIsArrowUpperLeftPropertyChanged);
-        public bool IsArrowUpperLeft { get; set; }
+        public bool IsArrowUpperLeft { get => (bool)GetValue(IsArrowUpperLeftProperty); set => SetValue(IsArrowUpperLeftProperty, value); }
 
         public static readonly BindableProperty IsArrowLowerLeftProperty =
              BindableProperty.Create(
@@ -54,7 +54,7 @@ namespace TRM.ContentViews
                  defaultValue: false,
                  defaultBindingMode: BindingMode.TwoWay,
                  propertyChanged: OnIsArrowLowerLeftPropertyChanged);
-        public bool IsArrowLowerLeft { get; set; }
+        public bool IsArrowLowerLeft { get => (bool)GetValue(IsArrowLowerLeftProperty); set => SetValue(IsArrowLowerLeftProperty, value); }
 
         private static void OnTitlePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {

@@ -30,12 +30,12 @@ namespace TRM.Pages
         {
             InitializeComponent();
 
-            // Every platform other than UWP and macOS uses the mobile layout: the full graph
-            // drives the mobile detail graph, and the chart view starts visible with the event
+            // Every platform other than UWP and macOS uses the mobile layout: the full graphs
+            // drive the mobile detail graph, and the chart view starts visible with the event
             // view hidden.
             if (Device.RuntimePlatform != "UWP" && Device.RuntimePlatform != "macOS")
             {
-                this.FullGraph.ZoomGraph = this.DetailGraphMobile;
+                this.FullGraph.ZoomGraph = this.FullGraphMobile.ZoomGraph = this.DetailGraphMobile;
                 this.TraceBody.IsVisible = true;
                 this.EventBody.IsVisible = false;
             }

@@ -170,16 +170,16 @@ namespace TRM.PopupPages
                 await Task.Run(() =>
                 {
                     // On UWP and macOS this polls every 50 ms on a worker thread until the page
-                    // becomes visible. Focus is always marshalled back to the main thread, because
-                    // controls can only be touched there.
+                    // becomes visible, then focuses. Focus is always marshalled back to the main
+                    // thread, because controls can only be touched there.
                     while (!IsVisible)
                     {
                         Task.Delay(50).Wait();
-                        MainThread.BeginInvokeOnMainThread(() =>
-                        {
-                            ShowGridlinesCheckbox.Focus();
-                        });
                     }
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        ShowGridlinesCheckbox.Focus();
+                    });
                 });
             }
             else

@@ -59,7 +59,7 @@ namespace TRM.ViewModels
         {
             _EventAggregator = eventAggregator;
 
-            // Subscribing lets one tip's change switch all the others together.
+            // Subscribing lets the system settings' switch turn all tips on or off together.
             _AllCallouts.Add(this);
             _EventAggregator.GetEvent<CalloutEnableEvent>().Subscribe(CalloutEnable);
         }

@@ -1027,10 +1027,11 @@ namespace TRM.ViewModels
 
         /// <summary>
         /// Converts the requested Vp from the current unit to decimal and resets the unit to
-        /// decimal. NewVp must be non-null, as the cast throws on null.
+        /// decimal. A null NewVp (a trace without a cable) keeps the current Vp.
         /// </summary>
         private void VpChangeRequest(VpChangeRequestEventData data)
         {
+            if (data.NewVp == null) return;
             // update the view model
             TraceManager.Vp = TraceManager.ConvertVp((double)data.NewVp, TraceManager.VpUnit, "Decimal");
             VpUnit = "Decimal";
@@ -1450,10 +1451,9 @@ namespace TRM.ViewModels
                 var fileExisting = AppResources.SaveFile;
                 if (!string.IsNullOrWhiteSpace(existingFileName))
                 {
-                    // The text from the first dot onward is taken as the extension, so a name like
-                    // "a.b.trw" yields ".b.trw" and gets the plain save message. A name with no
-                    // dot has no extension and gets it too.
-                    int extensionIndex = existingFileName.IndexOf(".");
+                    // The text from the last dot onward is taken as the extension. A name with no
+                    // dot has no extension and gets the plain save message.
+                    int extensionIndex = existingFileName.LastIndexOf(".");
                     if (extensionIndex >= 0 && existingFileName.Substring(extensionIndex) == ".trw")
                         fileExisting = AppResources.SaveChangedFile;
                 }

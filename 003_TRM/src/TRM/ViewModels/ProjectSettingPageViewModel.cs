@@ -260,9 +260,8 @@ namespace TRM.ViewModels
                 await SaveProjectSetting();
             });
             RadioButtonCommand = new Command<string>(RadioButtonCheckChanged);
-            // The subscription keeps a strong reference, so this view model stays subscribed for
-            // as long as the aggregator lives.
-            _EventAggregator.GetEvent<ControlFocusEvent>().Subscribe(UnfocusPicker, ThreadOption.UIThread, true);
+            // The subscription keeps a weak reference, so this view model is released with its page.
+            _EventAggregator.GetEvent<ControlFocusEvent>().Subscribe(UnfocusPicker, ThreadOption.UIThread, false);
         }
 
         public void Initialize(INavigationParameters parameters)
@@ -484,10 +483,10 @@ namespace TRM.ViewModels
                 double _vp = TraceManager.ConvertVp(vp, SelectedVpUnit, "Decimal");
                 if (TraceManager.IsVpValid(double.Parse(TraceUtil.FormatVp(_vp))))
                 {
-                    // Vp keeps the value in the selected unit, while TraceManager.Vp receives the
-                    // value converted to "Decimal".
+                    // Vp keeps the value in the selected unit, while TraceManager.Vp and the
+                    // preference receive the value converted to "Decimal".
                     Vp = TraceUtil.FormatVp(vp);
-                    Preferences.Set("Vp", double.Parse(TraceUtil.FormatVp(vp)).ToString());
+                    Preferences.Set("Vp", double.Parse(TraceUtil.FormatVp(_vp)).ToString());
                     TraceManager.Vp = double.Parse(TraceUtil.FormatVp(_vp));
                 }
                 else
@@ -534,14 +533,13 @@ namespace TRM.ViewModels
                 && (FooterNotes == ProjectManager.Current.Project.FooterNotes || (string.IsNullOrWhiteSpace(ProjectManager.Current.Project.FooterNotes) && string.IsNullOrWhiteSpace(FooterNotes))))
             {
                 // A changed unit is only treated as an edit when traces are loaded; with no traces
-                // it is ignored.
+                // it is ignored. An edited unit goes on to the discard prompt below.
                 if (SelectedVpUnit == TraceManager.VpUnit
                     || (SelectedVpUnit != TraceManager.VpUnit
                     && !TraceManager.Current.Traces.Any()))
                 {
                     return false;
                 }
-                return true;
             }
 
             // If the alert page cannot open, true is returned and the page stays open, so changes

@@ -43,19 +43,18 @@ namespace TRM.PopupPages
 
             if (Device.RuntimePlatform == Device.UWP || Device.RuntimePlatform == Device.macOS)
             {
-                // The loop keeps re-requesting focus on the Download button every 50 ms until
-                // IsVisible is true, so keyboard focus lands on it once the desktop dialog is
-                // shown; if the page is already visible, the loop body never runs.
+                // The loop waits in 50 ms steps until IsVisible is true, then keyboard focus goes
+                // to the Download button once the desktop dialog is shown.
                 await Task.Run(() =>
                 {
                     while (IsVisible != true)
                     {
                         Task.Delay(50).Wait();
-                        MainThread.BeginInvokeOnMainThread(() =>
-                        {
-                            DownloadLogsBtn.Focus();
-                        });
                     }
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        DownloadLogsBtn.Focus();
+                    });
                 });
             }
         }
