@@ -956,7 +956,10 @@ namespace TRM.ViewModels
                 logs.Add(new Logs { Key = "Exception:", Value = ex.Message, StatusId = 401 });
                 logModel.Logs = logs;
                 LogUtil.AddLog(logModel);
-                await Navigation.PopPopupAsync(true);
+                if (PopupNavigation.Instance.PopupStack.LastOrDefault() is ProgressBarPage)
+                {
+                    await Navigation.PopPopupAsync(true);
+                }
                 await new CustomAlertPageMobile(new CustomAlertData { Title = AppResources.LoadError, Message = AppResources.UnableToOpenFile, ConfirmText = null, CancelText = AppResources.OK, NewEntryText = null, IsDisplayAlert = true }, false, 1d).Show();
                 IsFilesPageEnabled = true;
             }
