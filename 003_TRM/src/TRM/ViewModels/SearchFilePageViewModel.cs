@@ -162,9 +162,8 @@ namespace TRM.ViewModels
             {
                 IsClearVisibile = false;
 
-                // FileList now points at the same collection as SearchItems, so a later GetFiles
-                // clears and refills both together.
-                FileList = SearchItems;
+                // FileList gets its own copy of SearchItems, so a later GetFiles fills each once.
+                FileList = new ObservableCollection<Fenberio.TraceViewer.Models.FileInfoModel>(SearchItems);
 
                 RaisePropertyChanged("FileList");
             }
