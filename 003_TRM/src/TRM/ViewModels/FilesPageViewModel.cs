@@ -497,10 +497,8 @@ namespace TRM.ViewModels
                 newName += fileInfo.Extension;
             }
 
-            // The new path comes from replacing the file name inside the full path. Every
-            // occurrence is replaced, so a folder whose name contains the file name is changed
-            // too.
-            string newPath = fileInfo.FullPath.Replace(fileInfo.Name, newName);
+            // The new path is the new name in the file's own folder.
+            string newPath = Path.Combine(Path.GetDirectoryName(fileInfo.FullPath), newName);
             if (File.Exists(newPath))
             {
                 bool exists = true;
@@ -515,7 +513,7 @@ namespace TRM.ViewModels
                         newName = newName.Replace(fileInfo.Extension, string.Empty);
                     }
                     string numberedName = newName + "(" + counter + ")" + fileInfo.Extension;
-                    newPath = fileInfo.FullPath.Replace(fileInfo.Name, numberedName);
+                    newPath = Path.Combine(Path.GetDirectoryName(fileInfo.FullPath), numberedName);
                     counter++;
                     if (!File.Exists(newPath))
                     {
@@ -601,7 +599,7 @@ namespace TRM.ViewModels
                         {
                             // The picked FileResult is passed on so ReadFile reads through its
                             // stream rather than straight from the path.
-                            await ReadFile(pickedFile.FullPath, pickedFile.FileName, type, pickedFile);
+                            await ReadFile(pickedFile.FullPath, pickedFile.FileName, extension, pickedFile);
                         }
                         else if (PageUtil.CanPopupPageOpen("CustomAlertPageMobile"))
                         {
@@ -783,7 +781,7 @@ namespace TRM.ViewModels
                         }
                         else
                         {
-                            var reader = new StreamReader(await result.OpenReadAsync());
+                            using var reader = new StreamReader(await result.OpenReadAsync());
                             projectJson = reader.ReadToEnd();
                         }
                         await SaveFileToInternal(fileName, filePath, projectJson, type);
@@ -839,6 +837,7 @@ namespace TRM.ViewModels
                     var filterPage = new CustomFilterPage(new CustomFilterInfo { IsOpenableNewProject = true, IsOpenableExistingProject = true }, null);
                     if (!PageUtil.CanPopupPageOpen("CustomFilterPage"))
                     {
+                        IsFilesPageEnabled = true;
                         return;
                     }
 
@@ -850,7 +849,6 @@ namespace TRM.ViewModels
                             // Starting a new project clears both the stored and the displayed Vp.
                             // This way the incoming trace's Vp does not clash with the old
                             // project.
-                            Preferences.Set("Vp", string.Empty);
                             if (PageUtil.CanPopupPageOpen("CustomAlertPageMobile"))
                             {
                                 if (!(await new CustomAlertPageMobile(new CustomAlertData { Title = AppResources.NewFile, Message = AppResources.CreateNewFile, ConfirmText = AppResources.Yes, CancelText = AppResources.Cancel, NewEntryText = null, IsDisplayAlert = true }, true, 1d).Show()).Equals("true"))
@@ -858,8 +856,14 @@ namespace TRM.ViewModels
                                     IsFilesPageEnabled = true;
                                     return;
                                 }
+                                Preferences.Set("Vp", string.Empty);
                                 TraceManager.DisplayVp = string.Empty;
                                 ProjectManager.NewProject();
+                            }
+                            else
+                            {
+                                IsFilesPageEnabled = true;
+                                return;
                             }
                         }
                         else
@@ -884,7 +888,7 @@ namespace TRM.ViewModels
                 }
                 else
                 {
-                    var reader = new StreamReader(await result.OpenReadAsync());
+                    using var reader = new StreamReader(await result.OpenReadAsync());
                     traceJson = reader.ReadToEnd();
                 }
                 await SaveFileToInternal(fileName, filePath, traceJson, type);
