@@ -87,6 +87,8 @@ namespace TRM.Utilities {
 					// Start a new page
 					SKCanvas page = document.BeginPage(width, height);
 
+					// The paints of the last report are released before they are replaced.
+					foreach (SKPaint oldPaint in new[] { textPaint, headerPaint, footerPaint, traceNamePaint, traceDetailsPaint, traceDetailsBoldPaint, appNamePaint, boxPaint, boxPaintLight }) oldPaint?.Dispose();
 					textPaint = new SKPaint {
 						IsAntialias = true,
 						TextSize = 60,
@@ -180,7 +182,7 @@ namespace TRM.Utilities {
 					//===================================
 					//logical for tables
 					//===================================
-					SKPaint bgColor = new SKPaint();
+					using SKPaint bgColor = new SKPaint();
 					bgColor.Color = SKColors.LightGray;
 					bgColor.IsAntialias = true;
 					bgColor.Style = SKPaintStyle.Fill;
@@ -462,8 +464,8 @@ namespace TRM.Utilities {
 
 
 			foreach (TraceEvent te in trace.Trace.Events) {
-				// The row separator is drawn relative to where the row began, before any page
-				// break moves Y.
+				// The row separator is drawn relative to where the row began, or to the top of the
+				// new page when the row starts one.
 				float yPositionAfterRow = currentYPos;
 
 				currentYPos += traceDetailsPaint.FontSpacing * 0.2f;
@@ -476,6 +478,7 @@ namespace TRM.Utilities {
                     startpoint = topMargin;
 					currentYPos = topMargin;
 					currentYPos += (traceDetailsPaint.FontSpacing * 0.1f);
+					yPositionAfterRow = currentYPos - (traceDetailsPaint.FontSpacing * 0.2f);
 
 				}
 
@@ -664,11 +667,13 @@ namespace TRM.Utilities {
             float currentYPos = 20;
 
             SKBitmap bitmap = new SKBitmap();
+            bitmap.Dispose();
             // Decoding the embedded logo happens again on every page.
             bitmap = LoadBitmapResource(typeof(PDFUtil), "TRM.Resources.Images.tempoLogo.png");           
-            SKImage image = SKImage.FromBitmap(bitmap);
+            using SKImage image = SKImage.FromBitmap(bitmap);
 
             page.DrawBitmap(bitmap, logoLeftMargin, currentYPos);
+            bitmap.Dispose();
 
 			currentYPos += 40;
 			logoRightMargin -= 100;
@@ -685,7 +690,7 @@ namespace TRM.Utilities {
 			DrawText(page, appNamePaint, "www.reportwriter.example", ref logoRightMargin, ref currentYPos, 0, false, HAlign.CenterOnPos, VAlign.BelowPos);
 
 			currentYPos += 55;
-			SKPaint paintLogoLine = new SKPaint {
+			using SKPaint paintLogoLine = new SKPaint {
 				Color = SKColors.Black,
 				IsAntialias = true,
 				Style = SKPaintStyle.Stroke,
