@@ -39,9 +39,8 @@ namespace TRM.Android.Services
 
                 fileIntent.SetType("application/octet-stream");
                 fileIntent.PutExtra(Intent.ExtraAllowMultiple, false);
-                // The data goes into the intent as ASCII bytes, so non-ASCII characters in the
-                // JSON are replaced.
-                fileIntent.PutExtra("DataToWrite", Encoding.ASCII.GetBytes(traceJson)); //does not support multi file yet
+                // The data goes into the intent as UTF-8 bytes, as MainActivity writes the document.
+                fileIntent.PutExtra("DataToWrite", Encoding.UTF8.GetBytes(traceJson)); //does not support multi file yet
                 fileIntent.SetAction(Intent.ActionCreateDocument);
                 // MainActivity writes the created document from this preference.
                 Preferences.Set("DataToWrite", traceJson);
