@@ -17,17 +17,18 @@ namespace TRM.Droid.Util
             Java.IO.File file = new Java.IO.File(path, fName);
             string tempFileName = file.Name;
             var ext = System.IO.Path.GetExtension(tempFileName);
+            var name = tempFileName.Remove(tempFileName.Length - ext.Length);
             var count = 0;
             while (file.Exists())
             {
                 if (count == 0)
                 {
-                    tempFileName = tempFileName.Replace(ext, "(" + ++count + ")" + ext);
+                    tempFileName = name + "(" + ++count + ")" + ext;
                     file = new Java.IO.File(path, tempFileName);
                 }
                 else
                 {
-                    tempFileName = tempFileName.Replace("(" + count + ")" + ext, "(" + ++count + ")" + ext);
+                    tempFileName = name + "(" + ++count + ")" + ext;
                     file = new Java.IO.File(path, tempFileName);
                 }
             }
