@@ -170,9 +170,15 @@ namespace TRM.Android.Services
                 file.Mkdir();
 
                 FileWriter writer = new FileWriter(file);
-                writer.Write(fileJson);
-                writer.Flush();
-                writer.Close();
+                try
+                {
+                    writer.Write(fileJson);
+                    writer.Flush();
+                }
+                finally
+                {
+                    writer.Close();
+                }
 
                 Toast.MakeText(context, "Saved to Files", ToastLength.Short).Show();
                 // Keeps the method asynchronous so it fits the interface's Task result.

@@ -150,9 +150,15 @@ namespace TRM.Android.Services
             file.Mkdir();
 
             FileWriter writer = new FileWriter(file);
-            writer.Write(fileJson);
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                writer.Write(fileJson);
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
 
             await Task.Delay(1);
             return folderPath;

@@ -38,7 +38,7 @@ namespace TRM.Droid.Services
 
         public async Task<string> GetJson(string fullPath)
         {
-            FileStream fs = new FileStream(fullPath, FileMode.Open);
+            using FileStream fs = new FileStream(fullPath, FileMode.Open);
 
             byte[] bts = new byte[fs.Length];
 
@@ -113,9 +113,15 @@ namespace TRM.Droid.Services
             file.CreateNewFile();
             file.Mkdir();
             Java.IO.FileWriter writer = new Java.IO.FileWriter(file);
-            writer.Write(txt);
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                writer.Write(txt);
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
 
             // Returns true whenever no exception was thrown.
             return true;
