@@ -14,7 +14,7 @@ namespace TRM.Droid.Util
         {
             v.Parent?.RequestDisallowInterceptTouchEvent(true);
 
-            if (((int)e.Action & (int)MotionEventActions.Up) != 0 && ((int)e.ActionMasked & (int)MotionEventActions.Up) != 0)
+            if (e.ActionMasked == MotionEventActions.Up)
             {
                 v.Parent?.RequestDisallowInterceptTouchEvent(false);
             }
