@@ -14,6 +14,7 @@ namespace TRM.Droid.Services
         /// value, which has no flags set.
         /// </summary>
         private WindowManagerFlags _originalFlags;
+        private bool _hidden;
 
         public StatusBarService()
         { 
@@ -29,10 +30,13 @@ namespace TRM.Droid.Services
             }
             else
             {
-                _originalFlags = attrs.Flags;
+                // A second hide keeps the flags saved by the first.
+                if (!_hidden)
+                    _originalFlags = attrs.Flags;
                 // Replaces every window flag with Fullscreen alone, not only adding it.
                 attrs.Flags = WindowManagerFlags.Fullscreen;
             }
+            _hidden = !show;
             // The attributes must be assigned back for the change to take effect.
             activity.Window.Attributes = attrs;
         }
