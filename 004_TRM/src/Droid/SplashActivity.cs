@@ -19,6 +19,8 @@ namespace TRM.Droid
     )]
     public class SplashActivity : Activity
     {
+        static int _startups;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -33,10 +35,12 @@ namespace TRM.Droid
         // Simulates background work that happens behind the splash screen
         async Task SimulateStartup()
         {
-            // The delay restarts each time the screen resumes; StartActivity runs only after it
-            // completes.
+            // The delay restarts each time the screen resumes; StartActivity runs only after the
+            // latest one completes.
+            var startup = ++_startups;
             await Task.Delay(TimeSpan.FromSeconds(3));
-            StartActivity(new Intent(Application.Context, typeof(MainActivity)));
+            if (startup == _startups)
+                StartActivity(new Intent(Application.Context, typeof(MainActivity)));
         }
 
         /// <summary>
