@@ -187,7 +187,7 @@ namespace TRM.Android.Services
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Saved to Files.", StatusId = 200 }); //Successful
                 // StatusId 500 marks this entry as file detail rather than an error.
-                logs.Add(new Logs { Key = "File Saved:", Value = fileName + ".trw", StatusId = 500 });
+                logs.Add(new Logs { Key = "File Saved:", Value = file.Name, StatusId = 500 });
 
             }
             catch (Exception ex)

@@ -83,7 +83,7 @@ namespace TRM.UWP.Services
 
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Successful", StatusId = 200 }); //Successful
-                logs.Add(new Logs { Key = "File Saved:", Value = outputFile, StatusId = 500 });
+                logs.Add(new Logs { Key = "File Saved:", Value = file.Name, StatusId = 500 });
 
 
                 //Add logs
