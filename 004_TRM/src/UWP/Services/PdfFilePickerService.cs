@@ -155,6 +155,9 @@ namespace TRM.UWP.Services
                 ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(fileIntent, 6);
                 byte[] bytes = await FilePickerCompletion.Task;
                 FilePickerCompletion = null;
+                // A cancelled save screen completes with null: nothing was written.
+                if (bytes == null)
+                    throw new OperationCanceledException();
 
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Successful", StatusId = 200 }); //Successful
