@@ -170,9 +170,15 @@ namespace TRM.Android.Services
                 file.Mkdir();
 
                 FileWriter writer = new FileWriter(file);
-                writer.Write(fileJson);
-                writer.Flush();
-                writer.Close();
+                try
+                {
+                    writer.Write(fileJson);
+                    writer.Flush();
+                }
+                finally
+                {
+                    writer.Close();
+                }
 
                 Toast.MakeText(context, "Saved to Files", ToastLength.Short).Show();
                 // Keeps the method asynchronous so it fits the interface's Task result.
@@ -181,7 +187,7 @@ namespace TRM.Android.Services
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Saved to Files.", StatusId = 200 }); //Successful
                 // StatusId 500 marks this entry as file detail rather than an error.
-                logs.Add(new Logs { Key = "File Saved:", Value = fileName + ".trw", StatusId = 500 });
+                logs.Add(new Logs { Key = "File Saved:", Value = file.Name, StatusId = 500 });
 
             }
             catch (Exception ex)

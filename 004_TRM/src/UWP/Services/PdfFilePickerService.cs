@@ -83,7 +83,7 @@ namespace TRM.UWP.Services
 
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Successful", StatusId = 200 }); //Successful
-                logs.Add(new Logs { Key = "File Saved:", Value = outputFile, StatusId = 500 });
+                logs.Add(new Logs { Key = "File Saved:", Value = file.Name, StatusId = 500 });
 
 
                 //Add logs
@@ -155,6 +155,9 @@ namespace TRM.UWP.Services
                 ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(fileIntent, 6);
                 byte[] bytes = await FilePickerCompletion.Task;
                 FilePickerCompletion = null;
+                // A cancelled save screen completes with null: nothing was written.
+                if (bytes == null)
+                    throw new OperationCanceledException();
 
                 //Save up Logs
                 logs.Add(new Logs { Key = "Status:", Value = "Successful", StatusId = 200 }); //Successful
