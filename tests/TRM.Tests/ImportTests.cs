@@ -60,6 +60,12 @@ namespace TRM.Tests
             Phone.WaitFor(() => !Phone.Popups.Any() && Phone.Main.GraphVisibility);
             Assert.Equal("Cable span-b", Phone.Run(() => TraceManager.Current.Traces.Single().Cable.Name));
             Assert.Equal(2, Directory.GetFiles(trwe).Length);
+
+            // The device's key was kept on the first connection; another device answering at its address lists nothing.
+            Phone.Run(() => Preferences.Set("HostKey:127.0.0.1", "another device's key"));
+            files = OpenFilesOnDevice();
+            Phone.WaitFor(() => files.ShowNotConnectedStatus && !files.IsBusy);
+            Assert.Empty(Phone.Run(() => files.Traces.ToList()));
             Assert.Empty(Phone.Crashes);
         }
 

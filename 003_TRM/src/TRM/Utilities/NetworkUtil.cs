@@ -67,6 +67,23 @@ namespace TRM.Utilities
             return false;
         }
 
+        /// <summary>
+        /// Trust on first use, as ssh's known_hosts: the first host key seen at an address is kept, and later
+        /// connections to that address trust only the same key.
+        /// </summary>
+        private static bool IsKnownHostKey(string hostName, HostKeyEventArgs e)
+        {
+            var hostKey = Convert.ToBase64String(e.HostKey);
+            var knownKey = Preferences.Get("HostKey:" + hostName, string.Empty);
+            if (string.IsNullOrEmpty(knownKey))
+            {
+                Preferences.Set("HostKey:" + hostName, hostKey);
+                return true;
+            }
+
+            return knownKey == hostKey;
+        }
+
         public static List<RemoteTraceInfo> GetSftpFileList(string hostName, string sftpUser, string sftpPassword)
         {
             try
@@ -76,8 +93,7 @@ namespace TRM.Utilities
                     client.ConnectionInfo.Timeout = TimeSpan.FromSeconds(10);
                     client.HostKeyReceived += delegate (object sender, HostKeyEventArgs e)
                     {
-                        var fp = e.FingerPrint;
-                        e.CanTrust = true;
+                        e.CanTrust = IsKnownHostKey(hostName, e);
                     };
 
                     if ( client.IsConnected == false )
@@ -141,8 +157,7 @@ namespace TRM.Utilities
                     client.ConnectionInfo.Timeout = TimeSpan.FromSeconds(10);
                     client.HostKeyReceived += delegate (object sender, HostKeyEventArgs e)
                     {
-                        var fp = e.FingerPrint;
-                        e.CanTrust = true;
+                        e.CanTrust = IsKnownHostKey(DeviceAddress, e);
                     };
 
                     if (client.IsConnected == false)
@@ -217,8 +232,7 @@ namespace TRM.Utilities
                     client.ConnectionInfo.Timeout = TimeSpan.FromSeconds(10);
                     client.HostKeyReceived += delegate (object sender, HostKeyEventArgs e)
                     {
-                        var fp = e.FingerPrint;
-                        e.CanTrust = true;
+                        e.CanTrust = IsKnownHostKey(hostName, e);
                     };
 
                     if (client.IsConnected == false)
