@@ -56,10 +56,13 @@ namespace TRM.Tests
             }
 
             Phone.WaitFor(() => files.AllowAction && Phone.Popups.Last() is RemoteFilesPage);
+            var offMainThread = false;
+            Phone.Run(() => files.PropertyChanged += (s, e) => offMainThread |= !MainThread.IsMainThread);
             Phone.Run(() => files.TapCommandOpen.Execute(files.Traces.Single(t => t.Name == "span-b.tdr")));
-            Phone.WaitFor(() => !Phone.Popups.Any() && Phone.Main.GraphVisibility);
+            Phone.WaitFor(() => !Phone.Popups.Any() && Phone.Main.GraphVisibility && files.AllowAction);
             Assert.Equal("Cable span-b", Phone.Run(() => TraceManager.Current.Traces.Single().Cable.Name));
             Assert.Equal(2, Directory.GetFiles(trwe).Length);
+            Assert.False(offMainThread);
 
             // The device's key was kept on the first connection; another device answering at its address lists nothing.
             Phone.Run(() => Preferences.Set("HostKey:127.0.0.1", "another device's key"));

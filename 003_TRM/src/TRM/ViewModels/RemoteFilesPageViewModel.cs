@@ -788,9 +788,9 @@ namespace TRM.ViewModels
                 // the file being unchecked was the last one checked.
                 var selectedItemCount = Traces?.Count(x => x.Checked);
 
-                // The body runs on a worker thread. It sets bound properties and pushes popups
-                // from that thread.
-                await Task.Run(async () =>
+                // The body runs on the main thread, as it sets bound properties and pushes popups;
+                // only the download runs on a worker thread.
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     // In selection mode a tap toggles the file's check instead of opening it.
                     if (selectedItemCount > 0 && ShowSelectAll)
@@ -882,7 +882,7 @@ namespace TRM.ViewModels
                         //Show ProgressBar until the file open and auto hide
                         await PopupNavigation.Instance.PushAsync(new ProgressBarPage(AppResources.Loading));
 
-                        string json = GetJsonFromDevice(obj);
+                        string json = await Task.Run(() => GetJsonFromDevice(obj));
 
                         if (string.IsNullOrWhiteSpace(json))
                         {
