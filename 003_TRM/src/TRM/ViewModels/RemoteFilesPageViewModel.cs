@@ -1183,14 +1183,15 @@ namespace TRM.ViewModels
 
                             }
 
-                            // The empty-list status is chosen after loading. UWP and macOS skip
-                            // the fetch, so they depend on what Traces already holds.
+                            // The empty-list status is chosen after loading, unless loading left
+                            // the page disconnected. UWP and macOS skip the fetch, so they depend
+                            // on what Traces already holds.
                             if (Traces.Count > 0)
                             {
                                 ShowNotConnectedStatus = false;
                                 ShowEmptyFilesStatus = false;
                             }
-                            else
+                            else if (IsConnected)
                             {
                                 ShowNotConnectedStatus = false;
                                 ShowEmptyFilesStatus = true;
