@@ -1416,6 +1416,9 @@ namespace TRM.ViewModels
                         }
                         else
                         {
+                            //Hide the Progress bar
+                            await Navigation.PopPopupAsync();
+
                             logs.Add(new Logs()
                             {
                                 Key = "Status:",
@@ -1460,6 +1463,22 @@ namespace TRM.ViewModels
                         Value = ex.Message,
                         StatusId = 401
                     });
+
+                    //Hide the Progress bar
+                    await Navigation.PopPopupAsync();
+
+                    if (PageUtil.CanPopupPageOpen("CustomAlertPage"))
+                    {
+                        var customAlert = new CustomAlertData()
+                        {
+                            Title = AppResources.LoadError,
+                            Message = AppResources.UnableToOpenFile,
+                            CancelText = AppResources.OK,
+                            IsMessageBox = true
+                        };
+
+                        await PopupNavigation.Instance.PushAsync(new CustomAlertPage(customAlert));
+                    }
                 }
 
                 logModel.Logs = logs;
