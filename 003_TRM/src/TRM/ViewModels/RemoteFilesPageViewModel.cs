@@ -470,7 +470,7 @@ namespace TRM.ViewModels
             RemoteImportCommand = new Command(async () => await ImportRemoteFiles());
             ImportUwpCommand = new Command(async () => await ShowProgressBar());
             CloseCommand = new Command(async () => await CloseRemoteFiles());
-            TapCommandOpen = new Command<RemoteTraceInfo>(OpenFile);
+            TapCommandOpen = new Command<RemoteTraceInfo>(async (obj) => await OpenFile(obj));
         }
 
         #endregion
@@ -692,7 +692,7 @@ namespace TRM.ViewModels
 
                                     var selectedFile = Traces.FirstOrDefault(x => x.Checked);
 
-                                    OpenFile(selectedFile);
+                                    await OpenFile(selectedFile);
 
                                     selectedFile.Checked = false;
                                 }
@@ -702,7 +702,7 @@ namespace TRM.ViewModels
                         {
                             var selectedFile = Traces.FirstOrDefault(x => x.Checked);
 
-                            OpenFile(selectedFile);
+                            await OpenFile(selectedFile);
 
                             selectedFile.Checked = false;
                         }
@@ -717,7 +717,7 @@ namespace TRM.ViewModels
 
                 var file = Traces.FirstOrDefault(x => x.Checked);
 
-                OpenFile(file);
+                await OpenFile(file);
 
                 file.Checked = false;
             }
@@ -728,7 +728,7 @@ namespace TRM.ViewModels
         /// toggle the file's check while in selection mode, or ask where to open it and then load
         /// it.
         /// </summary>
-        private async void OpenFile(RemoteTraceInfo obj)
+        private async Task OpenFile(RemoteTraceInfo obj)
         {
             if (Device.RuntimePlatform == "UWP")
             {
@@ -1275,7 +1275,7 @@ namespace TRM.ViewModels
                     {
                         var selectedRemoteFile = Traces?.FirstOrDefault(x => x.Checked);
 
-                        OpenFile(selectedRemoteFile);
+                        await OpenFile(selectedRemoteFile);
                     }
 
                     break;
