@@ -70,18 +70,19 @@ namespace TRM.PopupPages
                 await Task.Run(() =>
                 {
                     // This loop runs on a pool thread and only exits once IsVisible is true, so
-                    // the button may receive Focus several times before it stops. If the page
-                    // never becomes visible, the loop never ends.
+                    // the button receives Focus once the page is visible. If the page never
+                    // becomes visible, the loop never ends.
                     while (!IsVisible)
                     {
                         Task.Delay(50).Wait();
-                        // Focus touches a view, so it is posted to the main thread rather than
-                        // called from the pool thread.
-                        MainThread.BeginInvokeOnMainThread(() =>
-                        {
-                            ImportFilesBtn.Focus();
-                        });
                     }
+
+                    // Focus touches a view, so it is posted to the main thread rather than
+                    // called from the pool thread.
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        ImportFilesBtn.Focus();
+                    });
                 });
             }
         }
