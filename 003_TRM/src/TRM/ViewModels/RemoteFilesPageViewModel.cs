@@ -470,7 +470,7 @@ namespace TRM.ViewModels
             RemoteImportCommand = new Command(async () => await ImportRemoteFiles());
             ImportUwpCommand = new Command(async () => await ShowProgressBar());
             CloseCommand = new Command(async () => await CloseRemoteFiles());
-            TapCommandOpen = new Command<RemoteTraceInfo>(OpenFile);
+            TapCommandOpen = new Command<RemoteTraceInfo>(async (obj) => await OpenFile(obj));
         }
 
         #endregion
@@ -692,7 +692,7 @@ namespace TRM.ViewModels
 
                                     var selectedFile = Traces.FirstOrDefault(x => x.Checked);
 
-                                    OpenFile(selectedFile);
+                                    await OpenFile(selectedFile);
 
                                     selectedFile.Checked = false;
                                 }
@@ -702,7 +702,7 @@ namespace TRM.ViewModels
                         {
                             var selectedFile = Traces.FirstOrDefault(x => x.Checked);
 
-                            OpenFile(selectedFile);
+                            await OpenFile(selectedFile);
 
                             selectedFile.Checked = false;
                         }
@@ -717,7 +717,7 @@ namespace TRM.ViewModels
 
                 var file = Traces.FirstOrDefault(x => x.Checked);
 
-                OpenFile(file);
+                await OpenFile(file);
 
                 file.Checked = false;
             }
@@ -728,7 +728,7 @@ namespace TRM.ViewModels
         /// toggle the file's check while in selection mode, or ask where to open it and then load
         /// it.
         /// </summary>
-        private async void OpenFile(RemoteTraceInfo obj)
+        private async Task OpenFile(RemoteTraceInfo obj)
         {
             if (Device.RuntimePlatform == "UWP")
             {
@@ -788,9 +788,9 @@ namespace TRM.ViewModels
                 // the file being unchecked was the last one checked.
                 var selectedItemCount = Traces?.Count(x => x.Checked);
 
-                // The body runs on a worker thread. It sets bound properties and pushes popups
-                // from that thread.
-                await Task.Run(async () =>
+                // The body runs on the main thread, as it sets bound properties and pushes popups;
+                // only the download runs on a worker thread.
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     // In selection mode a tap toggles the file's check instead of opening it.
                     if (selectedItemCount > 0 && ShowSelectAll)
@@ -882,7 +882,7 @@ namespace TRM.ViewModels
                         //Show ProgressBar until the file open and auto hide
                         await PopupNavigation.Instance.PushAsync(new ProgressBarPage(AppResources.Loading));
 
-                        string json = GetJsonFromDevice(obj);
+                        string json = await Task.Run(() => GetJsonFromDevice(obj));
 
                         if (string.IsNullOrWhiteSpace(json))
                         {
@@ -1183,14 +1183,15 @@ namespace TRM.ViewModels
 
                             }
 
-                            // The empty-list status is chosen after loading. UWP and macOS skip
-                            // the fetch, so they depend on what Traces already holds.
+                            // The empty-list status is chosen after loading, unless loading left
+                            // the page disconnected. UWP and macOS skip the fetch, so they depend
+                            // on what Traces already holds.
                             if (Traces.Count > 0)
                             {
                                 ShowNotConnectedStatus = false;
                                 ShowEmptyFilesStatus = false;
                             }
-                            else
+                            else if (IsConnected)
                             {
                                 ShowNotConnectedStatus = false;
                                 ShowEmptyFilesStatus = true;
@@ -1274,7 +1275,7 @@ namespace TRM.ViewModels
                     {
                         var selectedRemoteFile = Traces?.FirstOrDefault(x => x.Checked);
 
-                        OpenFile(selectedRemoteFile);
+                        await OpenFile(selectedRemoteFile);
                     }
 
                     break;
@@ -1415,6 +1416,9 @@ namespace TRM.ViewModels
                         }
                         else
                         {
+                            //Hide the Progress bar
+                            await Navigation.PopPopupAsync();
+
                             logs.Add(new Logs()
                             {
                                 Key = "Status:",
@@ -1459,6 +1463,22 @@ namespace TRM.ViewModels
                         Value = ex.Message,
                         StatusId = 401
                     });
+
+                    //Hide the Progress bar
+                    await Navigation.PopPopupAsync();
+
+                    if (PageUtil.CanPopupPageOpen("CustomAlertPage"))
+                    {
+                        var customAlert = new CustomAlertData()
+                        {
+                            Title = AppResources.LoadError,
+                            Message = AppResources.UnableToOpenFile,
+                            CancelText = AppResources.OK,
+                            IsMessageBox = true
+                        };
+
+                        await PopupNavigation.Instance.PushAsync(new CustomAlertPage(customAlert));
+                    }
                 }
 
                 logModel.Logs = logs;
