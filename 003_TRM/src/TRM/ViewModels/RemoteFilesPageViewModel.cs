@@ -833,11 +833,8 @@ namespace TRM.ViewModels
                                     // Clear the TRC and assign app in new project state
                                     if ((ProjectManager.Current.Project != null && TraceManager.Current.Traces?.Count > 0))
                                     {
-                                        // The stored Vp preference is cleared before the user
-                                        // confirms a new project. Cancelling the next alert does
-                                        // not restore it.
-                                        Preferences.Set("Vp", string.Empty);
-
+                                        // The stored Vp preference is cleared once the user
+                                        // confirms a new project.
                                         if (PageUtil.CanPopupPageOpen("CustomAlertPageMobile"))
                                         {
                                             var customAlert = new CustomAlertPageMobile(new CustomAlertData()
@@ -852,6 +849,7 @@ namespace TRM.ViewModels
 
                                             if ((await customAlert.Show()).Equals("true"))
                                             {
+                                                Preferences.Set("Vp", string.Empty);
                                                 TraceManager.DisplayVp = string.Empty;
                                                 ProjectManager.NewProject();
                                             }
@@ -860,6 +858,11 @@ namespace TRM.ViewModels
                                                 AllowAction = true;
                                                 return;
                                             }
+                                        }
+                                        else
+                                        {
+                                            AllowAction = true;
+                                            return;
                                         }
                                     }
                                     else
