@@ -373,8 +373,8 @@ namespace Fenberio.TraceViewer.Views
             // Every trace receives the same file contents.
             foreach (TdrTrace trace in TraceManager.Current.Traces)
             {
-                int[] ary = new int[bytes.Length / 2];
-                Buffer.BlockCopy(bytes, 0, ary, 0, bytes.Length);
+                int[] ary = new int[bytes.Length / sizeof(int)];
+                Buffer.BlockCopy(bytes, 0, ary, 0, ary.Length * sizeof(int));
                 trace.Trace.Data = ary;
             }
 
