@@ -152,7 +152,7 @@ namespace TRM.Tests
         [Fact]
         public void GraphZoomsPansCentresMarksResetsAndGoesFullScreen()
         {
-            Start();
+            var list = Start();
             var graph = Graph("DetailGraphMobile");
             var overview = Graph("FullGraph");
             var drop = Phone.Run(() => TraceManager.Current.Traces[1]);
@@ -207,6 +207,14 @@ namespace TRM.Tests
                 graph.SendTouch(new SKTouchEventArgs(3, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Touch, new SKPoint(300, y), false));
             });
             Phone.WaitFor(() => Column(graph, drop.Trace.TraceColor, 300) > 100 && Column(graph, drop.Trace.TraceColor, 250) < 20);
+
+            // A marker on the other trace, dragged with the mouse to the feeder's peak (50 ns), takes the feeder's level.
+            var feeder = Phone.Run(() => TraceManager.Current.Traces[0]);
+            Phone.Run(() => list.FindByName<CollectionView>("TraceListMobileCv").SelectedItem = feeder);
+            DoubleTap(graph, (float)(30 * pelsPerNs));
+            Phone.WaitFor(() => Column(graph, feeder.Trace.TraceColor, (int)(30 * pelsPerNs)) > 100);
+            MouseDrag(graph, (float)(30 * pelsPerNs), (float)(50 * pelsPerNs));
+            Assert.Equal(2852, Phone.Run(() => feeder.Trace.Events.Single(e => e.IsUserDefined).Db), 0);
 
             // Full screen (the tab shows in landscape) hides the navigation bar and, through IStatusBarService, the status bar.
             var portrait = DisplayMetrics.Current;
@@ -290,6 +298,14 @@ namespace TRM.Tests
             graph.SendTouch(new SKTouchEventArgs(5, SKTouchAction.Pressed, SKMouseButton.Left, SKTouchDeviceType.Touch, at, true));
             graph.SendTouch(new SKTouchEventArgs(5, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Touch, at, false));
             Taps(graph, 2).ForEach(t => t.SendTapped(graph));
+        });
+
+        static void MouseDrag(GraphPage graph, float from, float to) => Phone.Run(() =>
+        {
+            var y = (float)graph.Height - 150;
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Pressed, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(from, y), true));
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Moved, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(to, y), true));
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(to, y), false));
         });
 
         static void ResetScale() => Find<Button>(Phone.MainPage, "ResetGraphBtn").SendClicked();

@@ -212,8 +212,8 @@ namespace Fenberio.TraceViewer.Views
                         LastDrag = null;
 
                     {
-                        // The hit test also fills the time and level under the cursor, which the
-                        // drag then uses as the event's new position.
+                        // The hit test finds an event under the cursor; a drag takes the time and
+                        // level under the cursor on the dragged event's own trace.
                         Drag drag = null;
                         var val = IsPointOnUserDefinedEvent(ref drag, e.Location.X, e.Location.Y);
 
@@ -226,6 +226,7 @@ namespace Fenberio.TraceViewer.Views
                                 // Perform drag
                                 if (LastDrag?.Event != null)
                                 {
+                                    drag.Viewport.GetYForXForTime(LastDrag.Event.Trace.Trace, e.Location.X, out _, out drag.Time, out drag.Db);
                                     LastDrag.Event.TimeToEvent = drag.Time;
                                     LastDrag.Event.Db = drag.Db;
                                     UpdateViews(new TraceChangedEventData { Operation = TraceChangedEventData.TraceOperation.Noop, Trace = LastDrag.Event.Trace });
@@ -431,6 +432,7 @@ namespace Fenberio.TraceViewer.Views
                         {
                             if (LastDrag?.Event != null)
                             {
+                                drag.Viewport.GetYForXForTime(LastDrag.Event.Trace.Trace, x, out _, out drag.Time, out drag.Db);
                                 LastDrag.Event.TimeToEvent = drag.Time;
                                 LastDrag.Event.Db = drag.Db;
                                 UpdateViews(new TraceChangedEventData { Operation = TraceChangedEventData.TraceOperation.Noop, Trace = LastDrag.Event.Trace });
