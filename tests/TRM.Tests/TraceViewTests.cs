@@ -207,6 +207,9 @@ namespace TRM.Tests
                 graph.SendTouch(new SKTouchEventArgs(3, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Touch, new SKPoint(300, y), false));
             });
             Phone.WaitFor(() => Column(graph, drop.Trace.TraceColor, 300) > 100 && Column(graph, drop.Trace.TraceColor, 250) < 20);
+            // A mouse press 8 px beside the marker, beyond its 5 px reach, does not take it.
+            MouseDrag(graph, 308, 330);
+            Assert.True(Phone.Run(() => Column(graph, drop.Trace.TraceColor, 300) > 100 && Column(graph, drop.Trace.TraceColor, 330) < 20));
 
             // A marker on the other trace, dragged with the mouse to the feeder's peak (50 ns), takes the feeder's level.
             var feeder = Phone.Run(() => TraceManager.Current.Traces[0]);

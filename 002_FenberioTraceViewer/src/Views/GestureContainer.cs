@@ -171,12 +171,12 @@ namespace Fenberio.TraceViewer.Views
                 viewport.GetYForXForTime(trace, x, out _, out drag.Time, out drag.Db);
 
                 // Takes the first user defined event within the tolerance at the time under the
-                // cursor; the tolerance is in pixels, so dividing by the time scale keeps it the
-                // same on screen at any zoom. An event only qualifies if its YPos is at or above
+                // cursor; the tolerance is in pixels, so dividing by the pixels per time unit turns
+                // it into time at any zoom. An event only qualifies if its YPos is at or above
                 // the point. A ref parameter cannot be read inside the lambda, so the time is copied.
                 double time = drag.Time;
                 foreach (var ev in trace.Events
-                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - time) < (EventSelectTolerance / TheScaleTime) && ev.YPos <= y))
+                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - time) < (EventSelectTolerance / PelsPerNs) && ev.YPos <= y))
                 {
                     drag.Event = ev;
                     return true;
