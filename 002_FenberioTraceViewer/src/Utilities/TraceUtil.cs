@@ -394,10 +394,8 @@ namespace Fenberio.TraceViewer.Utilities
                 MaxTime = (Rect.X + Rect.Width) / TheViewport.PelsPerNs -
                             TheViewport.TheTranslationTime +
                             TraceManager.Current.XMin;
-                // The "- -" adds TheTranslationDb here, while MinDb below subtracts it, so MaxDb
-                // and MinDb do not shift the same way when panned vertically.
                 MaxDb = (Rect.Y + Rect.Height + 1) / TheViewport.PelsPerDb -
-                            -TheViewport.TheTranslationDb +
+                            TheViewport.TheTranslationDb +
                             TraceManager.Current.YMin;
 
                 MinTime = Rect.X / TheViewport.PelsPerNs -
