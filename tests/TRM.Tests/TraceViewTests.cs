@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using WindowManagerFlags = Android.Views.WindowManagerFlags;
 using Fenberio.TraceViewer.ContentViews;
 using Fenberio.TraceViewer.Models;
@@ -239,6 +243,24 @@ namespace TRM.Tests
                 DisplayMetrics.Current = portrait;
             }
             Assert.Empty(Phone.Crashes);
+        }
+
+        /// <summary>Print to PDF draws the graph's text at three times its screen size (16 and 14 there, 48 and 42 in the report).</summary>
+        [Fact]
+        public void ReportDrawsTheGraphTextAtThreeTimesItsScreenSize()
+        {
+            Start();
+            Menu("BtnFilePdf");
+            Confirm("graph");
+            var pdf = Path.Combine(Phone.Activity.GetExternalFilesDir(null).AbsolutePath, "TRWe", "graph.pdf");
+            Phone.WaitFor(() => File.Exists(pdf) && !Phone.Main.ExportPdf);
+            var bytes = File.ReadAllBytes(pdf);
+            var content = string.Concat(Regex.Matches(Encoding.Latin1.GetString(bytes), "stream\r?\n").Select(m =>
+            {
+                try { return new StreamReader(new ZLibStream(new MemoryStream(bytes, m.Index + m.Length, bytes.Length - m.Index - m.Length), CompressionMode.Decompress), Encoding.Latin1).ReadToEnd(); }
+                catch (InvalidDataException) { return ""; }
+            }));
+            Assert.Equal(new[] { "30", "35", "42", "45", "48" }, Regex.Matches(content, @"([\d.]+) Tf").Select(m => m.Groups[1].Value).Distinct().OrderBy(v => v));
         }
 
         // ---- the person's side ----

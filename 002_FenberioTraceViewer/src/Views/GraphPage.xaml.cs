@@ -146,6 +146,7 @@ namespace Fenberio.TraceViewer.Views
         private SKTypeface MarkerFont { get; set; }
         private int LastScreenWidth { get; set; } = -1;
         private int LastScreenHeight { get; set; } = -1;
+        private float LastFontScale { get; set; } = -1;
         private int LastPaintWidth { get; set; } = -1;
         private int LastPaintHeight { get; set; } = -1;
         private int XResolutionValue { get; set; } = 3;
@@ -490,14 +491,16 @@ namespace Fenberio.TraceViewer.Views
         {
             string fontName = "DroidSansMono.ttf";
 
-            // The cached paints are rebuilt only when the size differs from the previous call,
-            // because their TextSize and antialias flag are fixed when they are created.
-            // MarkerPaint, the fonts and the background paints are kept across size changes.
-            if ((width != LastScreenWidth) || (height != LastScreenHeight))
+            // The cached paints are rebuilt only when the size or font scale differs from the
+            // previous call, because their TextSize and antialias flag are fixed when they are
+            // created. The fonts and the background paints are kept across changes.
+            if ((width != LastScreenWidth) || (height != LastScreenHeight) || (fontScale != LastFontScale))
             {
                 LastScreenWidth = width;
                 LastScreenHeight = height;
+                LastFontScale = fontScale;
                 TracePaint = null;
+                MarkerPaint = null;
                 AxesPaint = null;
                 AxesFontPaint = null;
                 GridlinesPaint = null;
