@@ -44,9 +44,8 @@ namespace Fenberio.TraceViewer.ViewModels
             get { return _CustomFilterInfo; }
             set
             {
-                _CustomFilterInfo = value;
-                // The field is assigned first, so SetProperty sees no change and raises nothing
-                // for CustomFilterInfo itself; the dependent flags below are raised explicitly.
+                // SetProperty raises CustomFilterInfo itself; the dependent flags below are raised
+                // explicitly.
                 SetProperty(ref _CustomFilterInfo, value);
 
                 // IsSharable, IsDeletable's peers and IsDimensioned are listed here except
