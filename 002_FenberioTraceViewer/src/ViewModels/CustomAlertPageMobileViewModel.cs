@@ -54,10 +54,7 @@ namespace Fenberio.TraceViewer.ViewModels
             }
         }
 
-        /// <summary>
-        /// This one has no null guard and throws if read while CustomAlertData is null.
-        /// </summary>
-        public string FileExtension => CustomAlertData.FileExtension;
+        public string FileExtension => CustomAlertData?.FileExtension;
 
         public string CancelText => CustomAlertData?.CancelText;
 
