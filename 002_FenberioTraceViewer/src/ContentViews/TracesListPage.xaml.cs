@@ -103,7 +103,7 @@ namespace Fenberio.TraceViewer.ContentViews
                     await Task.Delay(200);
                     // The whole file is read into memory and handed to the view model as JSON
                     // text.
-                    StreamReader reader = new StreamReader(await result.OpenReadAsync());
+                    using StreamReader reader = new StreamReader(await result.OpenReadAsync());
                     string loadState = reader.ReadToEnd();
                     if (loadState != null)
                     {
