@@ -19,7 +19,7 @@ namespace Fenberio.TraceViewer.ViewModels
         {
             _EventAggregator = eventAggregator;
             _NavigationService = navigationService;
-            _EventAggregator.GetEvent<TraceChangedEvent>().Subscribe(TraceChanged, ThreadOption.UIThread, true);
+            _EventAggregator.GetEvent<TraceChangedEvent>().Subscribe(TraceChanged, ThreadOption.UIThread, false);
 
             CloseInfoTraceCommand = new Command(CloseInfoTrace);
             AdjustTraceLeftCommand = new Command(AdjustTraceLeft);
@@ -262,11 +262,11 @@ namespace Fenberio.TraceViewer.ViewModels
             }
             else
             {
-                // Unlike the valid branch, this does not publish a trace update or reset the
-                // background colour.
+                // Unlike the valid branch, this does not reset the background colour.
                 InfoTraceTranslationTime = TraceManager.ZeroTime.ToString("0.00");
                 InfoTrace.TheTranslationTime = double.Parse(InfoTraceTranslationTime);
                 TraceManager.Current.InfoTrace.TriggerPropertyChanged(nameof(InfoTrace.TheTranslationTime));
+                UpdateTraces();
             }
         }
 
