@@ -449,6 +449,10 @@ namespace Fenberio.TraceViewer.Models
                     Height = YMax - YMin;
                     viewportable.TheScaleDb = 1.0;
                 }
+                else if (viewportable.TheScaleDb > MaxScale)
+                {
+                    viewportable.TheScaleDb = MaxScale;
+                }
             }
 
             // Uses the scale from before the zoom so the view can be moved to keep the pinch
