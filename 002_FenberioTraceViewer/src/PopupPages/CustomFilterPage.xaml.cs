@@ -243,16 +243,16 @@ namespace Fenberio.TraceViewer.PopupPages
             // Background taps report a dismissal only on Android and iOS.
             if (Xamarin.Forms.Device.RuntimePlatform == "Android" || Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
-                // A dismissal counts as "false" only while CustomFilter is enabled. Once a choice
-                // handler has disabled it, the choice result stands.
-                if (CustomFilter.IsEnabled)
+                // A dismissal counts as "false" only while CustomFilter and the page are enabled.
+                // Once a choice handler has disabled either, the choice result stands.
+                if (CustomFilter.IsEnabled && IsEnabled)
                     _tcs?.TrySetResult("false");
             }
         }
 
         protected override bool OnBackButtonPressed()
         {
-            if (CustomFilter.IsEnabled)
+            if (CustomFilter.IsEnabled && IsEnabled)
                 _tcs?.TrySetResult("false");
             // The base class decides whether the back press is consumed. The result is set before
             // it runs.
