@@ -154,19 +154,18 @@ namespace Fenberio.TraceViewer.Utilities
 
                             foreach (var item in tdrTrace.Trace.Events)
                             {
-                                // Unlike the other branch, Event is not checked for null here. A
-                                // null Event throws and the whole load is logged as failed.
-                                if (item.Event.ToLower() == "EOC".ToLower())
+                                // A null Event matches none of the names below, as in the other branch.
+                                if (item.Event?.ToLower() == "EOC".ToLower())
                                 {
                                     item.IsEOC = true;
                                 }
 
-                                if (item.Event.ToLower() == "CURSOR".ToLower())
+                                if (item.Event?.ToLower() == "CURSOR".ToLower())
                                 {
                                     item.IsCursor = true;
                                 }
 
-                                if (item.Event.ToLower() == "BOC".ToLower())
+                                if (item.Event?.ToLower() == "BOC".ToLower())
                                 {
                                     item.IsBOC = true;
                                 }
