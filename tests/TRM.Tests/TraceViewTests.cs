@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using WindowManagerFlags = Android.Views.WindowManagerFlags;
 using Fenberio.TraceViewer.ContentViews;
 using Fenberio.TraceViewer.Models;
@@ -152,7 +156,7 @@ namespace TRM.Tests
         [Fact]
         public void GraphZoomsPansCentresMarksResetsAndGoesFullScreen()
         {
-            Start();
+            var list = Start();
             var graph = Graph("DetailGraphMobile");
             var overview = Graph("FullGraph");
             var drop = Phone.Run(() => TraceManager.Current.Traces[1]);
@@ -207,6 +211,17 @@ namespace TRM.Tests
                 graph.SendTouch(new SKTouchEventArgs(3, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Touch, new SKPoint(300, y), false));
             });
             Phone.WaitFor(() => Column(graph, drop.Trace.TraceColor, 300) > 100 && Column(graph, drop.Trace.TraceColor, 250) < 20);
+            // A mouse press 8 px beside the marker, beyond its 5 px reach, does not take it.
+            MouseDrag(graph, 308, 330);
+            Assert.True(Phone.Run(() => Column(graph, drop.Trace.TraceColor, 300) > 100 && Column(graph, drop.Trace.TraceColor, 330) < 20));
+
+            // A marker on the other trace, dragged with the mouse to the feeder's peak (50 ns), takes the feeder's level.
+            var feeder = Phone.Run(() => TraceManager.Current.Traces[0]);
+            Phone.Run(() => list.FindByName<CollectionView>("TraceListMobileCv").SelectedItem = feeder);
+            DoubleTap(graph, (float)(30 * pelsPerNs));
+            Phone.WaitFor(() => Column(graph, feeder.Trace.TraceColor, (int)(30 * pelsPerNs)) > 100);
+            MouseDrag(graph, (float)(30 * pelsPerNs), (float)(50 * pelsPerNs));
+            Assert.Equal(2852, Phone.Run(() => feeder.Trace.Events.Single(e => e.IsUserDefined).Db), 0);
 
             // Full screen (the tab shows in landscape) hides the navigation bar and, through IStatusBarService, the status bar.
             var portrait = DisplayMetrics.Current;
@@ -228,6 +243,24 @@ namespace TRM.Tests
                 DisplayMetrics.Current = portrait;
             }
             Assert.Empty(Phone.Crashes);
+        }
+
+        /// <summary>Print to PDF draws the graph's text at three times its screen size (16 and 14 there, 48 and 42 in the report).</summary>
+        [Fact]
+        public void ReportDrawsTheGraphTextAtThreeTimesItsScreenSize()
+        {
+            Start();
+            Menu("BtnFilePdf");
+            Confirm("graph");
+            var pdf = Path.Combine(Phone.Activity.GetExternalFilesDir(null).AbsolutePath, "TRWe", "graph.pdf");
+            Phone.WaitFor(() => File.Exists(pdf) && !Phone.Main.ExportPdf);
+            var bytes = File.ReadAllBytes(pdf);
+            var content = string.Concat(Regex.Matches(Encoding.Latin1.GetString(bytes), "stream\r?\n").Select(m =>
+            {
+                try { return new StreamReader(new ZLibStream(new MemoryStream(bytes, m.Index + m.Length, bytes.Length - m.Index - m.Length), CompressionMode.Decompress), Encoding.Latin1).ReadToEnd(); }
+                catch (InvalidDataException) { return ""; }
+            }));
+            Assert.Equal(new[] { "30", "35", "42", "45", "48" }, Regex.Matches(content, @"([\d.]+) Tf").Select(m => m.Groups[1].Value).Distinct().OrderBy(v => v));
         }
 
         // ---- the person's side ----
@@ -290,6 +323,14 @@ namespace TRM.Tests
             graph.SendTouch(new SKTouchEventArgs(5, SKTouchAction.Pressed, SKMouseButton.Left, SKTouchDeviceType.Touch, at, true));
             graph.SendTouch(new SKTouchEventArgs(5, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Touch, at, false));
             Taps(graph, 2).ForEach(t => t.SendTapped(graph));
+        });
+
+        static void MouseDrag(GraphPage graph, float from, float to) => Phone.Run(() =>
+        {
+            var y = (float)graph.Height - 150;
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Pressed, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(from, y), true));
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Moved, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(to, y), true));
+            graph.SendTouch(new SKTouchEventArgs(6, SKTouchAction.Released, SKMouseButton.Left, SKTouchDeviceType.Mouse, new SKPoint(to, y), false));
         });
 
         static void ResetScale() => Find<Button>(Phone.MainPage, "ResetGraphBtn").SendClicked();

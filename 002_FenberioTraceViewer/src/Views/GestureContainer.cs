@@ -171,12 +171,12 @@ namespace Fenberio.TraceViewer.Views
                 viewport.GetYForXForTime(trace, x, out _, out drag.Time, out drag.Db);
 
                 // Takes the first user defined event within the tolerance at the time under the
-                // cursor; the tolerance is in pixels, so dividing by the time scale keeps it the
-                // same on screen at any zoom. An event only qualifies if its YPos is at or above
+                // cursor; the tolerance is in pixels, so dividing by the pixels per time unit turns
+                // it into time at any zoom. An event only qualifies if its YPos is at or above
                 // the point. A ref parameter cannot be read inside the lambda, so the time is copied.
                 double time = drag.Time;
                 foreach (var ev in trace.Events
-                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - time) < (EventSelectTolerance / TheScaleTime) && ev.YPos <= y))
+                    .Where((ev) => ev.IsUserDefined && Math.Abs(ev.TimeToEvent - time) < (EventSelectTolerance / PelsPerNs) && ev.YPos <= y))
                 {
                     drag.Event = ev;
                     return true;
@@ -212,8 +212,8 @@ namespace Fenberio.TraceViewer.Views
                         LastDrag = null;
 
                     {
-                        // The hit test also fills the time and level under the cursor, which the
-                        // drag then uses as the event's new position.
+                        // The hit test finds an event under the cursor; a drag takes the time and
+                        // level under the cursor on the dragged event's own trace.
                         Drag drag = null;
                         var val = IsPointOnUserDefinedEvent(ref drag, e.Location.X, e.Location.Y);
 
@@ -226,6 +226,7 @@ namespace Fenberio.TraceViewer.Views
                                 // Perform drag
                                 if (LastDrag?.Event != null)
                                 {
+                                    drag.Viewport.GetYForXForTime(LastDrag.Event.Trace.Trace, e.Location.X, out _, out drag.Time, out drag.Db);
                                     LastDrag.Event.TimeToEvent = drag.Time;
                                     LastDrag.Event.Db = drag.Db;
                                     UpdateViews(new TraceChangedEventData { Operation = TraceChangedEventData.TraceOperation.Noop, Trace = LastDrag.Event.Trace });
@@ -431,6 +432,7 @@ namespace Fenberio.TraceViewer.Views
                         {
                             if (LastDrag?.Event != null)
                             {
+                                drag.Viewport.GetYForXForTime(LastDrag.Event.Trace.Trace, x, out _, out drag.Time, out drag.Db);
                                 LastDrag.Event.TimeToEvent = drag.Time;
                                 LastDrag.Event.Db = drag.Db;
                                 UpdateViews(new TraceChangedEventData { Operation = TraceChangedEventData.TraceOperation.Noop, Trace = LastDrag.Event.Trace });
