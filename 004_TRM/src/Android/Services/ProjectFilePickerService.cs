@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using TRM.Droid.Constants;
 using Xamarin.Essentials;
 
 [assembly: Xamarin.Forms.Dependency(typeof(TRM.Android.Services.ProjectFilePickerService))]
@@ -51,7 +52,7 @@ namespace TRM.Android.Services
                 // The JSON travels through Preferences rather than the intent, so whatever writes
                 // the created document reads it from "DataToWrite".
                 Preferences.Set("DataToWrite", projectJson);
-                ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(fileIntent, "Save TRW Project File"), 4);
+                TRM.Droid.MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(fileIntent, "Save TRW Project File"), RequestCodeConstants.FilePickerSaveRequestCode);
                 byte[] bytes = await FilePickerCompletion.Task;
                 FilePickerCompletion = null;
                 // The path is read from the trace service's static, so it holds whatever that
@@ -96,7 +97,7 @@ namespace TRM.Android.Services
                 fileIntent.AddCategory(Intent.CategoryOpenable);
                 fileIntent.PutExtra(Intent.ExtraAllowMultiple, false);
                 fileIntent.SetAction(Intent.ActionOpenDocument);
-                ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(fileIntent, "Select TRW Project File"), 3); //does not support multi file yet
+                TRM.Droid.MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(fileIntent, "Select TRW Project File"), RequestCodeConstants.FilePickerSelectRequestCode); //does not support multi file yet
                 byte[] bytes = await FilePickerCompletion.Task;
                 // Decodes with the platform default encoding; a null result from the completion
                 // throws and ends in the error log.

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using TRM.Droid.Constants;
 using Xamarin.Essentials;
 
 [assembly: Xamarin.Forms.Dependency(typeof(TRM.Android.Services.TraceFilePickerService))]
@@ -45,7 +46,7 @@ namespace TRM.Android.Services
                 // MainActivity writes the created document from this preference.
                 Preferences.Set("DataToWrite", traceJson);
 
-                ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(fileIntent, "Save Trace File"), 2);
+                TRM.Droid.MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(fileIntent, "Save Trace File"), RequestCodeConstants.SaveTraceRequestCode);
                 byte[] bytes = await FilePickerCompletion.Task;
                 FilePickerCompletion = null;
                 // LastPickedPath was set to null above; it is non-null only if the result handler
@@ -88,7 +89,7 @@ namespace TRM.Android.Services
                 fileIntent.AddCategory(Intent.CategoryOpenable);
                 fileIntent.PutExtra(Intent.ExtraAllowMultiple, false);
                 fileIntent.SetAction(Intent.ActionGetContent);
-                ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(fileIntent, "Select Trace File"), 1); //does not support multi file yet
+                TRM.Droid.MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(fileIntent, "Select Trace File"), RequestCodeConstants.SelectTraceRequestCode); //does not support multi file yet
                 byte[] bytes = await FilePickerCompletion.Task;
                 // An empty byte array decodes to an empty string.
                 string response = Encoding.Default.GetString(bytes);

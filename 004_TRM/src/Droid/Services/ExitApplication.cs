@@ -18,7 +18,7 @@ namespace TRM.Droid.Services
         /// </summary>
         void IExitApplication.FinishActivity()
         {
-            ((Activity)MainActivity.Instance).FinishAffinity();
+            MainActivity.Instance.FinishAffinity();
         }
     }
 }

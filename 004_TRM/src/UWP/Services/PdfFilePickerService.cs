@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using TRM.Droid.Constants;
 using TRM.Droid.Util;
 using Xamarin.Essentials;
 
@@ -152,7 +153,7 @@ namespace TRM.UWP.Services
                 var datatosave = (JsonConvert.SerializeObject((pdf), settings1));
 
                 Preferences.Set("DataToWrite", datatosave);
-                ((Activity)TRM.Droid.MainActivity.Instance).StartActivityForResult(fileIntent, 6);
+                TRM.Droid.MainActivity.Instance.StartActivityForResult(fileIntent, RequestCodeConstants.PdfRequestCode);
                 byte[] bytes = await FilePickerCompletion.Task;
                 FilePickerCompletion = null;
                 // A cancelled save screen completes with null: nothing was written.
