@@ -142,7 +142,7 @@ namespace TRM.UWP.Services
                 fileIntent.PutExtra(Intent.ExtraAllowMultiple, false);
                 fileIntent.SetAction(Intent.ActionCreateDocument);
 
-                var settings1 = new JsonSerializerSettings()
+                var settings = new JsonSerializerSettings()
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                     MissingMemberHandling = MissingMemberHandling.Ignore
@@ -150,7 +150,7 @@ namespace TRM.UWP.Services
 
                 // Json.NET writes a byte array as a base64 string, so the reader must decode it
                 // back to bytes.
-                var datatosave = (JsonConvert.SerializeObject((pdf), settings1));
+                var datatosave = JsonConvert.SerializeObject(pdf, settings);
 
                 Preferences.Set("DataToWrite", datatosave);
                 TRM.Droid.MainActivity.Instance.StartActivityForResult(fileIntent, RequestCodeConstants.PdfRequestCode);
