@@ -71,7 +71,7 @@ namespace TRM.Droid.Services
                     if (files[aCounter].IsDirectory)
                         SearchFiles(files[aCounter]);
                     else
-                        list.Add(new FileInfoModel { Name = files[aCounter].Name, FullPath = files[aCounter].Path, Size = long.Parse(Java.Lang.String.ValueOf((files[aCounter].Length() / 1024))), CreatedDate = System.IO.File.GetLastWriteTime(files[aCounter].Path) });
+                        list.Add(new FileInfoModel { Name = files[aCounter].Name, FullPath = files[aCounter].Path, Size = files[aCounter].Length() / 1024, CreatedDate = System.IO.File.GetLastWriteTime(files[aCounter].Path) });
                 }
             }
             
