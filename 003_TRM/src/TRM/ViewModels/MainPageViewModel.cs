@@ -584,7 +584,7 @@ namespace TRM.ViewModels
             TraceChangedCommand = new DelegateCommand<TraceChangedEventData>(TraceChanged, CanTraceChanged);
             SystemSettingCommand = new Command(async () => await SystemSetting());
             ProjectSettingCommand = new Command(async () => await ProjectSetting());
-            HelpSettingCommand = new Command(async () => await HelpSettting());
+            HelpSettingCommand = new Command(async () => await HelpSetting());
             WiFiSettingCommand = new Command(async () => await WiFiSetting());
             FileMenuOpenCommand = new Command(async () => await ShowMenuForUwp());
             TitleViewTapCommand = new Command(TitleViewTapped);
@@ -778,7 +778,7 @@ namespace TRM.ViewModels
             }
         }
 
-        private async Task HelpSettting()
+        private async Task HelpSetting()
         {
             if (PageUtil.CanPopupPageOpen("HelpSettingPage"))
             {
