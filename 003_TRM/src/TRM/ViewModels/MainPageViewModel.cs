@@ -367,7 +367,7 @@ namespace TRM.ViewModels
                 }
                 else
                 {
-                    TraceManager.Vp = double.Parse(TraceUtil.FormatVp((double)value1));
+                    TraceManager.Vp = double.Parse(TraceUtil.FormatVp(value1));
                 }
             }
         }
