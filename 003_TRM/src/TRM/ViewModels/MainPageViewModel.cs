@@ -1928,7 +1928,7 @@ namespace TRM.ViewModels
         /// Runs every 3000 ms from the timer started in OnNavigatedTo, on the main thread. It blocks
         /// on IsConnected and logs only when the state changes or a check is requested.
         /// </summary>
-        private void StartTimer(System.Object source, System.Timers.ElapsedEventArgs e)
+        private void PollTimerElapsed(System.Object source, System.Timers.ElapsedEventArgs e)
         {
             var connected = NetworkUtil.IsConnected().Result;
 
@@ -2241,7 +2241,7 @@ namespace TRM.ViewModels
             if (_PollTimer == null)
             {
                 System.Timers.Timer timer = _PollTimer = new System.Timers.Timer();
-                timer.Elapsed += (s, e) => MainThread.BeginInvokeOnMainThread(() => StartTimer(s, e));
+                timer.Elapsed += (s, e) => MainThread.BeginInvokeOnMainThread(() => PollTimerElapsed(s, e));
                 timer.Interval = 3000;
                 timer.Start();
             }
