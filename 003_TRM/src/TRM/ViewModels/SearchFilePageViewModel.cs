@@ -18,7 +18,7 @@ namespace TRM.ViewModels
     /// </summary>
     public class SearchFilePageViewModel : BindableBase, Prism.Navigation.IInitialize
     {
-        private bool _IsClearVisibile;
+        private bool _IsClearVisible;
 
         public bool IsGlobalFiles
         {
@@ -46,16 +46,16 @@ namespace TRM.ViewModels
             }
         }
 
-        public bool IsClearVisibile
+        public bool IsClearVisible
         {
             get
             {
-                return _IsClearVisibile;
+                return _IsClearVisible;
             }
             set
             {
-                _IsClearVisibile = value;
-                RaisePropertyChanged("IsClearVisibile");
+                _IsClearVisible = value;
+                RaisePropertyChanged("IsClearVisible");
             }
         }
 
@@ -154,13 +154,13 @@ namespace TRM.ViewModels
         {
             if (!string.IsNullOrWhiteSpace(searchText))
             {
-                IsClearVisibile = true;
+                IsClearVisible = true;
 
                 SearchFromList(searchText);
             }
             else
             {
-                IsClearVisibile = false;
+                IsClearVisible = false;
 
                 // FileList gets its own copy of SearchItems, so a later GetFiles fills each once.
                 FileList = new ObservableCollection<Fenberio.TraceViewer.Models.FileInfoModel>(SearchItems);
