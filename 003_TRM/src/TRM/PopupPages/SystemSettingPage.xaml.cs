@@ -246,7 +246,7 @@ namespace TRM.PopupPages
         private void GridLinesSwitchToggled(object? sender, ToggledEventArgs e)
         {
             if (!(BindingContext is SystemSettingPageViewModel viewModel)) return;
-            if (Device.RuntimePlatform is "Android" or "iOS") viewModel.PublishFunction();
+            if (Device.RuntimePlatform is "Android" or "iOS") viewModel.PublishSystemSetting();
         }
         
         private void TxtLabelCountFocused(object sender, EventArgs e)

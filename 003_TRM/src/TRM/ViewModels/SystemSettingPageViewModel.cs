@@ -412,7 +412,7 @@ namespace TRM.ViewModels
             // On phones each change is published at once; desktop platforms wait for Save.
             if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS")
             {
-                PublishFunction();
+                PublishSystemSetting();
             }
         }
 
@@ -421,7 +421,7 @@ namespace TRM.ViewModels
             // The popup closes before publishing, so subscribers see the new settings after the
             // page is gone.
             await Application.Current.MainPage.Navigation.PopPopupAsync(true);
-            PublishFunction();
+            PublishSystemSetting();
         }
 
         public async void CloseSystemSetting()
@@ -484,7 +484,7 @@ namespace TRM.ViewModels
         /// Sends the current on-page values. XLabelCount goes out as raw text, so it may be empty
         /// or out of range unless XLabelUnfocus ran first.
         /// </summary>
-        public void PublishFunction()
+        public void PublishSystemSetting()
         {
             SystemSettingData data = new SystemSettingData
             {
@@ -539,7 +539,7 @@ namespace TRM.ViewModels
                 }
             }
 
-            if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS") PublishFunction();
+            if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS") PublishSystemSetting();
         }
 
         public void XLabelTextChanging()
