@@ -129,8 +129,7 @@ namespace TRM.ViewModels
         public bool DownloadLogs()
         {
             var jsonFile = JsonConvert.SerializeObject(LogList);
-            bool isSaved = DependencyService.Get<TRM.Interfaces.IFileService>().SaveToDownloads(jsonFile);
-            return isSaved;
+            return DependencyService.Get<TRM.Interfaces.IFileService>().SaveToDownloads(jsonFile);
         }
     }
 }

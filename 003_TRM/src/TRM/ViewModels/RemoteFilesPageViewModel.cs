@@ -394,9 +394,7 @@ namespace TRM.ViewModels
                 // The getter is computed from the checked traces, and the backing field is never
                 // read. Callers must raise this property after checks change, as CheckAllData
                 // does. A null Traces gives false, because a null count compared with 0 is false.
-                var isFilesImportable = Traces?.Count(x => x.Checked) > 0;
-
-                return isFilesImportable;
+                return Traces?.Count(x => x.Checked) > 0;
             }
 
             set
@@ -415,9 +413,7 @@ namespace TRM.ViewModels
             {
                 // True only when exactly one trace is checked, which matches FileOpen. FileOpen
                 // acts only on a single selection.
-                var isFilesOpenable = Traces?.Count(x => x.Checked) == 1;
-
-                return isFilesOpenable;
+                return Traces?.Count(x => x.Checked) == 1;
             }
 
             set
