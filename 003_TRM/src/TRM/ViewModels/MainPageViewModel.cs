@@ -367,7 +367,7 @@ namespace TRM.ViewModels
                 }
                 else
                 {
-                    TraceManager.Vp = double.Parse(TraceUtil.FormatVp((double)value1));
+                    TraceManager.Vp = double.Parse(TraceUtil.FormatVp(value1));
                 }
             }
         }
@@ -584,7 +584,7 @@ namespace TRM.ViewModels
             TraceChangedCommand = new DelegateCommand<TraceChangedEventData>(TraceChanged, CanTraceChanged);
             SystemSettingCommand = new Command(async () => await SystemSetting());
             ProjectSettingCommand = new Command(async () => await ProjectSetting());
-            HelpSettingCommand = new Command(async () => await HelpSettting());
+            HelpSettingCommand = new Command(async () => await HelpSetting());
             WiFiSettingCommand = new Command(async () => await WiFiSetting());
             FileMenuOpenCommand = new Command(async () => await ShowMenuForUwp());
             TitleViewTapCommand = new Command(TitleViewTapped);
@@ -778,7 +778,7 @@ namespace TRM.ViewModels
             }
         }
 
-        private async Task HelpSettting()
+        private async Task HelpSetting()
         {
             if (PageUtil.CanPopupPageOpen("HelpSettingPage"))
             {
@@ -1928,7 +1928,7 @@ namespace TRM.ViewModels
         /// Runs every 3000 ms from the timer started in OnNavigatedTo, on the main thread. It blocks
         /// on IsConnected and logs only when the state changes or a check is requested.
         /// </summary>
-        private void StartTimer(System.Object source, System.Timers.ElapsedEventArgs e)
+        private void PollTimerElapsed(System.Object source, System.Timers.ElapsedEventArgs e)
         {
             var connected = NetworkUtil.IsConnected().Result;
 
@@ -2241,7 +2241,7 @@ namespace TRM.ViewModels
             if (_PollTimer == null)
             {
                 System.Timers.Timer timer = _PollTimer = new System.Timers.Timer();
-                timer.Elapsed += (s, e) => MainThread.BeginInvokeOnMainThread(() => StartTimer(s, e));
+                timer.Elapsed += (s, e) => MainThread.BeginInvokeOnMainThread(() => PollTimerElapsed(s, e));
                 timer.Interval = 3000;
                 timer.Start();
             }
