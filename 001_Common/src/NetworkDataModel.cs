@@ -5,7 +5,7 @@ namespace Common
     /// </summary>
     public class NetworkDataModel
     {
-        public int StausId { get; set; }
+        public int StatusId { get; set; }
         public string Ssid { get; set; }
         public string IpAddress { get; set; }
         public string GatewayAddress { get; set; }

@@ -6,7 +6,7 @@ namespace Common.DependencyServiceInterfaces
     {
         Task<NetworkDataModel> GetNetworkInfo();
         /// <summary>
-        /// StausId of the result: 200 connected, 401 wrong password, 408 timed out.
+        /// StatusId of the result: 200 connected, 401 wrong password, 408 timed out.
         /// </summary>
         Task<NetworkDataModel> ConnectWifi(string ssid, string password);
         Task OpenWifiSetting();

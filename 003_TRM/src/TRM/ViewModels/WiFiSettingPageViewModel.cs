@@ -291,7 +291,7 @@ namespace TRM.ViewModels
             if (!string.IsNullOrWhiteSpace(Ssid) && !string.IsNullOrWhiteSpace(Password))
             {
                 Ssid = Ssid?.Trim();
-                response = (await DependencyService.Get<INetworkService>().ConnectWifi(Ssid, Password)).StausId;
+                response = (await DependencyService.Get<INetworkService>().ConnectWifi(Ssid, Password)).StatusId;
                 CustomAlertPage.AllowExitPopUp = true;
             }
             // Outside UWP the password is always saved; on UWP it is saved only after a 200,

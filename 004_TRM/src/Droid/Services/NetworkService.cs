@@ -14,7 +14,7 @@ using TRM.Droid.Constants;
 namespace TRM.Droid.Services
 {
     /// <summary>
-    /// Joins the device's Wi-Fi and reports the joined network. StausId: 200 joined, 401 refused (wrong
+    /// Joins the device's Wi-Fi and reports the joined network. StatusId: 200 joined, 401 refused (wrong
     /// password), 408 not found within the timeout.
     /// </summary>
     public class NetworkService : INetworkService
@@ -27,7 +27,7 @@ namespace TRM.Droid.Services
             var dhcp = wifi.DhcpInfo;
             return Task.FromResult(new NetworkDataModel
             {
-                StausId = 200,
+                StatusId = 200,
                 // Android reports the SSID in quotes.
                 Ssid = wifi.ConnectionInfo.SSID.Trim('"'),
                 IpAddress = Formatter.FormatIpAddress(dhcp.IpAddress),
@@ -68,7 +68,7 @@ namespace TRM.Droid.Services
             {
                 // The device's network has no Internet, so the app's traffic (SFTP) is bound to it.
                 connectivity.BindProcessToNetwork(network);
-                Result.TrySetResult(new NetworkDataModel { StausId = 200, Ssid = ssid });
+                Result.TrySetResult(new NetworkDataModel { StatusId = 200, Ssid = ssid });
             }
 
             // Called at once when the network refuses the join (wrong password), or when the timeout
@@ -76,7 +76,7 @@ namespace TRM.Droid.Services
             public override void OnUnavailable()
             {
                 var timedOut = (DateTime.Now - started).TotalMilliseconds >= TimeoutMs / 2;
-                Result.TrySetResult(new NetworkDataModel { StausId = timedOut ? 408 : 401, Ssid = ssid });
+                Result.TrySetResult(new NetworkDataModel { StatusId = timedOut ? 408 : 401, Ssid = ssid });
             }
         }
     }
