@@ -122,14 +122,14 @@ namespace TRM.Utilities {
 					int detailGraphHeight = detailGraph.GetRenderHeight(graphWidth);
 
 					float detailGraphTopLeftX = width / 2 - graphWidth / 2;
-					// Despite its name this is the graph's right edge: 1275 + 1075 = 2350. It is
-					// used as an X coordinate for the box and the logo line.
-					float detailGraphTopLeftY = width / 2 + graphWidth / 2;
+					// The graph's right edge: 1275 + 1075 = 2350. It is used as an X coordinate for
+					// the box and the logo line.
+					float detailGraphRightX = width / 2 + graphWidth / 2;
 
 					logoLeftMargin = currentXPos;
 					// DrawHeader moves logoRightMargin further left as it places the app name and
 					// web text, so it must be reset before every header.
-					logoRightMargin = detailGraphTopLeftY - 65;
+					logoRightMargin = detailGraphRightX - 65;
 					DrawHeader(page);
 
 
@@ -156,7 +156,7 @@ namespace TRM.Utilities {
 					//DRAW Box
 					//=====================
 					SKRect rectDetailed = new SKRect(detailGraphTopLeftX-5,graphyPos-5,
-						detailGraphTopLeftY+5,detailGraphBottomRightY+5);					
+						detailGraphRightX+5,detailGraphBottomRightY+5);					
 
 					boxPaint = new SKPaint {
 						Color = SKColors.Black,
@@ -212,7 +212,7 @@ namespace TRM.Utilities {
 							// A new page needs the logo margins restored, because DrawHeader and
 							// drawFooter both move them through ref.
 							logoLeftMargin = leftMargin;
-							logoRightMargin = detailGraphTopLeftY - 65;
+							logoRightMargin = detailGraphRightX - 65;
 							DrawHeader(page);
 							currentYPos = topMargin;
 
@@ -351,7 +351,7 @@ namespace TRM.Utilities {
 
 			currentYPos += 50;
 			//==================VERTICAL LINE 2 drawing end========
-			float startpointTracea = currentYPos;
+			float startpointTrace = currentYPos;
 
 			//APP
 			currentXPos = traceLeftMargin;
@@ -359,7 +359,7 @@ namespace TRM.Utilities {
 
 
 			// Each column starts from the same Y, so the tallest column sets where the row ends.
-			currentYPos = startpointTracea;
+			currentYPos = startpointTrace;
 
 			currentXPos = traceLeftMargin+ 80;
 			DrawText(page, traceDetailsPaint, trace.Device.Version.App, ref currentXPos, ref currentYPos, 0, false, HAlign.RightOfPos, VAlign.BelowPos, 0, 1f);
@@ -371,7 +371,7 @@ namespace TRM.Utilities {
 			xPos = ((width / 15) * 5) + 70;
 			currentXPos = xPos;
 
-			currentYPos = startpointTracea;
+			currentYPos = startpointTrace;
 			DrawText(page, traceDetailsPaint, AppResources.Name +": ", ref currentXPos, ref currentYPos, graphWidth/6);
 
 			xPos = ((width / 15) * 5) + 180;
@@ -397,7 +397,7 @@ namespace TRM.Utilities {
 
 			xPos = ((width / 15) * 9) + 70;
 			currentXPos = xPos;
-			currentYPos = startpointTracea;
+			currentYPos = startpointTrace;
 			// Notes are forced to break every 35 characters whatever their width, so long notes
 			// push the row down.
 			DrawText(page, traceDetailsPaint, trace.Trace.Notes, ref currentXPos, ref currentYPos, graphWidth / 3, true, HAlign.RightOfPos, VAlign.BelowPos,0,0, true);
@@ -720,11 +720,11 @@ namespace TRM.Utilities {
 			drawFooter(page);
 			document.EndPage();
 			page = document.BeginPage(width, height);
-			// Same right edge as detailGraphTopLeftY in GetPDF: 2350.
-			float c = width / 2 + graphWidth / 2;
+			// Same right edge as detailGraphRightX in GetPDF: 2350.
+			float detailGraphRightX = width / 2 + graphWidth / 2;
 
 			logoLeftMargin = leftMargin;
-			logoRightMargin = c - 65;
+			logoRightMargin = detailGraphRightX - 65;
 			DrawHeader(page);
 		}
 	}
