@@ -666,10 +666,8 @@ namespace TRM.Utilities {
 
             float currentYPos = 20;
 
-            SKBitmap bitmap = new SKBitmap();
-            bitmap.Dispose();
             // Decoding the embedded logo happens again on every page.
-            bitmap = LoadBitmapResource(typeof(PDFUtil), "TRM.Resources.Images.tempoLogo.png");           
+            SKBitmap bitmap = LoadBitmapResource(typeof(PDFUtil), "TRM.Resources.Images.tempoLogo.png");           
             using SKImage image = SKImage.FromBitmap(bitmap);
 
             page.DrawBitmap(bitmap, logoLeftMargin, currentYPos);
