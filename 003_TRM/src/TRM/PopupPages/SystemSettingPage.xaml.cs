@@ -220,27 +220,27 @@ namespace TRM.PopupPages
             _Width = width;
             _Height = height;
                 
-            // Height greater than width is treated as "landscape" here, which selects the stacked
-            // vertical layout. For example, 400x800 gives a vertical stack with spacing 14.
-            var isLandscape = _Height > _Width;
+            // Height greater than width is portrait, which selects the stacked vertical layout.
+            // For example, 400x800 gives a vertical stack with spacing 14.
+            var isPortrait = _Height > _Width;
 
-            SystemDetailsStk.Orientation = isLandscape ? StackOrientation.Vertical : StackOrientation.Horizontal;
+            SystemDetailsStk.Orientation = isPortrait ? StackOrientation.Vertical : StackOrientation.Horizontal;
             // In the horizontal layout, spacing scales with width. For example, a width of 1400
             // gives 1400 / 14 = 100.
-            SystemDetailsStk.Spacing = isLandscape ? 14 : _Width / 14;
-            SystemDetailsStk.Margin = isLandscape
+            SystemDetailsStk.Spacing = isPortrait ? 14 : _Width / 14;
+            SystemDetailsStk.Margin = isPortrait
                 ? new Thickness(18, 18, 24, 0)
                 : new Thickness(18, 18, 18, 0);
 
-            RadioButtonStk.Orientation = isLandscape ? StackOrientation.Vertical : StackOrientation.Horizontal;
-            RadioButtonStk.Spacing = isLandscape ? 12 : _Width / 20;
-            RadioButtonStk.Margin = isLandscape
+            RadioButtonStk.Orientation = isPortrait ? StackOrientation.Vertical : StackOrientation.Horizontal;
+            RadioButtonStk.Spacing = isPortrait ? 12 : _Width / 20;
+            RadioButtonStk.Margin = isPortrait
                 ? new Thickness(-5, 12, 0, 0)
                 : new Thickness(-5, 6, 0, 6);
 
-            RadioButtonBoxView.IsVisible = isLandscape;
-            HeightBox.IsVisible = isLandscape;
-            ConnectionsHeightBox.IsVisible = !isLandscape;
+            RadioButtonBoxView.IsVisible = isPortrait;
+            HeightBox.IsVisible = isPortrait;
+            ConnectionsHeightBox.IsVisible = !isPortrait;
         }
         
         private void GridLinesSwitchToggled(object? sender, ToggledEventArgs e)
