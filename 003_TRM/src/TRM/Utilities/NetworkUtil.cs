@@ -202,18 +202,17 @@ namespace TRM.Utilities
 
         public static async Task<string> GetSftpFiles(string hostName, string sftpUser, string sftpPassword, RemoteTraceInfo traceData)
         {
-            var filePath = string.Empty;
-            filePath = GetJsonFromDevice(hostName, sftpUser, sftpPassword, traceData);
+            var json = GetJsonFromDevice(hostName, sftpUser, sftpPassword, traceData);
 
-            if (!string.IsNullOrWhiteSpace(filePath))
+            if (!string.IsNullOrWhiteSpace(json))
             {
-                return await SaveToDirecory(filePath, traceData.Name);
+                return await SaveToDirectory(json, traceData.Name);
             }
 
             return string.Empty;
         }
 
-        public static async Task<string> SaveToDirecory(string jsonData, string fileName)
+        public static async Task<string> SaveToDirectory(string jsonData, string fileName)
         {
             var pickerFileService = DependencyService.Get<ITraceFilePickerService>();
             return await Task.Run(() =>
@@ -305,19 +304,19 @@ namespace TRM.Utilities
                 }
                 else
                 {
-                    var passwordCount = new string('*', networkInfo.Password.Count());
+                    var maskedPassword = new string('*', networkInfo.Password.Count());
                     logs.Add(new Logs { Key = "Error:", Value = "Remote file retrieval failed.", StatusId = 401 });
                     logs.Add(new Logs { Key = "SSID:", Value = networkInfo.SSID, StatusId = 500 });
-                    logs.Add(new Logs { Key = "Password:", Value = passwordCount, StatusId = 500 });
+                    logs.Add(new Logs { Key = "Password:", Value = maskedPassword, StatusId = 500 });
                 }
 
             }
             else
             {
-                var passwordCount = new string('*', networkInfo.Password.Count());
+                var maskedPassword = new string('*', networkInfo.Password.Count());
                 logs.Add(new Logs { Key = "Error:", Value = "Network info is null.", StatusId = 401 });
                 logs.Add(new Logs { Key = "SSID:", Value = networkInfo.SSID, StatusId = 500 });
-                logs.Add(new Logs { Key = "Password:", Value = passwordCount, StatusId = 500 });
+                logs.Add(new Logs { Key = "Password:", Value = maskedPassword, StatusId = 500 });
             }
 
             logInfo.Logs = logs;
@@ -331,9 +330,7 @@ namespace TRM.Utilities
         public static async Task<string> MoveFile()
         {
             var fileService = DependencyService.Get<ITraceFilePickerService>();
-            var resultText = await fileService.MoveFile();
-
-            return resultText;
+            return await fileService.MoveFile();
         }
     }
 }
