@@ -110,7 +110,7 @@ namespace TRM.PopupPages
                     DurationOut = 200,
                     PositionIn = Rg.Plugins.Popup.Enums.MoveAnimationOptions.Bottom ,
                     PositionOut = Rg.Plugins.Popup.Enums.MoveAnimationOptions.Bottom
-                } as Rg.Plugins.Popup.Interfaces.Animations.IPopupAnimation ;
+                };
 
                 // The mobile dim background comes from the app resources. It throws if the
                 // "PopupBgColor" key is missing, or if the stored value is not a Color.

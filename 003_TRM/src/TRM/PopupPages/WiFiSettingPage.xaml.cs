@@ -28,14 +28,13 @@ namespace TRM.PopupPages
 
             if (Xamarin.Forms.Device.RuntimePlatform == "Android" || Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
-                SystemDialogAnimation animation = new SystemDialogAnimation()
+                Animation = new SystemDialogAnimation()
                 {
                     DurationIn = 200,
                     DurationOut = 200,
                     PositionIn = MoveAnimationOptions.Bottom,
                     PositionOut = MoveAnimationOptions.Bottom
                 };
-                Animation = animation;
                 BackgroundColor = (Color)Application.Current.Resources["PopupBgColor"];
             }
             else

@@ -19,8 +19,7 @@ namespace TRM.Utilities
                 MissingMemberHandling = MissingMemberHandling.Ignore//ignore if some items are missing
 
             };
-            string json = JsonConvert.SerializeObject(project, settings);
-            return json;
+            return JsonConvert.SerializeObject(project, settings);
         }
         /// <summary>
         /// Never throws on bad JSON. It logs the failure with the exception message and returns an
