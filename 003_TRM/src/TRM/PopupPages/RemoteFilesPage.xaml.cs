@@ -344,26 +344,26 @@ namespace TRM.PopupPages
                 label.SetDynamicResource(Label.TextColorProperty, "TextColorDark");
                 stackLayout.Children.Add(label);
 
-                var stackLayout1 = new StackLayout();
-                stackLayout1.Orientation = StackOrientation.Horizontal;
-                stackLayout1.Spacing = 18d;
+                var dateStack = new StackLayout();
+                dateStack.Orientation = StackOrientation.Horizontal;
+                dateStack.Spacing = 18d;
 
-                var label1 = new Label();
-                label1.FontSize = 14d;
+                var dateLabel = new Label();
+                dateLabel.FontSize = 14d;
                 // Both labels bind the same ModifiedDate, split into date and time. For 14:05 on 3
                 // March 2024, these show "2024-03-03" and "02:05 PM". "hh" is the 12-hour clock,
                 // so "tt" is needed to tell morning from afternoon.
-                label1.SetBinding(Label.TextProperty, new Binding("ModifiedDate", stringFormat: "{0:yyyy-MM-dd}"));
-                label1.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
-                stackLayout1.Children.Add(label1);
+                dateLabel.SetBinding(Label.TextProperty, new Binding("ModifiedDate", stringFormat: "{0:yyyy-MM-dd}"));
+                dateLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
+                dateStack.Children.Add(dateLabel);
 
-                var label2 = new Label();
-                label2.FontSize = 14d;
-                label2.SetBinding(Label.TextProperty, new Binding("ModifiedDate", stringFormat: "{0:hh:mm tt}"));
-                label2.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
-                stackLayout1.Children.Add(label2);
+                var timeLabel = new Label();
+                timeLabel.FontSize = 14d;
+                timeLabel.SetBinding(Label.TextProperty, new Binding("ModifiedDate", stringFormat: "{0:hh:mm tt}"));
+                timeLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
+                dateStack.Children.Add(timeLabel);
 
-                stackLayout.Children.Add(stackLayout1);
+                stackLayout.Children.Add(dateStack);
                 grid.Children.Add(stackLayout);
 
                 var moreBtn = new Button();
