@@ -81,7 +81,7 @@ namespace TRM.PopupPages
         /// is asked to open the Wi-Fi page, and that only happens when the flag was set and the
         /// auto-wired binding context is an ImportMessagePageViewModel.
         /// </summary>
-        private async void CustomClicked(object sender, System.EventArgs e)
+        private async void DismissClicked(object sender, System.EventArgs e)
         {
             await Navigation.PopPopupAsync();
 
