@@ -141,7 +141,7 @@ namespace Fenberio.TraceViewer.Views
         private SKPaint AxesPaint { get; set; }
         private SKPaint AxesFontPaint { get; set; }
         private SKPaint GridlinesPaint { get; set; }
-        private SKPaint FranerateFontPaint { get; set; }
+        private SKPaint FramerateFontPaint { get; set; }
         private SKTypeface TraceFont { get; set; }
         private SKTypeface MarkerFont { get; set; }
         private int LastScreenWidth { get; set; } = -1;
@@ -504,7 +504,7 @@ namespace Fenberio.TraceViewer.Views
                 AxesPaint = null;
                 AxesFontPaint = null;
                 GridlinesPaint = null;
-                FranerateFontPaint = null;
+                FramerateFontPaint = null;
             }
 
             if (DetailBackgroundPaint == null)
@@ -1019,9 +1019,9 @@ namespace Fenberio.TraceViewer.Views
                 if (DrawFramerateStatistics == true)
                 {
 
-                    if (FranerateFontPaint == null)
+                    if (FramerateFontPaint == null)
                     {
-                        FranerateFontPaint = new SKPaint
+                        FramerateFontPaint = new SKPaint
                         {
                             IsAntialias = AntiAlias,
                             Style = SKPaintStyle.Fill,
@@ -1048,19 +1048,19 @@ namespace Fenberio.TraceViewer.Views
                         "Display Frames/sec: " + DisplayFramerate,
                         20,
                         20,
-                        FranerateFontPaint);
+                        FramerateFontPaint);
                     canvas.DrawText(
                         "Read Frames/sec: " + ReadFramerate,
                         20,
                         40,
-                        FranerateFontPaint);
+                        FramerateFontPaint);
                     if (!string.IsNullOrEmpty(TraceText))
                     {
                         canvas.DrawText(
                             TraceText,
                             20,
                             height / 2f,
-                            FranerateFontPaint);
+                            FramerateFontPaint);
                     }
                 }
 
