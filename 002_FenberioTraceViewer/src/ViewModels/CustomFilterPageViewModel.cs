@@ -14,7 +14,7 @@ namespace Fenberio.TraceViewer.ViewModels
         /// <summary>
         /// This is bound to the export flag of CustomFilterInfo, not to an import flag.
         /// </summary>
-        public bool IsImportableable => CustomFilterInfo != null && CustomFilterInfo.IsExportable;
+        public bool IsImportable => CustomFilterInfo != null && CustomFilterInfo.IsExportable;
         public bool IsBrowsable => CustomFilterInfo != null && CustomFilterInfo.IsBrowsable;
         /// <summary>
         /// Both open options must be set for this to be true.
@@ -58,7 +58,7 @@ namespace Fenberio.TraceViewer.ViewModels
                 RaisePropertyChanged(nameof(IsSortableName));
                 RaisePropertyChanged(nameof(IsBrowsable));
                 RaisePropertyChanged(nameof(ShowTitle));
-                RaisePropertyChanged(nameof(IsImportableable));
+                RaisePropertyChanged(nameof(IsImportable));
                 RaisePropertyChanged(nameof(IsFilesExists));
                 RaisePropertyChanged(nameof(IsDimensionable));
             }
