@@ -6,7 +6,7 @@ namespace Fenberio.TraceViewer.Models
     public class CustomFilterInfo
     {
         public bool IsOpenable { get; set; }
-        public bool IsRenameble { get; set; }
+        public bool IsRenamable { get; set; }
         public bool IsSharable { get; set; }
         public bool IsDeletable { get; set; }
         public bool IsSortableDate { get; set; }

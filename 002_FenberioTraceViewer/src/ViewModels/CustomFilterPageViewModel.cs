@@ -6,7 +6,7 @@ namespace Fenberio.TraceViewer.ViewModels
     public class CustomFilterPageViewModel : BindableBase
     {
         public bool IsOpenable => CustomFilterInfo != null && CustomFilterInfo.IsOpenable;
-        public bool IsRenameble => CustomFilterInfo != null && CustomFilterInfo.IsRenameble;
+        public bool IsRenamable => CustomFilterInfo != null && CustomFilterInfo.IsRenamable;
         public bool IsSharable => CustomFilterInfo != null && CustomFilterInfo.IsSharable;
         public bool IsDeletable => CustomFilterInfo != null && CustomFilterInfo.IsDeletable;
         public bool IsSortableDate => CustomFilterInfo != null && CustomFilterInfo.IsSortableDate;
@@ -52,7 +52,7 @@ namespace Fenberio.TraceViewer.ViewModels
                 // IsSharable, which is not raised.
                 RaisePropertyChanged(nameof(IsOpenable));
                 RaisePropertyChanged(nameof(IsDeletable));
-                RaisePropertyChanged(nameof(IsRenameble));
+                RaisePropertyChanged(nameof(IsRenamable));
                 RaisePropertyChanged(nameof(IsSharable));
                 RaisePropertyChanged(nameof(IsSortableDate));
                 RaisePropertyChanged(nameof(IsSortableName));

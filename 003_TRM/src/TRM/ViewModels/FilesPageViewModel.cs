@@ -310,7 +310,7 @@ namespace TRM.ViewModels
 
             IsFilesPageEnabled = false;
             string fileType = file.Extension;
-            var filterPage = new CustomFilterPage(new CustomFilterInfo { IsOpenable = true, IsRenameble = true, IsSharable = true, IsDeletable = true }, null);
+            var filterPage = new CustomFilterPage(new CustomFilterInfo { IsOpenable = true, IsRenamable = true, IsSharable = true, IsDeletable = true }, null);
             file.IsSelected = true;
             if (PageUtil.CanPopupPageOpen("CustomFilterPage"))
             {
