@@ -108,7 +108,7 @@ namespace Fenberio.TraceViewer.PopupPages
         {
             SortDateDescendingLbl.TextColor = sortBy == "sortbydatedescending" ? (Color)Application.Current.Resources["PrimaryColor"] : (Color)Application.Current.Resources["SecondryColor"];
             DescendingDateIconLbl.IsVisible = sortBy == "sortbydatedescending";
-            SortDateAcsendingLbl.TextColor = sortBy == "sortbydateascending" ? (Color)Application.Current.Resources["PrimaryColor"] : (Color)Application.Current.Resources["SecondryColor"];
+            SortDateAscendingLbl.TextColor = sortBy == "sortbydateascending" ? (Color)Application.Current.Resources["PrimaryColor"] : (Color)Application.Current.Resources["SecondryColor"];
             AscendingDateIconLbl.IsVisible = sortBy == "sortbydateascending";
             SortNameAscendingLbl.TextColor = sortBy == "sortbynameascending" ? (Color)Application.Current.Resources["PrimaryColor"] : (Color)Application.Current.Resources["SecondryColor"];
             NameAscendingIconLbl.IsVisible = sortBy == "sortbynameascending";
