@@ -20,11 +20,11 @@ namespace Fenberio.TraceViewer.PopupPages
         double _Width;
         double _Height;
         bool _IsDisplayAlert;
-        public CustomAlertPageMobile(CustomAlertData data, bool editor = true, double lineHeignt = 1)
+        public CustomAlertPageMobile(CustomAlertData data, bool editor = true, double lineHeight = 1)
         {
             InitializeComponent();
             _IsDisplayAlert = data.IsDisplayAlert;
-            messageLbl.LineHeight = lineHeignt;
+            messageLbl.LineHeight = lineHeight;
             ConfirmBtn.IsVisible = editor;
             // Display alerts hide the name entry. Confirm then returns "true" instead of the text.
             CustomEntryStk.IsVisible = !_IsDisplayAlert;
