@@ -571,7 +571,7 @@ namespace Fenberio.TraceViewer.Utilities
                 double oldTimeValueAtScaleCenter = scaleCenterX / oldPelsPerNs - TheViewport.TheTranslationTime +
                                                                 TheViewport.TheTranslationTime;
 
-                double newPointXForOldDbValue = Rect.Height - ((oldDbValueAtScaleCenter + TheViewport.TheTranslationDb)
+                double newPointYForOldDbValue = Rect.Height - ((oldDbValueAtScaleCenter + TheViewport.TheTranslationDb)
                         * TheViewport.PelsPerDb) - 1;
 
                 if (TheViewport.AllowScaleTime)
@@ -582,7 +582,7 @@ namespace Fenberio.TraceViewer.Utilities
 
                 if (TheViewport.AllowScaleDb)
                 {
-                    TheViewport.TheTranslationDb += (scaleCenterY - newPointXForOldDbValue) / TheViewport.PelsPerDb;
+                    TheViewport.TheTranslationDb += (scaleCenterY - newPointYForOldDbValue) / TheViewport.PelsPerDb;
                 }
             }
         }
