@@ -298,14 +298,14 @@ namespace Fenberio.TraceViewer.Utilities
                 }
                 else if (type == AxisType.Y)
                 {
-                    double maxDb = (viewport.MaxDb - viewport.MinDb) / labelCount;
+                    double tickSize = (viewport.MaxDb - viewport.MinDb) / labelCount;
 
                     for (int i = 0; i < labelCount; i++)
                     {
                         double pointX, pointY;
                         // Y labels start from the trace YMin, not the visible MinDb, while the
                         // step comes from the visible span.
-                        var value = (i * maxDb) +  TraceManager.Current.YMin;
+                        var value = (i * tickSize) +  TraceManager.Current.YMin;
                         TheViewport.GetPointXYForUnits(
                             null, 
                             minTime, value, out pointX, out pointY);
