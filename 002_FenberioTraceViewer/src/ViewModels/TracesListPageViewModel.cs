@@ -202,13 +202,13 @@ namespace Fenberio.TraceViewer.ViewModels
 
 				// A false result here covers both a missing cable record and a Vp that FormatVp
 				// could not turn into a number.
-				bool isVpBudResultsFile = double.TryParse(TraceUtil.FormatVp(trace?.Cable?.Vp), out fileVp);
+				bool hasFileVp = double.TryParse(TraceUtil.FormatVp(trace?.Cable?.Vp), out fileVp);
 
 				// Check to see if the new trace file has the same Vp as any previously loaded files
 
 				double? existingVp = TraceManager.Vp;
 
-				if (isVpBudResultsFile)
+				if (hasFileVp)
 				{
 					// The check applies only when traces are already loaded; with none loaded, any
 					// parsed Vp is accepted.
