@@ -1194,7 +1194,7 @@ namespace Fenberio.TraceViewer.ContentViews
                 eventTextLabel.SetBinding(Label.TextProperty, new Binding("Name"));
                 grid.Children.Add(eventTextLabel, 1, 0);
 
-                Label eventServerTimeMsLabel = new Label
+                Label eventTimeLabel = new Label
                 {
                     TextColor = (Color) Application.Current
                         .Resources["PrimaryTitleColor"],
@@ -1205,12 +1205,12 @@ namespace Fenberio.TraceViewer.ContentViews
 
                 // The time text comes through the "timeToUnits" converter; the cast throws if that
                 // application resource is missing or is not an IValueConverter.
-                eventServerTimeMsLabel.SetBinding(Label.TextProperty,
+                eventTimeLabel.SetBinding(Label.TextProperty,
                     new Binding("TimeToEventAdjusted", converter: (IValueConverter) Application
                         .Current
                         .Resources["timeToUnits"]));
 
-                grid.Children.Add(eventServerTimeMsLabel, 2, 0);
+                grid.Children.Add(eventTimeLabel, 2, 0);
 
                 Switch detailsSwitch = new Switch
                 {
