@@ -148,7 +148,7 @@ namespace Fenberio.TraceViewer.ContentViews
                 LogUtil.AddLog(logModel);
 
                 // With no confirm text the alert offers a single OK button.
-                CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                 {
                     Title = Common.Localizations.AppResources.StoragePermission,
                     Message = Common.Localizations.AppResources.StoragePermissionOpenMessage,                    
@@ -158,7 +158,7 @@ namespace Fenberio.TraceViewer.ContentViews
                     IsDisplayAlert = true,
                 }, false, 1);
 
-                await customAlertData.Show();
+                await alertPage.Show();
             }
             return false;
         }
@@ -405,7 +405,7 @@ namespace Fenberio.TraceViewer.ContentViews
                         {
                             return;
                         }
-                        CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                        CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                         {
                             Title = "Are you sure you want to delete?",
                             Message = "If you delete this trace, it will no longer be shown in the chart.",
@@ -415,7 +415,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             IsDisplayAlert = true,
                         }, true, 1);
 
-                        string confirmDelete = await customAlertData.Show();
+                        string confirmDelete = await alertPage.Show();
 
                         // The alert reports its choice as a string, and only "true" counts as
                         // confirmation.
@@ -462,7 +462,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             return;
                         }
 
-                        CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                        CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                         {
                             Title = "Are you sure you want to delete?",
                             Message = "If you delete this event from the trace it will no longer be shown in the chart.",
@@ -472,7 +472,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             IsDisplayAlert = true,
                         }, true, 1);
 
-                        string confirmDelete = await customAlertData.Show();
+                        string confirmDelete = await alertPage.Show();
 
                         if (confirmDelete.Equals("true"))
                         {
