@@ -104,17 +104,17 @@ namespace Fenberio.TraceViewer.ContentViews
                     // The whole file is read into memory and handed to the view model as JSON
                     // text.
                     using StreamReader reader = new StreamReader(await result.OpenReadAsync());
-                    string loadState = reader.ReadToEnd();
-                    if (loadState != null)
+                    string traceJson = reader.ReadToEnd();
+                    if (traceJson != null)
                     {
                         if (vm != null)
                         {
-                            TraceFileInfo traceDb = new TraceFileInfo
+                            TraceFileInfo traceFileInfo = new TraceFileInfo
                             {
-                                TraceJson = loadState
+                                TraceJson = traceJson
                             };
 
-                            vm.LoadTraceCommand.Execute(traceDb);
+                            vm.LoadTraceCommand.Execute(traceFileInfo);
                             vm.IsTraceLoading = false;
                         }
                         
