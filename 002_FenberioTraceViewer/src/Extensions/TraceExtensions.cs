@@ -139,7 +139,7 @@ namespace Fenberio.TraceViewer.Extensions
 							_name = traceEvent.Name,
 							Db = traceEvent.Db,
 							ReturnLoss = traceEvent.Returnloss,
-							EventType = (int)traceEvent.Eventtype,
+							EventType = traceEvent.Eventtype,
 							IsEOC = traceEvent.Iseoc,
 							IsVisible = traceEvent.Isvisible,
 							EventColor = Color.FromArgb(traceEvent.EventColor.A,

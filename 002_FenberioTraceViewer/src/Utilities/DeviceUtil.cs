@@ -37,7 +37,7 @@ namespace Fenberio.TraceViewer.Utilities
                     else
                     {
 
-                        Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => DependencyService.Get<Common.DependencyServiceInterfaces.IStatusBarService>().SetStatusBarColor((Color)(Xamarin.Forms.Color)Application.Current.Resources["SecondryColor"]));
+                        Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => DependencyService.Get<Common.DependencyServiceInterfaces.IStatusBarService>().SetStatusBarColor((Color)Application.Current.Resources["SecondryColor"]));
                     }
                 }
             }
