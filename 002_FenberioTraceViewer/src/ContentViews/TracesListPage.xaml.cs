@@ -549,13 +549,13 @@ namespace Fenberio.TraceViewer.ContentViews
                         if (TraceManager.VpUnit == "m/µs")
                             _eventArgs = new VpChangeRequestEventData()
                             {
-                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * 0.29979246854782104,
+                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * TraceManager.VP_CONST_NSEC_TO_METER,
                                 PromptIfSame = true
                             };
                         else if (TraceManager.VpUnit == "f/µs")
                             _eventArgs = new VpChangeRequestEventData()
                             {
-                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * 0.9835709929466248,
+                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * TraceManager.VP_CONST_NSEC_TO_FEET,
                                 PromptIfSame = true
                             };
                         else

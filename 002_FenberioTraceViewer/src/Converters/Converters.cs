@@ -37,9 +37,9 @@ namespace Fenberio.TraceViewer.Converters
             switch (TraceManager.Units)
             {
                 case ViewportUnits.Metres:
-                    return time * 0.29979246854782104 * (TraceManager.Vp ?? 1.0);
+                    return time * TraceManager.VP_CONST_NSEC_TO_METER * (TraceManager.Vp ?? 1.0);
                 case ViewportUnits.Feet:
-                    return time * 0.9835709929466248 * (TraceManager.Vp ?? 1.0);
+                    return time * TraceManager.VP_CONST_NSEC_TO_FEET * (TraceManager.Vp ?? 1.0);
             }
             return time;
         }

@@ -51,8 +51,8 @@ namespace Fenberio.TraceViewer.Models
         /// </summary>
         private const double VP_CONST_METER_TO_NSEC = 299.79246854782104;
         private const double VP_CONST_FEET_TO_NSEC = 983.5709929466248;
-        private const double VP_CONST_NSEC_TO_METER = 0.29979246854782104;
-        private const double VP_CONST_NSEC_TO_FEET = 0.9835709929466248;
+        internal const double VP_CONST_NSEC_TO_METER = 0.29979246854782104;
+        internal const double VP_CONST_NSEC_TO_FEET = 0.9835709929466248;
         private const double TIME_SCALE_PICO_TO_NANO = 1000.0;
 
         /// <summary>

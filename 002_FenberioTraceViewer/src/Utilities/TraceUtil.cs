@@ -416,9 +416,9 @@ namespace Fenberio.TraceViewer.Utilities
                             // at the speed of light, scaled by the velocity factor. If Vp is null
                             // the product is null and the speed becomes 1.0, so distances then
                             // read as raw time.
-                            return (0.29979246854782104 * TraceManager.Vp) ?? 1.0;
+                            return (TraceManager.VP_CONST_NSEC_TO_METER * TraceManager.Vp) ?? 1.0;
                         case ViewportUnits.Feet:
-                            return (0.9835709929466248 * TraceManager.Vp) ?? 1.0;
+                            return (TraceManager.VP_CONST_NSEC_TO_FEET * TraceManager.Vp) ?? 1.0;
                     }
                     return 1;
                 }
@@ -594,9 +594,9 @@ namespace Fenberio.TraceViewer.Utilities
                 case Viewport.ViewportUnits.Metres:
                     // Same conversion as Speed, but it uses this trace's cable Vp and the units
                     // from TraceManager, not the viewport.
-                    return $"{(time * 0.29979246854782104) * trace.Cable.Vp:0.00} {Common.Localizations.AppResources.m}";
+                    return $"{(time * TraceManager.VP_CONST_NSEC_TO_METER) * trace.Cable.Vp:0.00} {Common.Localizations.AppResources.m}";
                 case Viewport.ViewportUnits.Feet:
-                    return $"{(time * 0.9835709929466248) * trace.Cable.Vp:0.0} {Common.Localizations.AppResources.ft}";
+                    return $"{(time * TraceManager.VP_CONST_NSEC_TO_FEET) * trace.Cable.Vp:0.0} {Common.Localizations.AppResources.ft}";
             }
 
             return $"{time:0.0} {Common.Localizations.AppResources.ns}";
