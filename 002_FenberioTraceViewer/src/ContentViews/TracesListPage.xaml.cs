@@ -104,17 +104,17 @@ namespace Fenberio.TraceViewer.ContentViews
                     // The whole file is read into memory and handed to the view model as JSON
                     // text.
                     using StreamReader reader = new StreamReader(await result.OpenReadAsync());
-                    string loadState = reader.ReadToEnd();
-                    if (loadState != null)
+                    string traceJson = reader.ReadToEnd();
+                    if (traceJson != null)
                     {
                         if (vm != null)
                         {
-                            TraceFileInfo traceDb = new TraceFileInfo
+                            TraceFileInfo traceFileInfo = new TraceFileInfo
                             {
-                                TraceJson = loadState
+                                TraceJson = traceJson
                             };
 
-                            vm.LoadTraceCommand.Execute(traceDb);
+                            vm.LoadTraceCommand.Execute(traceFileInfo);
                             vm.IsTraceLoading = false;
                         }
                         
@@ -148,7 +148,7 @@ namespace Fenberio.TraceViewer.ContentViews
                 LogUtil.AddLog(logModel);
 
                 // With no confirm text the alert offers a single OK button.
-                CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                 {
                     Title = Common.Localizations.AppResources.StoragePermission,
                     Message = Common.Localizations.AppResources.StoragePermissionOpenMessage,                    
@@ -158,7 +158,7 @@ namespace Fenberio.TraceViewer.ContentViews
                     IsDisplayAlert = true,
                 }, false, 1);
 
-                await customAlertData.Show();
+                await alertPage.Show();
             }
             return false;
         }
@@ -405,7 +405,7 @@ namespace Fenberio.TraceViewer.ContentViews
                         {
                             return;
                         }
-                        CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                        CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                         {
                             Title = "Are you sure you want to delete?",
                             Message = "If you delete this trace, it will no longer be shown in the chart.",
@@ -415,7 +415,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             IsDisplayAlert = true,
                         }, true, 1);
 
-                        string confirmDelete = await customAlertData.Show();
+                        string confirmDelete = await alertPage.Show();
 
                         // The alert reports its choice as a string, and only "true" counts as
                         // confirmation.
@@ -462,7 +462,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             return;
                         }
 
-                        CustomAlertPageMobile customAlertData = new CustomAlertPageMobile(new CustomAlertData
+                        CustomAlertPageMobile alertPage = new CustomAlertPageMobile(new CustomAlertData
                         {
                             Title = "Are you sure you want to delete?",
                             Message = "If you delete this event from the trace it will no longer be shown in the chart.",
@@ -472,7 +472,7 @@ namespace Fenberio.TraceViewer.ContentViews
                             IsDisplayAlert = true,
                         }, true, 1);
 
-                        string confirmDelete = await customAlertData.Show();
+                        string confirmDelete = await alertPage.Show();
 
                         if (confirmDelete.Equals("true"))
                         {
@@ -549,13 +549,13 @@ namespace Fenberio.TraceViewer.ContentViews
                         if (TraceManager.VpUnit == "m/µs")
                             _eventArgs = new VpChangeRequestEventData()
                             {
-                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * 0.29979246854782104,
+                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * TraceManager.VP_CONST_NSEC_TO_METER,
                                 PromptIfSame = true
                             };
                         else if (TraceManager.VpUnit == "f/µs")
                             _eventArgs = new VpChangeRequestEventData()
                             {
-                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * 0.9835709929466248,
+                                NewVp = _tdrTrace?.Cable?.Vp * 1000 * TraceManager.VP_CONST_NSEC_TO_FEET,
                                 PromptIfSame = true
                             };
                         else
@@ -1194,7 +1194,7 @@ namespace Fenberio.TraceViewer.ContentViews
                 eventTextLabel.SetBinding(Label.TextProperty, new Binding("Name"));
                 grid.Children.Add(eventTextLabel, 1, 0);
 
-                Label eventServerTimeMsLabel = new Label
+                Label eventTimeLabel = new Label
                 {
                     TextColor = (Color) Application.Current
                         .Resources["PrimaryTitleColor"],
@@ -1205,12 +1205,12 @@ namespace Fenberio.TraceViewer.ContentViews
 
                 // The time text comes through the "timeToUnits" converter; the cast throws if that
                 // application resource is missing or is not an IValueConverter.
-                eventServerTimeMsLabel.SetBinding(Label.TextProperty,
+                eventTimeLabel.SetBinding(Label.TextProperty,
                     new Binding("TimeToEventAdjusted", converter: (IValueConverter) Application
                         .Current
                         .Resources["timeToUnits"]));
 
-                grid.Children.Add(eventServerTimeMsLabel, 2, 0);
+                grid.Children.Add(eventTimeLabel, 2, 0);
 
                 Switch detailsSwitch = new Switch
                 {

@@ -6,7 +6,7 @@ namespace Fenberio.TraceViewer.ViewModels
     public class CustomFilterPageViewModel : BindableBase
     {
         public bool IsOpenable => CustomFilterInfo != null && CustomFilterInfo.IsOpenable;
-        public bool IsRenameble => CustomFilterInfo != null && CustomFilterInfo.IsRenameble;
+        public bool IsRenamable => CustomFilterInfo != null && CustomFilterInfo.IsRenamable;
         public bool IsSharable => CustomFilterInfo != null && CustomFilterInfo.IsSharable;
         public bool IsDeletable => CustomFilterInfo != null && CustomFilterInfo.IsDeletable;
         public bool IsSortableDate => CustomFilterInfo != null && CustomFilterInfo.IsSortableDate;
@@ -14,7 +14,7 @@ namespace Fenberio.TraceViewer.ViewModels
         /// <summary>
         /// This is bound to the export flag of CustomFilterInfo, not to an import flag.
         /// </summary>
-        public bool IsImportableable => CustomFilterInfo != null && CustomFilterInfo.IsExportable;
+        public bool IsImportable => CustomFilterInfo != null && CustomFilterInfo.IsExportable;
         public bool IsBrowsable => CustomFilterInfo != null && CustomFilterInfo.IsBrowsable;
         /// <summary>
         /// Both open options must be set for this to be true.
@@ -52,13 +52,13 @@ namespace Fenberio.TraceViewer.ViewModels
                 // IsSharable, which is not raised.
                 RaisePropertyChanged(nameof(IsOpenable));
                 RaisePropertyChanged(nameof(IsDeletable));
-                RaisePropertyChanged(nameof(IsRenameble));
+                RaisePropertyChanged(nameof(IsRenamable));
                 RaisePropertyChanged(nameof(IsSharable));
                 RaisePropertyChanged(nameof(IsSortableDate));
                 RaisePropertyChanged(nameof(IsSortableName));
                 RaisePropertyChanged(nameof(IsBrowsable));
                 RaisePropertyChanged(nameof(ShowTitle));
-                RaisePropertyChanged(nameof(IsImportableable));
+                RaisePropertyChanged(nameof(IsImportable));
                 RaisePropertyChanged(nameof(IsFilesExists));
                 RaisePropertyChanged(nameof(IsDimensionable));
             }
