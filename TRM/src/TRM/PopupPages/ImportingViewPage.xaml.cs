@@ -107,12 +107,12 @@ namespace TRM.PopupPages
                 // popup stack briefly.
                 await Navigation.PushPopupAsync(new ImportMessagePage(AppResources.ImportUnsuccessful, false, null, AppResources.Close, false, null, false));
             }
-            Rg.Plugins.Popup.Pages.PopupPage NamePage = PopupNavigation.Instance.PopupStack.FirstOrDefault(w => w.ToString().Contains("ImportingViewPage"));
+            Rg.Plugins.Popup.Pages.PopupPage popUpPage = PopupNavigation.Instance.PopupStack.FirstOrDefault(w => w.ToString().Contains("ImportingViewPage"));
             // Removes this popup only when a matching page is still on the stack and
             // CanPopupPageOpen reports it as already open.
-            if (NamePage != null && !PageUtil.CanPopupPageOpen("ImportingViewPage"))
+            if (popUpPage != null && !PageUtil.CanPopupPageOpen("ImportingViewPage"))
             {
-                await PopupNavigation.Instance.RemovePageAsync(NamePage);
+                await PopupNavigation.Instance.RemovePageAsync(popUpPage);
             }
         }
         #endregion

@@ -80,7 +80,7 @@ namespace TRM.PopupPages
                 // nothing.
                 if (lPageVM.DownloadLogs())
                 {
-                    Xamarin.CommunityToolkit.UI.Views.Options.SnackBarOptions optionsSucessToast = new Xamarin.CommunityToolkit.UI.Views.Options.SnackBarOptions
+                    Xamarin.CommunityToolkit.UI.Views.Options.SnackBarOptions optionsSuccessToast = new Xamarin.CommunityToolkit.UI.Views.Options.SnackBarOptions
                     {
                         MessageOptions = new Xamarin.CommunityToolkit.UI.Views.Options.MessageOptions
                         {
@@ -96,7 +96,7 @@ namespace TRM.PopupPages
                     // showToast is a near-invisible BoxView anchored at the bottom of the page
                     // grid; the snack bar is attached to it so it appears at the foot of the phone
                     // layout.
-                    await showToast.DisplaySnackBarAsync(optionsSucessToast);
+                    await showToast.DisplaySnackBarAsync(optionsSuccessToast);
                 }
             }
         }

@@ -311,10 +311,10 @@ namespace TRM.Utilities {
 			DrawText(page, traceDetailsPaint, trace.Device.SerialNumber, ref currentXPos, ref currentYPos, 0);
 
 			//Value of Date
-			string date1 = trace.Date;
+			string testDate = trace.Date;
 			// Reformats the date only if it parses; otherwise the raw string is printed unchanged.
 			if (DateTime.TryParse(trace.Date, out DateTime tempTs)) {
-				date1 = tempTs.ToString("dd MMMM yyyy HH:mm:ss");
+				testDate = tempTs.ToString("dd MMMM yyyy HH:mm:ss");
 			}
 
 			//draw TEST DATE            
@@ -326,7 +326,7 @@ namespace TRM.Utilities {
 
 			xPos = ((width / 15) * 10) + 80;
 			currentXPos = xPos;
-			DrawText(page, traceDetailsPaint, date1, ref currentXPos, ref currentYPos, 0);
+			DrawText(page, traceDetailsPaint, testDate, ref currentXPos, ref currentYPos, 0);
 
 
 
@@ -470,8 +470,7 @@ namespace TRM.Utilities {
 
 				currentYPos += traceDetailsPaint.FontSpacing * 0.2f;
 
-				float pageheight1 = height - topMargin;
-				if (currentYPos > pageheight1)
+				if (currentYPos > height - topMargin)
 				{
                     CreateNewPage(ref page, rect, startpoint, currentYPos, document);
 
@@ -486,8 +485,7 @@ namespace TRM.Utilities {
 				DrawText(page, traceDetailsPaint, te.Name, ref currentXPos, ref currentYPos, 0, false, HAlign.RightOfPos, VAlign.BelowPos, 1);
 
 				currentXPos = ((width / 5) * 3) - blankArea;
-				string unit = TraceUtil.GetEventUnitString(trace, te.TimeToEventAdjusted);
-				DrawText(page, traceDetailsPaint, unit, ref currentXPos, ref currentYPos, 0);
+				DrawText(page, traceDetailsPaint, TraceUtil.GetEventUnitString(trace, te.TimeToEventAdjusted), ref currentXPos, ref currentYPos, 0);
 
 				currentXPos = ((width / 5) * 4) - blankArea;
 				DrawText(page, traceDetailsPaint, te.ReturnLoss.ToString("0.00"), ref currentXPos, ref currentYPos, 0);
@@ -668,7 +666,6 @@ namespace TRM.Utilities {
 
             // Decoding the embedded logo happens again on every page.
             SKBitmap bitmap = LoadBitmapResource(typeof(PDFUtil), "TRM.Resources.Images.tempoLogo.png");           
-            using SKImage image = SKImage.FromBitmap(bitmap);
 
             page.DrawBitmap(bitmap, logoLeftMargin, currentYPos);
             bitmap.Dispose();

@@ -580,7 +580,7 @@ namespace TRM.ViewModels
             LoadTraceCommand = new DelegateCommand<TraceFileInfo>(LoadTrace, CanLoadTrace);
             OpenProjectCommand = new DelegateCommand<ProjectFileInfo>(OpenProject, CanOpenProject);
             NewProjectCommand = new DelegateCommand<NewProjectEventData>(NewProject);
-            ImportFromDeviceCommand = new DelegateCommand(ImportfromDevice);
+            ImportFromDeviceCommand = new DelegateCommand(ImportFromDevice);
             TraceChangedCommand = new DelegateCommand<TraceChangedEventData>(TraceChanged, CanTraceChanged);
             SystemSettingCommand = new Command(async () => await SystemSetting());
             ProjectSettingCommand = new Command(async () => await ProjectSetting());
@@ -713,7 +713,7 @@ namespace TRM.ViewModels
         /// Imports traces from the instrument over Wi-Fi. Missing network details send the user to
         /// the Wi-Fi settings page instead.
         /// </summary>
-        private async void ImportfromDevice()
+        private async void ImportFromDevice()
         {
             // DisableClick is a shared guard against a second tap starting the flow while it is
             // running; every path below must clear it.
@@ -1448,14 +1448,14 @@ namespace TRM.ViewModels
             if (TraceManager.Current.Traces?.Count > 0)
             {
                 var existingFileName = Preferences.Get("LastFileName", string.Empty);
-                var fileExisting = AppResources.SaveFile;
+                var saveMessage = AppResources.SaveFile;
                 if (!string.IsNullOrWhiteSpace(existingFileName))
                 {
                     // The text from the last dot onward is taken as the extension. A name with no
                     // dot has no extension and gets the plain save message.
                     int extensionIndex = existingFileName.LastIndexOf(".");
                     if (extensionIndex >= 0 && existingFileName.Substring(extensionIndex) == ".trw")
-                        fileExisting = AppResources.SaveChangedFile;
+                        saveMessage = AppResources.SaveChangedFile;
                 }
 
                 if (Device.RuntimePlatform != Device.UWP)
@@ -1466,7 +1466,7 @@ namespace TRM.ViewModels
                                                 new CustomAlertData
                                                 {
                                                     Title = AppResources.Confirmation,
-                                                    Message = fileExisting,
+                                                    Message = saveMessage,
                                                     ConfirmText = AppResources.Yes,
                                                     CancelText = AppResources.Cancel,
                                                     NewEntryText = null,
@@ -1488,7 +1488,7 @@ namespace TRM.ViewModels
                             new CustomAlertData
                             {
                                 Title = AppResources.Confirmation,
-                                Message = fileExisting,
+                                Message = saveMessage,
                                 IsConfirmBtnVisible = true,
                                 CancelText = AppResources.Cancel
                             }).Show();
@@ -1939,9 +1939,9 @@ namespace TRM.ViewModels
 
             // Only asterisks of the same length are logged, never the password itself. Password
             // must be non-null here.
-            var password = new string('*', NetworkUtil.GetNetworkInfo().Password.Count());
+            var maskedPassword = new string('*', NetworkUtil.GetNetworkInfo().Password.Count());
             logs.Add(new Logs { Key = "SSID:", Value = WifiSSID, StatusId = 500 });
-            logs.Add(new Logs { Key = "Password:", Value = password, StatusId = 500 });
+            logs.Add(new Logs { Key = "Password:", Value = maskedPassword, StatusId = 500 });
             if (WifiConnected != connected)
             {
                 if (connected)

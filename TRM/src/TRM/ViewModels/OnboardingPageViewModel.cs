@@ -79,12 +79,11 @@ namespace TRM.ViewModels
         }
 
         /// <summary>
-        /// The position is decremented once, so the double assignment still moves back by one. The
-        /// first-position flag clears on reaching 0.
+        /// The position moves back by one. The first-position flag clears on reaching 0.
         /// </summary>
         private void MoveToPreviousPosition()
         {
-            OnboardingPosition = OnboardingPosition -= 1;
+            OnboardingPosition -= 1;
 
             if (OnboardingPosition == 0)
             {
@@ -98,7 +97,7 @@ namespace TRM.ViewModels
         /// </summary>
         private void MoveToNextPosition()
         {
-            OnboardingPosition = OnboardingPosition += 1;
+            OnboardingPosition += 1;
             IsNotFirstPosition = true;
         }
 

@@ -1295,7 +1295,7 @@ namespace TRM.ViewModels
         /// traces are loaded. Desktop and mobile differ only in the alert type and in the mobile
         /// branch closing the popups after success.
         /// </summary>
-        private async Task ReadFile(string projectJson)
+        private async Task ReadFile(string traceJson)
         {
             var logModel = new LogDataModel();
             logModel.LogTitle = "Read File on TV220E";
@@ -1306,10 +1306,10 @@ namespace TRM.ViewModels
             {
                 try
                 {
-                    if (!string.IsNullOrWhiteSpace(projectJson))
+                    if (!string.IsNullOrWhiteSpace(traceJson))
                     {
                         // This GetTrace call returns null when the file format is unsupported.
-                        var trace = TraceUtil.GetTrace(new TraceFileInfo() { TraceJson = projectJson }, 3000);
+                        var trace = TraceUtil.GetTrace(new TraceFileInfo() { TraceJson = traceJson }, 3000);
 
                         if (trace == null)
                         {
@@ -1487,9 +1487,9 @@ namespace TRM.ViewModels
             {
                 try
                 {
-                    if (!string.IsNullOrWhiteSpace(projectJson))
+                    if (!string.IsNullOrWhiteSpace(traceJson))
                     {
-                        var trace = TraceUtil.GetTrace(new TraceFileInfo() { TraceJson = projectJson }, 3000);
+                        var trace = TraceUtil.GetTrace(new TraceFileInfo() { TraceJson = traceJson }, 3000);
 
                         if (trace == null)
                         {
