@@ -62,7 +62,7 @@ namespace Fenberio.TraceViewer.ViewModels
 			_EventAggregator.GetEvent<TraceChangedEvent>().Subscribe(TraceChangedEventHandler);
 			_EventAggregator.GetEvent<TraceManagerChangedEvent>().Subscribe(TraceManagerChangedEventHandler);
 			_EventAggregator.GetEvent<UnitsChangedEvent>().Subscribe(UnitsChanged);
-			_EventAggregator.GetEvent<TraceSelectedEvent>().Subscribe(TraceSelectedEvent);
+			_EventAggregator.GetEvent<TraceSelectedEvent>().Subscribe(TraceSelectedEventHandler);
 			_EventAggregator.GetEvent<PopupOpenEvent>().Subscribe(PopupOpen);
 
 			TraceSelectCommand = new Command<TdrTrace>(CollectionViewSelected);
@@ -541,7 +541,7 @@ namespace Fenberio.TraceViewer.ViewModels
 			}
 		}
 
-		private void TraceSelectedEvent(TraceSelectedEventData data)
+		private void TraceSelectedEventHandler(TraceSelectedEventData data)
 		{
 			// The raise below repeats the notification even when SetProperty saw no change.
 			SelectedTrace = data.Trace;
@@ -599,8 +599,7 @@ namespace Fenberio.TraceViewer.ViewModels
 							// disappears at once even though the list re-renders on a later tick.
 							eventData.DeleteMarkerColor = Xamarin.Forms.Color.Transparent;
 							eventData.IsBusy = true;
-							var eventData2 = new TraceEventChangedEventData { Event = eventData, Operation = TraceEventChangedEventData.TraceEventOperation.Delete };
-							TraceEventChangedCommand.Execute(eventData2);
+							TraceEventChangedCommand.Execute(new TraceEventChangedEventData { Event = eventData, Operation = TraceEventChangedEventData.TraceEventOperation.Delete });
 						}
 					}
 					break;

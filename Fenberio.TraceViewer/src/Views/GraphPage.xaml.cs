@@ -422,13 +422,13 @@ namespace Fenberio.TraceViewer.Views
             // invalidation.
             InDisplayHandler = true;
 
-            var canvas = e.Surface;
+            var surface = e.Surface;
             int width = e.Info.Width;
             int height = e.Info.Height;
             LastPaintWidth = width;
             LastPaintHeight = height;
 
-            DrawTrace(canvas.Canvas, width, height, 1, false);
+            DrawTrace(surface.Canvas, width, height, 1, false);
 
             InDisplayHandler = false;
         }
@@ -707,7 +707,7 @@ namespace Fenberio.TraceViewer.Views
                     {
                         canvas.DrawLine(
                             (float)label.X,
-                            (float)yAxisMargin,
+                            yAxisMargin,
                             (float)label.X,
                             0,
                             GridlinesPaint);
@@ -896,7 +896,7 @@ namespace Fenberio.TraceViewer.Views
                             (float)xx,
                             textOriginY,
                             (float)xx,
-                            (float)(height - textBoundary),
+                            height - textBoundary,
                             TracePaint);
 
                         // A cursor gets a circle of radius 8 at the label row. BOC/EOC get a 16×16
@@ -912,16 +912,16 @@ namespace Fenberio.TraceViewer.Views
                             TracePaint.Style = SKPaintStyle.Fill;
                             SKRect l = new SKRect();
                             l.Size = new SKSize(16, 16);
-                            l.Location = new SKPoint((float)(xx - (l.Size.Width / 2)), (float)(height - textBoundary - l.Size.Height));
+                            l.Location = new SKPoint((float)(xx - (l.Size.Width / 2)), height - textBoundary - l.Size.Height);
                             canvas.DrawRect(l, TracePaint);
                         }
                         else
                         {
                             using (SKPath path = new SKPath())
                             {
-                                path.MoveTo((float)xx, (float)(height - textBoundary - 20));
-                                path.LineTo((float)(xx - 10), (float)(height - textBoundary));
-                                path.LineTo((float)(xx + 10), (float)(height - textBoundary));
+                                path.MoveTo((float)xx, height - textBoundary - 20);
+                                path.LineTo((float)(xx - 10), height - textBoundary);
+                                path.LineTo((float)(xx + 10), height - textBoundary);
                                 path.Close();
 
                                 TracePaint.Style = SKPaintStyle.Fill;
@@ -939,12 +939,12 @@ namespace Fenberio.TraceViewer.Views
 
                             canvas.Save();
 
-                            canvas.RotateDegrees(270, (float)(xx - 10), (float)(height - textBoundary - 20));
+                            canvas.RotateDegrees(270, (float)(xx - 10), height - textBoundary - 20);
 
                             canvas.DrawText(
                                 name,
                                 (float)(xx + 30),
-                                (float)(height - textBoundary - 20),
+                                height - textBoundary - 20,
                                 TracePaint);
 
                             TracePaint.Style = SKPaintStyle.Stroke;
